@@ -1,0 +1,25 @@
+public enum AchievementTaskType
+{
+    KillMobs,
+    KillMobsIn10Seconds,
+    KillBossIn5Seconds,
+    DontKill,
+    LoseBossRepetitively,
+    LoseBossTotal,
+    PassLocation,
+    Damage,
+    SpendGold,
+    SpendSphere,
+    SpendCrystal,
+    UseSuperWeapon,
+    PlayContinuously,
+    PlayTimeTotal,
+    IdleTimeTotal,
+    Tap,
+    BuyAllSuperWeapons,
+    UpgradeAllWeapons,
+    UpgradeMainGun,
+    UpgradeWeapon,
+    WarpCount,
+    BuySkins
+}

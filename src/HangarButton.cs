@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+
+[System.Serializable]
+public enum HangarButton
+{
+	Aircraft,
+	Engine
+}

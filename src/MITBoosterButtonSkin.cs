@@ -1,0 +1,27 @@
+using UnityEngine;
+
+[System.Serializable]
+public enum BoosterButtonSkinType
+{
+    None,
+    BuyAvailable,
+    BuyInavailable,
+    UpgradeAvailable,
+    UpgradeInavailable,
+    SuperUpgradeAvailable,
+    MaxLevel,
+    MultipleUpgradeAvailable,
+    BodyUpgradeNeeded,
+    SuperUpgradeInavailable
+}
+
+
+[System.Serializable]
+public enum BoosterButtonSkinItemType
+{
+    SetActive,
+    ImageColor,
+    ButtonColors,
+    TextColor,
+    CanvasGroupAlpha
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.Advertisements;
+
+
+public enum KeyPrefs { Stages, Mobs, Player, Weapon }
+[System.Serializable]
+public enum BottomButtonType { Weapon, Hangar, Unlocks }
+
+public enum MITEffectGroupName
+{
+	Common,
+	Explosions,
+	Hits,
+	Trails,
+	Muzzle
+}
+
+public enum MITBoosterButtonType
+{
+	Empty,
+	SetUp,
+	LevelUp,
+	Upgrade
+}
+
+public enum MITUIElementType
+{
+    Text = 1,
+    Image = 2
+}

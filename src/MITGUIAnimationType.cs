@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum MITGUIAnimationType
+{
+    Position,
+    Rotation,
+    Scale,
+    Color,
+    Custom
+}

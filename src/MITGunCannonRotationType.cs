@@ -1,0 +1,5 @@
+public enum MITGunCannonRotationType
+{
+	Common,
+	Mirrored
+}

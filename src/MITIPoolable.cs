@@ -1,0 +1,6 @@
+public interface MITIPoolable {
+	bool Poolable {
+		get;
+		set;
+	}
+}

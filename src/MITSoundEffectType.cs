@@ -1,0 +1,8 @@
+public enum MITSoundEffectType
+{
+    Common,
+    Shot,
+    Hit,
+    Explosion,
+    Engine
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(AudioListener))]
+public class MuteInEditor : MonoBehaviour
+{
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class XmlManager:MonoBehaviour
+{
+
+
+}
