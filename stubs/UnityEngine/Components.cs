@@ -1,0 +1,432 @@
+// Stand-in for Unity's built-in components: Camera, Animator, renderers, particles, audio, colliders and Physics.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	/// <summary>An orthographic camera looking down +z; screen is Screen.width x Screen.height pixels.</summary>
+	public class Camera : Behaviour
+	{
+		public float orthographicSize = 5f;
+		public bool orthographic = true;
+		public float nearClipPlane = 0.3f;
+		public float farClipPlane = 1000f;
+		public Color backgroundColor = Color.black;
+		public int cullingMask = -1;
+		public float depth;
+
+		/// <summary>The enabled camera tagged MainCamera.</summary>
+		public static Camera main
+		{
+			get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); }
+		}
+
+		float HalfWidth { get { return orthographicSize * Screen.width / Screen.height; } }
+
+		public Vector3 WorldToScreenPoint(Vector3 world)
+		{
+			Vector3 local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
+			return new Vector3((local.x / HalfWidth + 1f) * 0.5f * Screen.width, (local.y / orthographicSize + 1f) * 0.5f * Screen.height, local.z);
+		}
+
+		public Vector3 WorldToViewportPoint(Vector3 world)
+		{
+			Vector3 s = WorldToScreenPoint(world);
+			return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
+		}
+
+		public Vector3 ScreenToWorldPoint(Vector3 screen)
+		{
+			var local = new Vector3((screen.x / Screen.width * 2f - 1f) * HalfWidth, (screen.y / Screen.height * 2f - 1f) * orthographicSize, screen.z);
+			return transform.position + transform.rotation * local;
+		}
+
+		public Vector3 ViewportToWorldPoint(Vector3 vp) { return ScreenToWorldPoint(new Vector3(vp.x * Screen.width, vp.y * Screen.height, vp.z)); }
+
+		public Ray ScreenPointToRay(Vector3 screen)
+		{
+			Vector3 origin = ScreenToWorldPoint(new Vector3(screen.x, screen.y, nearClipPlane));
+			return new Ray(origin, transform.rotation * Vector3.forward);
+		}
+	}
+
+	public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+
+	public struct AnimatorStateInfo
+	{
+		internal string mName;
+		internal float mLength, mNormalizedTime;
+		public bool IsName(string name) { return mName == name; }
+		public float length { get { return mLength; } }
+		public float normalizedTime { get { return mNormalizedTime; } }
+	}
+
+	public abstract class StateMachineBehaviour : ScriptableObject
+	{
+		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject { return Activator.CreateInstance<T>(); }
+	}
+
+	/// <summary>
+	/// Keeps its parameters. A state or parameter may be given a clip (a length and the names of its animation events);
+	/// when that state is played, or that parameter set or triggered, the events are sent to the GameObject after the length.
+	/// The default clip ("" ) plays each time the Animator becomes active.
+	/// </summary>
+	public class Animator : Behaviour
+	{
+		internal class Clip { public float length; public string[] events; }
+
+		internal Dictionary<string, Clip> mClips = new Dictionary<string, Clip>();
+		internal Dictionary<string, object> mParameters = new Dictionary<string, object>();
+		public AnimatorUpdateMode updateMode = AnimatorUpdateMode.Normal;
+		public float speed = 1f;
+		[NonSerialized] string mState = "";
+		[NonSerialized] float mStateTime;
+		[NonSerialized] bool mWasActive;
+		[NonSerialized] readonly List<(float due, string name, string state)> mPending = new List<(float, string, string)>();
+
+		static readonly List<WeakReference<Animator>> sAll = new List<WeakReference<Animator>>();
+
+		public Animator() { sAll.Add(new WeakReference<Animator>(this)); }
+
+		/// <summary>Gives a state or parameter (or "" for the default state) a clip of this length with these events.</summary>
+		public void SetClip(string stateOrParameter, float length, params string[] events)
+		{
+			mClips[stateOrParameter] = new Clip { length = length, events = events };
+		}
+
+		public string currentState { get { return mState; } }
+
+		float Now { get { return updateMode == AnimatorUpdateMode.UnscaledTime ? Time.realtimeSinceStartup : Time.time; } }
+
+		void Enter(string state)
+		{
+			if (!mClips.TryGetValue(state, out Clip clip)) return;
+			mState = state;
+			mStateTime = Now;
+			mPending.RemoveAll(p => true);
+			foreach (string e in clip.events) mPending.Add((Now + clip.length / Math.Max(speed, 1e-4f), e, state));
+		}
+
+		public void Play(string stateName) { Enter(stateName); }
+		public void Play(string stateName, int layer) { Enter(stateName); }
+		public void Play(string stateName, int layer, float normalizedTime) { Enter(stateName); }
+
+		public void SetTrigger(string name) { mParameters[name] = true; Enter(name); }
+		public void ResetTrigger(string name) { mParameters[name] = false; }
+		public void SetBool(string name, bool value) { mParameters[name] = value; if (value) Enter(name); }
+		public void SetInteger(string name, int value) { mParameters[name] = value; Enter(name); }
+		public void SetFloat(string name, float value) { mParameters[name] = value; }
+		public bool GetBool(string name) { return mParameters.TryGetValue(name, out object v) && v is bool b && b; }
+		public int GetInteger(string name) { return mParameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
+		public float GetFloat(string name) { return mParameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
+		public void Rebind() { }
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			float len = mClips.TryGetValue(mState, out Clip c) ? c.length : 1f;
+			return new AnimatorStateInfo { mName = mState, mLength = len, mNormalizedTime = len > 0f ? (Now - mStateTime) / len : 1f };
+		}
+
+		internal static void Tick()
+		{
+			foreach (var w in sAll.ToList())
+			{
+				if (!w.TryGetTarget(out Animator a) || a.mDestroyed) { sAll.Remove(w); continue; }
+				if (a.mGameObject == null || a.mGameObject.isPrefabAsset) continue;
+				bool active = a.isActiveAndEnabled;
+				if (active && !a.mWasActive) a.Enter("");
+				if (!active) a.mPending.Clear();
+				a.mWasActive = active;
+				if (!active) continue;
+				foreach (var p in a.mPending.ToList())
+				{
+					if (a.Now + 1e-5f < p.due) continue;
+					a.mPending.Remove(p);
+					a.gameObject.SendMessage(p.name, SendMessageOptions.DontRequireReceiver);
+					if (!Object.Alive(a) || !a.isActiveAndEnabled) break;
+				}
+			}
+		}
+	}
+
+	public class Renderer : Component
+	{
+		internal Material mMaterial;
+		internal Material mSharedMaterial;
+		public bool enabled = true;
+		public int sortingOrder;
+		public string sortingLayerName = "Default";
+		public Material material { get { if (mMaterial == null) mMaterial = mSharedMaterial != null ? new Material(mSharedMaterial) : new Material(); return mMaterial; } set { mMaterial = value; } }
+		public Material sharedMaterial { get { return mMaterial ?? mSharedMaterial; } set { mSharedMaterial = value; mMaterial = null; } }
+		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
+		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+	}
+
+	public class MeshRenderer : Renderer { }
+
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite;
+		public Color color = Color.white;
+		public bool flipX, flipY;
+	}
+
+	public class LineRenderer : Renderer
+	{
+		internal Vector3[] mPositions = new Vector3[2];
+		public float startWidth = 1f, endWidth = 1f;
+		public Color startColor = Color.white, endColor = Color.white;
+		public bool useWorldSpace = true;
+		public int positionCount { get { return mPositions.Length; } set { Array.Resize(ref mPositions, value); } }
+		public void SetPosition(int index, Vector3 position) { if (index >= mPositions.Length) positionCount = index + 1; mPositions[index] = position; }
+		public Vector3 GetPosition(int index) { return mPositions[index]; }
+		public void SetVertexCount(int count) { positionCount = count; }
+	}
+
+	public class TrailRenderer : Renderer
+	{
+		public float time = 1f;
+		public bool emitting = true;
+		public void Clear() { }
+	}
+
+	public class MeshFilter : Component
+	{
+		public Mesh mesh = new Mesh();
+		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+	}
+
+	public class TextMesh : Component
+	{
+		public string text = "";
+		public Color color = Color.white;
+		public int fontSize;
+	}
+
+	/// <summary>Keeps its play state and settings; emits nothing.</summary>
+	public class ParticleSystem : Component
+	{
+		[NonSerialized] bool mPlaying;
+		public MainModule main { get { return new MainModule(this); } }
+		public ShapeModule shape { get { return new ShapeModule(this); } }
+		public EmissionModule emission { get { return new EmissionModule(this); } }
+		internal float mStartLifetime = 1f, mDuration = 1f, mSimulationSpeed = 1f, mShapeRadius = 1f, mShapeAngle;
+		internal bool mLoop = true, mEmission = true;
+		internal Color mStartColor = Color.white;
+		internal Mesh mShapeMesh;
+		public bool isPlaying { get { return mPlaying; } }
+		public bool isStopped { get { return !mPlaying; } }
+		public bool isEmitting { get { return mPlaying && mEmission; } }
+		public void Play() { mPlaying = true; }
+		public void Play(bool withChildren) { mPlaying = true; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.mPlaying = true; }
+		public void Stop() { mPlaying = false; }
+		public void Stop(bool withChildren) { mPlaying = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.mPlaying = false; }
+		public void Clear() { }
+		public void Emit(int count) { }
+
+		public struct MinMaxCurve
+		{
+			public float constant;
+			public MinMaxCurve(float value) { constant = value; }
+			public static implicit operator MinMaxCurve(float value) { return new MinMaxCurve(value); }
+		}
+
+		public struct MinMaxGradient
+		{
+			public Color color;
+			public MinMaxGradient(Color c) { color = c; }
+			public static implicit operator MinMaxGradient(Color c) { return new MinMaxGradient(c); }
+		}
+
+		public struct MainModule
+		{
+			readonly ParticleSystem mSystem;
+			internal MainModule(ParticleSystem s) { mSystem = s; }
+			public MinMaxCurve startLifetime { get { return mSystem.mStartLifetime; } set { mSystem.mStartLifetime = value.constant; } }
+			public MinMaxGradient startColor { get { return mSystem.mStartColor; } set { mSystem.mStartColor = value.color; } }
+			public float duration { get { return mSystem.mDuration; } set { mSystem.mDuration = value; } }
+			public float simulationSpeed { get { return mSystem.mSimulationSpeed; } set { mSystem.mSimulationSpeed = value; } }
+			public bool loop { get { return mSystem.mLoop; } set { mSystem.mLoop = value; } }
+		}
+
+		public struct ShapeModule
+		{
+			readonly ParticleSystem mSystem;
+			internal ShapeModule(ParticleSystem s) { mSystem = s; }
+			public float radius { get { return mSystem.mShapeRadius; } set { mSystem.mShapeRadius = value; } }
+			public float angle { get { return mSystem.mShapeAngle; } set { mSystem.mShapeAngle = value; } }
+			public Mesh mesh { get { return mSystem.mShapeMesh; } set { mSystem.mShapeMesh = value; } }
+		}
+
+		public struct EmissionModule
+		{
+			readonly ParticleSystem mSystem;
+			internal EmissionModule(ParticleSystem s) { mSystem = s; }
+			public bool enabled { get { return mSystem.mEmission; } set { mSystem.mEmission = value; } }
+		}
+	}
+
+	/// <summary>Knows its clip and whether it is playing; a non-looping clip stops after its length.</summary>
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public bool loop;
+		public bool playOnAwake = true;
+		public float volume = 1f;
+		public float pitch = 1f;
+		public bool mute;
+		[NonSerialized] bool mPlaying;
+		[NonSerialized] float mStartedAt;
+		[NonSerialized] internal readonly List<(AudioClip clip, float until)> mOneShots = new List<(AudioClip, float)>();
+
+		float ClipLength(AudioClip c) { return c != null ? c.length : 0f; }
+
+		public bool isPlaying
+		{
+			get
+			{
+				if (!mPlaying) return false;
+				if (!loop && Time.realtimeSinceStartup - mStartedAt >= ClipLength(clip) && !AudioListener.pause) mPlaying = false;
+				return mPlaying;
+			}
+		}
+
+		public float time { get { return mPlaying ? Time.realtimeSinceStartup - mStartedAt : 0f; } set { } }
+
+		public void Play() { mPlaying = true; mStartedAt = Time.realtimeSinceStartup; }
+		public void Play(ulong delay) { Play(); }
+		public void Stop() { mPlaying = false; }
+		public void Pause() { mPlaying = false; }
+		public void UnPause() { mPlaying = clip != null; }
+		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
+		public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) mOneShots.Add((c, Time.realtimeSinceStartup + c.length)); }
+
+		/// <summary>The clips heard now: the playing clip and the one-shots still sounding.</summary>
+		public IEnumerable<AudioClip> Sounding()
+		{
+			mOneShots.RemoveAll(o => o.until <= Time.realtimeSinceStartup);
+			if (isPlaying && clip != null) yield return clip;
+			foreach (var o in mOneShots) yield return o.clip;
+		}
+	}
+
+	public class AudioListener : Behaviour
+	{
+		public static bool pause { get; set; }
+		public static float volume { get; set; } = 1f;
+	}
+
+	public struct LayerMask
+	{
+		public int value;
+		public static implicit operator int(LayerMask m) { return m.value; }
+		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+		public static int NameToLayer(string name) { return name == "Default" ? 0 : -1; }
+		public static int GetMask(params string[] names) { return 1; }
+	}
+
+	public struct RaycastHit
+	{
+		public Vector3 point { get; internal set; }
+		public float distance { get; internal set; }
+		public Collider collider { get; internal set; }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+		internal virtual bool Intersect(Ray ray, out float distance) { distance = 0f; return false; }
+	}
+
+	/// <summary>An axis-aligned box around the transform (size scaled by lossyScale).</summary>
+	public class BoxCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public Vector3 size = Vector3.one;
+
+		internal override bool Intersect(Ray ray, out float distance)
+		{
+			Vector3 c = transform.TransformPoint(center), half = Vector3.Scale(size, transform.lossyScale) * 0.5f;
+			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+			distance = 0f;
+			for (int i = 0; i < 3; i++)
+			{
+				float o = ray.origin[i], d = ray.direction[i], lo = c[i] - Math.Abs(half[i]), hi = c[i] + Math.Abs(half[i]);
+				if (Math.Abs(d) < 1e-8f) { if (o < lo || o > hi) return false; continue; }
+				float t1 = (lo - o) / d, t2 = (hi - o) / d;
+				tmin = Math.Max(tmin, Math.Min(t1, t2));
+				tmax = Math.Min(tmax, Math.Max(t1, t2));
+			}
+			if (tmax < Math.Max(tmin, 0f)) return false;
+			distance = Math.Max(tmin, 0f);
+			return true;
+		}
+	}
+
+	public class SphereCollider : Collider
+	{
+		public Vector3 center = Vector3.zero;
+		public float radius = 0.5f;
+
+		internal override bool Intersect(Ray ray, out float distance)
+		{
+			Vector3 c = transform.TransformPoint(center);
+			float r = radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Abs(transform.lossyScale.y));
+			Vector3 oc = ray.origin - c;
+			float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
+			distance = 0f;
+			if (disc < 0f) return false;
+			float t = -b - (float)Math.Sqrt(disc);
+			if (t < 0f) t = -b + (float)Math.Sqrt(disc);
+			if (t < 0f) return false;
+			distance = t;
+			return true;
+		}
+	}
+
+	public static class Physics
+	{
+		public const int DefaultRaycastLayers = -5;
+
+		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity, DefaultRaycastLayers); }
+
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { return Raycast(ray, out hit, maxDistance, DefaultRaycastLayers); }
+
+		public static bool Raycast(Ray ray, out RaycastHit hit, int layerMask) { return Raycast(ray, out hit, float.PositiveInfinity, layerMask); }
+
+		/// <summary>The nearest enabled collider on an active object in the mask that the ray meets.</summary>
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
+		{
+			hit = default(RaycastHit);
+			float best = maxDistance;
+			bool found = false;
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+				if (c.Intersect(ray, out float d) && d <= best)
+				{
+					best = d; found = true;
+					hit = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = c };
+				}
+			}
+			return found;
+		}
+	}
+
+	public static class Gizmos
+	{
+		public static Color color { get; set; }
+		public static void DrawWireSphere(Vector3 center, float radius) { }
+		public static void DrawSphere(Vector3 center, float radius) { }
+		public static void DrawLine(Vector3 a, Vector3 b) { }
+	}
+}

@@ -1,0 +1,293 @@
+// Stand-in for UnityEngine.UI and UnityEngine.Events: graphics keep their values, selectables invoke their events.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+	/// <summary>Listeners added on a prefab stand for its persistent ones: Instantiate copies them onto the copy's objects.</summary>
+	public abstract class UnityEventBase : ICloneableState
+	{
+		internal List<Delegate> mListeners = new List<Delegate>();
+
+		public void RemoveAllListeners() { mListeners.Clear(); }
+
+		public int GetPersistentEventCount() { return mListeners.Count; }
+
+		protected void Add(Delegate d) { if (d != null) mListeners.Add(d); }
+
+		protected void Remove(Delegate d) { int i = mListeners.FindLastIndex(x => x.Equals(d)); if (i >= 0) mListeners.RemoveAt(i); }
+
+		protected void Call(params object[] args)
+		{
+			foreach (Delegate d in mListeners.ToList())
+			{
+				if (d.Target is Object o && !Object.Alive(o)) continue;
+				d.DynamicInvoke(args);
+			}
+		}
+
+		object ICloneableState.CloneState(Dictionary<Object, Object> map)
+		{
+			var copy = (UnityEventBase)MemberwiseClone();
+			copy.mListeners = mListeners.Select(d =>
+				d.Target is Object o && map.TryGetValue(o, out Object m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d).ToList();
+			return copy;
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { Add(call); }
+		public void RemoveListener(UnityAction call) { Remove(call); }
+		public void Invoke() { Call(); }
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+		public void Invoke(T0 arg0) { Call(arg0); }
+	}
+}
+
+namespace UnityEngine
+{
+	public sealed class Canvas : Behaviour
+	{
+		public int sortingOrder;
+		public bool overrideSorting;
+		public Camera worldCamera;
+	}
+
+	public sealed class CanvasGroup : Component
+	{
+		public float alpha = 1f;
+		public bool interactable = true;
+		public bool blocksRaycasts = true;
+	}
+
+	public sealed class CanvasRenderer : Component
+	{
+		public float alpha = 1f;
+		public void SetAlpha(float a) { alpha = a; }
+		public float GetAlpha() { return alpha; }
+	}
+}
+
+namespace UnityEngine.UI
+{
+	public abstract class Graphic : UIBehaviour
+	{
+		public Color color = Color.white;
+		public bool raycastTarget = true;
+		public Material material;
+
+		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); } }
+
+		public RectTransform rectTransform { get { return transform as RectTransform; } }
+
+		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
+
+		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
+
+		public virtual void SetAllDirty() { }
+	}
+
+	public abstract class MaskableGraphic : Graphic { }
+
+	public class UIBehaviour : MonoBehaviour { }
+
+	public class Font : Object { }
+
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+	/// <summary>Keeps its text; the console player's screen command prints it.</summary>
+	public class Text : MaskableGraphic
+	{
+		[SerializeField] protected string m_Text = "";
+		public int fontSize = 14;
+		public Font font;
+		public TextAnchor alignment;
+
+		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+	}
+
+	public class Image : MaskableGraphic
+	{
+		public enum Type { Simple, Sliced, Tiled, Filled }
+
+		public Sprite sprite;
+		public Sprite overrideSprite;
+		public Type type;
+		public float fillAmount = 1f;
+		public bool preserveAspect;
+
+		public void SetNativeSize() { }
+	}
+
+	public class RawImage : MaskableGraphic
+	{
+		public Texture texture;
+	}
+
+	[Serializable]
+	public struct ColorBlock
+	{
+		public Color normalColor, highlightedColor, pressedColor, disabledColor;
+		public float colorMultiplier, fadeDuration;
+
+		public static ColorBlock defaultColorBlock
+		{
+			get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, disabledColor = Color.gray, colorMultiplier = 1f, fadeDuration = 0.1f }; }
+		}
+	}
+
+	public class Selectable : UIBehaviour
+	{
+		[SerializeField] bool m_Interactable = true;
+		public Graphic targetGraphic;
+		public ColorBlock colors = ColorBlock.defaultColorBlock;
+
+		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+
+		public virtual bool IsInteractable() { return m_Interactable && enabled; }
+	}
+
+	public class Button : Selectable
+	{
+		[Serializable] public class ButtonClickedEvent : UnityEvent { }
+
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		/// <summary>A click as the player's finger makes it: only an interactable, active button reacts.</summary>
+		public void Press()
+		{
+			if (IsInteractable() && isActiveAndEnabled) onClick.Invoke();
+		}
+	}
+
+	public class Toggle : Selectable
+	{
+		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
+
+		[SerializeField] bool m_IsOn;
+		public ToggleEvent onValueChanged = new ToggleEvent();
+		public ToggleGroup group;
+		public Graphic graphic;
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set
+			{
+				if (m_IsOn == value) return;
+				m_IsOn = value;
+				if (group != null && value) foreach (Toggle t in group.mToggles.Where(t => t != this).ToList()) t.isOn = false;
+				onValueChanged.Invoke(value);
+			}
+		}
+
+		void OnEnable() { if (group != null && !group.mToggles.Contains(this)) group.mToggles.Add(this); }
+
+		/// <summary>A click as the player's finger makes it.</summary>
+		public void Press()
+		{
+			if (!IsInteractable() || !isActiveAndEnabled) return;
+			if (isOn && group != null && !group.allowSwitchOff) return;
+			isOn = !isOn;
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		internal readonly List<Toggle> mToggles = new List<Toggle>();
+		public bool allowSwitchOff;
+	}
+
+	public class Slider : Selectable
+	{
+		[Serializable] public class SliderEvent : UnityEvent<float> { }
+
+		[SerializeField] float m_Value;
+		public float minValue;
+		public float maxValue = 1f;
+		public bool wholeNumbers;
+		public SliderEvent onValueChanged = new SliderEvent();
+
+		public float value
+		{
+			get { return m_Value; }
+			set
+			{
+				float v = Mathf.Clamp(value, minValue, maxValue);
+				if (wholeNumbers) v = Mathf.Round(v);
+				if (v == m_Value) return;
+				m_Value = v;
+				onValueChanged.Invoke(v);
+			}
+		}
+
+		public float normalizedValue { get { return maxValue > minValue ? (m_Value - minValue) / (maxValue - minValue) : 0f; } set { this.value = Mathf.Lerp(minValue, maxValue, value); } }
+	}
+
+	public class Scrollbar : Selectable
+	{
+		public float value;
+		public float size = 1f;
+	}
+
+	public class ScrollRect : UIBehaviour
+	{
+		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+		public RectTransform content;
+		public RectTransform viewport;
+		public bool horizontal, vertical = true;
+		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+		[SerializeField] Vector2 m_Normalized = new Vector2(0f, 1f);
+
+		public Vector2 normalizedPosition { get { return m_Normalized; } set { m_Normalized = value; onValueChanged.Invoke(value); } }
+		public float verticalNormalizedPosition { get { return m_Normalized.y; } set { normalizedPosition = new Vector2(m_Normalized.x, value); } }
+		public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { normalizedPosition = new Vector2(value, m_Normalized.y); } }
+		public Vector2 velocity { get; set; }
+		public void StopMovement() { velocity = Vector2.zero; }
+	}
+
+	public abstract class LayoutGroup : UIBehaviour
+	{
+		public RectOffset padding = new RectOffset();
+		public RectTransform rectTransform { get { return transform as RectTransform; } }
+	}
+
+	public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
+
+	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+	public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize = new Vector2(100f, 100f); public Vector2 spacing; }
+
+	public class LayoutElement : UIBehaviour { public float preferredHeight = -1f, preferredWidth = -1f, minHeight = -1f; }
+
+	public class ContentSizeFitter : UIBehaviour { }
+
+	public class Mask : UIBehaviour { }
+
+	[Serializable]
+	public class RectOffset { public int left, right, top, bottom; }
+
+	public static class LayoutRebuilder
+	{
+		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+		public static void MarkLayoutForRebuild(RectTransform rect) { }
+	}
+}
