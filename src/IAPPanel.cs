@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using CyroNor.Utils;
 
 using Store = UnityEngine.Purchasing;
-using CyroNor.Encoders;
 
 public class IAPPanel : MonoBehaviour
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using CyroNor.Utils;
 using UnityEngine.UI;
-using MorphOrSplit.Data;
-using MorphOrSplit.Sound;
 
 using Store = UnityEngine.Purchasing;
 

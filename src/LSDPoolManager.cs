@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using LSDPool;
 
 [System.Serializable]
 public class LSDPoolManager : MonoBehaviour

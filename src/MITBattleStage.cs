@@ -16,6 +16,7 @@ public class MITBattleStage
 	{
 		Regular,
 		Warp,
+		Normal = Regular,
 	}
 
 	/// <summary>

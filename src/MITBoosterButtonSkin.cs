@@ -12,7 +12,9 @@ public enum BoosterButtonSkinType
     MaxLevel,
     MultipleUpgradeAvailable,
     BodyUpgradeNeeded,
-    SuperUpgradeInavailable
+    SuperUpgradeInavailable,
+    Gold,
+    Ferrum
 }
 
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using ValviTix;
 using CyroNor;
 
 /// <summary>

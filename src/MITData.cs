@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 
 
-public enum KeyPrefs { Stages, Mobs, Player, Weapon }
 [System.Serializable]
 public enum BottomButtonType { Weapon, Hangar, Unlocks }
 

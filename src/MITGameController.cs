@@ -1750,7 +1750,7 @@ public class MITGameController : MonoBehaviour
 			enemyParamsDict.Add(kvp.Key, kvp.Value);
 		}
 		
-		var playerParams = GameConfigReader.GetPlayerParams();
+		GameConfigReader.GetPlayerParams();
 
 	    Statistics.SetUserProperty("Balance version", GameConfigReader.BalanceVersion);
 	    

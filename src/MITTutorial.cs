@@ -655,7 +655,7 @@ public class MITTutorial : MonoBehaviour {
 
 [System.Serializable]
 public class TutorialStep {
-	public enum HintType {Common, Tap, Swipe}
+	public enum HintType {Common, Tap, Swipe, Panel}
 	public string hintText;
 	public List<GameObject> activateObjects = new List<GameObject>();
 	public List<GameObject> deactivateObjects = new List<GameObject>();

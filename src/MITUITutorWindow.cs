@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CyroNor.Utils;
+using TutorialType = TutorialStep.HintType;
 
 /// <summary>
 /// Tutorial hint; for Panel steps the background follows the step's target every frame.

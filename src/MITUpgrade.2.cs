@@ -16,5 +16,8 @@ public enum MITUpgradeType {
 	Super3,				// Суп-повуер 3
 	Super4,				// Суп-повуер 4
 	Super5,				// Суп-повуер 5
-	Super6				// Суп-повуер 6
+	Super6,				// Суп-повуер 6
+	Body,				// Корпус
+	Main = Primary,
+	MainWeapon = Primary
 }

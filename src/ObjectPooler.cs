@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using LSDPool;
 
 /// <summary>
 /// Stack-based pool of inactive copies of one prefab, grown in steps rather than shrunk.

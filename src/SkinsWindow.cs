@@ -38,7 +38,7 @@ public class SkinsWindow : MonoBehaviour
 		
 		string selected_skin = PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin", "");
 		
-		foreach (var skin in DALVITIXGameController.instance.mShopSkins.Values)
+		foreach (var skin in MITGameController.instance.mShopSkins.Values)
 		{
 			// Small hack for compatibility
 			if (!skin.bought)
@@ -105,7 +105,7 @@ public class SkinsWindow : MonoBehaviour
 	{
 		MITUI.UnlockPopups();
 
-		DALVITIXPlayer.instance.ChangeSkin(mBoughtSkin);
+		MITPlayer.instance.ChangeSkin(mBoughtSkin);
 
 		if (mAircraft != null)
 		{
@@ -130,7 +130,7 @@ public class SkinsWindow : MonoBehaviour
 	{
 		mSelectedSkin = skin;
 		
-		DALVITIXPlayer.instance.ChangeSkin(mSelectedSkin.texture);
+		MITPlayer.instance.ChangeSkin(mSelectedSkin.texture);
 
 		if (btnBuy != null)
 		{
@@ -158,7 +158,7 @@ public class SkinsWindow : MonoBehaviour
 		if (mSelectedSkin.bought)
 		{
 			mBoughtSkin = mSelectedSkin.texture;
-			DALVITIXPlayer.instance.ChangeSkin(mBoughtSkin);
+			MITPlayer.instance.ChangeSkin(mBoughtSkin);
 
 			if (btnBuy != null)
 			{
@@ -172,21 +172,21 @@ public class SkinsWindow : MonoBehaviour
 			return;
 		}
 		
-		DALVITIXNumberValue priceSphere = mSelectedSkin.GetPriceSphere();
-		DALVITIXNumberValue priceCrystal = mSelectedSkin.GetPriceCrystal();
+		MITNumberValue priceSphere = mSelectedSkin.GetPriceSphere();
+		MITNumberValue priceCrystal = mSelectedSkin.GetPriceCrystal();
 		
-		if (DALVITIXGameController.HaveMoneySphere(priceSphere) && DALVITIXGameController.HaveMoneyCrystal(priceCrystal))
+		if (MITGameController.HaveMoneySphere(priceSphere) && MITGameController.HaveMoneyCrystal(priceCrystal))
 		{
 			if (priceSphere.Value > 0)
-				DALVITIXGameController.instance.ChangeMoney(priceSphere * -1, DALVITIXGameController.Currency.Sphere);
+				MITGameController.instance.ChangeMoney(priceSphere * -1, MITGameController.Currency.Sphere);
 			
 			if (priceCrystal.Value > 0)
-				DALVITIXGameController.instance.ChangeMoney(priceCrystal * -1, DALVITIXGameController.Currency.Crystal);
+				MITGameController.instance.ChangeMoney(priceCrystal * -1, MITGameController.Currency.Crystal);
 
 			mSelectedSkin.bought = true;
 			mBoughtSkin = mSelectedSkin.texture;
 
-			DALVITIXPlayer.instance.ChangeSkin(mSelectedSkin.texture);
+			MITPlayer.instance.ChangeSkin(mSelectedSkin.texture);
 			
 			if (mSelectedItem != null)
 				mSelectedItem.SetData(mSelectedSkin);

@@ -34,7 +34,7 @@ public class StatsWindow : MonoBehaviour
 		txtTapsCount.text = PlayerPrefs.GetInt("com.cyronor.tapodyssey.TapsCount", 0).ToString();
 		
 		long total_ticks = Int64.Parse(PlayerPrefs.GetString("com.cyronor.tapodyssey.TotalActiveTime", "0"));
-		long session_ticks = DALVITIXGameController.instance.GetSessionTicks();
+		long session_ticks = MITGameController.instance.GetSessionTicks();
 		total_ticks += session_ticks;
 		
 		txtTotalPlayTime.text = TimeToString(Mathf.RoundToInt((float)(total_ticks / 10000000.0)));
@@ -48,7 +48,7 @@ public class StatsWindow : MonoBehaviour
 			txtUpgradesCount.text = "-";
 		}
 		
-		txtPassedLevels.text = (DALVITIXGameController.instance.curstage.num - 1).ToString();
+		txtPassedLevels.text = (MITGameController.instance.curstage.num - 1).ToString();
 		
 		txtIdleTime.text = TimeToString(Mathf.RoundToInt(PlayerPrefs.GetFloat("com.cyronor.tapodyssey.TotalIdleTime", 0)));
 	}

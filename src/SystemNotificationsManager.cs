@@ -74,7 +74,7 @@ public class SystemNotificationsManager : MonoBehaviour
   {
     List<NotificationData> allNotifies = new List<NotificationData>();
 
-    int warpTimeout = (int) DALVITIXGameController.instance.GetWarpChargeTimeLeft();
+    int warpTimeout = (int) MITGameController.instance.GetWarpChargeTimeLeft();
 
     // Zero charge time falls back to one day (86400 s). Anything under a minute is raised to 60 s.
     // It is added only if warp is allowed.
@@ -83,16 +83,16 @@ public class SystemNotificationsManager : MonoBehaviour
     else if (warpTimeout < MIN_TIMEOUT)
       warpTimeout = MIN_TIMEOUT;
 
-    if (DALVITIXGameController.instance.WarpAllowed)
+    if (MITGameController.instance.WarpAllowed)
       allNotifies.Add(new NotificationData(warpTimeout, LocaleManager.GetString("SYSTEM_NOTIFICATION_WARP_TITLE"), LocaleManager.GetString("SYSTEM_NOTIFICATION_WARP_TEXT")));
 
     //charge for shot timer
     List<int> timeIntervals = new List<int>();
 
-    foreach (var weapon in DALVITIXPlayer.instance.weapons)
+    foreach (var weapon in MITPlayer.instance.weapons)
     {
       // Only non-Primary, non-Secondary weapons of level 1 or more give charge reminders.
-      if ((weapon.type == DALVITIXUpgradeType.Primary) || (weapon.type == DALVITIXUpgradeType.Secondary) || (weapon.unitLevel < 1))
+      if ((weapon.type == MITUpgradeType.Primary) || (weapon.type == MITUpgradeType.Secondary) || (weapon.unitLevel < 1))
         continue;
 
       int chargeTimeLeft = (int)(weapon.gun.ChargeTime.max - weapon.gun.ChargeTime.current);
@@ -125,14 +125,14 @@ public class SystemNotificationsManager : MonoBehaviour
 
 
     //notification for idle earning
-    double damage = DALVITIXGameController.instance.OverallDamagePerSecond(true, false).Value;
+    double damage = MITGameController.instance.OverallDamagePerSecond(true, false).Value;
 
     double enemyHealth = 0;
     double enemyGold = 0;
-    DALVITIXGameController.instance.CalculateIdleEnemyParams(out enemyHealth, out enemyGold);
+    MITGameController.instance.CalculateIdleEnemyParams(out enemyHealth, out enemyGold);
 
     // Only the first idle gold multiplier found is applied.
-    foreach (var enhancement in DALVITIXGameController.instance.ActiveEnhancementEffects)
+    foreach (var enhancement in MITGameController.instance.ActiveEnhancementEffects)
     {
       if (enhancement.type == EnhancementType.IdleGoldMultiplyer)
       {
@@ -141,19 +141,19 @@ public class SystemNotificationsManager : MonoBehaviour
       }
     }
 
-    foreach (var weapon in DALVITIXPlayer.instance.weapons)
+    foreach (var weapon in MITPlayer.instance.weapons)
     {
-      if (weapon.needBodyLevel > DALVITIXPlayer.instance.curBodyLevel)
+      if (weapon.needBodyLevel > MITPlayer.instance.curBodyLevel)
         continue;
 
-      DALVITIXNumberValue price = weapon.GetPrice();
+      MITNumberValue price = weapon.GetPrice();
 
-      if (DALVITIXGameController.HaveMoney(price))
+      if (MITGameController.HaveMoney(price))
         continue;
 
       // Example: price 1000, damage 10, kill rate 1, health 50, gold 5 gives 1000/10/1*50/5 = 1000
       // s.
-      long seconds = (long) (price.Value / damage / DALVITIXGameController.instance.idleKillRate * enemyHealth / enemyGold);
+      long seconds = (long) (price.Value / damage / MITGameController.instance.idleKillRate * enemyHealth / enemyGold);
 
       // Over ten minutes uses the computed wait. Over a minute but at most ten minutes becomes
       // exactly 600 s. A minute or less is dropped.

@@ -42,7 +42,7 @@ public class WarpButton : MonoBehaviour
 		mSkins = GetComponents<BoosterButtonSkin>();
 		UpdateSkin();
 		// Fills the locked-reason text's "{0}" placeholder with the level the area requires.
-		notAllowedText.SetValue(keyForText, "{0}", DALVITIXGameController.WarpAllowedLevel.ToString());
+		notAllowedText.SetValue(keyForText, "{0}", MITGameController.WarpAllowedLevel.ToString());
 	}
 	
 	protected void UpdateSkin() {
@@ -54,7 +54,7 @@ public class WarpButton : MonoBehaviour
 		{
 			ApplySkin(BoosterButtonSkinType.UpgradeAvailable);
 			if (unlockPriceText != null) {
-				unlockPriceText.text = DALVITIXGameController.WarpUnlockPrice.ToString ();
+				unlockPriceText.text = MITGameController.WarpUnlockPrice.ToString ();
 			}
 		}
 		else
@@ -62,7 +62,7 @@ public class WarpButton : MonoBehaviour
 			ApplySkin(BoosterButtonSkinType.BuyInavailable);
 			if (notAllowedByLevelField != null)
 			{
-				notAllowedByLevelField.SetActive (!DALVITIXGameController.instance.WarpAllowedByLevel);
+				notAllowedByLevelField.SetActive (!MITGameController.instance.WarpAllowedByLevel);
 			}
 		}
 
@@ -108,7 +108,7 @@ public class WarpButton : MonoBehaviour
 				if (mUpdateTimeout <= 0) {
 					mUpdateTimeout = 0.50f;
 					if (cooldownProgress != null) {
-						cooldownProgress.fillAmount = timeleft / DALVITIXGameController.WarpChargeTime;
+						cooldownProgress.fillAmount = timeleft / MITGameController.WarpChargeTime;
 					}
 					if (cooldownTimeText != null && isActiveAndEnabled) {
 						cooldownTimeText.text = FormatTime(timeleft);
@@ -117,7 +117,7 @@ public class WarpButton : MonoBehaviour
 			} else {
 				// When time runs out the state settles once; Update then stops counting because
 				// the state is no longer Charging.
-				ButtonState = (DALVITIXGameController.instance.WarpAllowed ? WarpButtonState.Ready : WarpButtonState.Unavailable);
+				ButtonState = (MITGameController.instance.WarpAllowed ? WarpButtonState.Ready : WarpButtonState.Unavailable);
 			}
 		}
 	}
@@ -134,14 +134,14 @@ public class WarpButton : MonoBehaviour
 	}
 
 	public void BuyWarpUnlock() {
-		DALVITIXNumberValue cost = new DALVITIXNumberValue((double)DALVITIXGameController.WarpUnlockPrice);
+		MITNumberValue cost = new MITNumberValue((double)MITGameController.WarpUnlockPrice);
 		// On too few crystals a notice is shown and nothing is spent.
-		if  (!DALVITIXGameController.HaveMoneyCrystal(cost)) {
+		if  (!MITGameController.HaveMoneyCrystal(cost)) {
 			CommonNotify.Show(LocaleManager.GetString("WARP_NOT_ENOUGHT_MONEY_TO_UNLOCK_HEADER"), LocaleManager.GetString("WARP_NOT_ENOUGHT_MONEY_TO_UNLOCK_TEXT"), CommonNotify.IconType.Negative);
 			return;
 		}
 
-		DALVITIXGameController.instance.ChangeMoney(-cost, DALVITIXGameController.Currency.Crystal);
+		MITGameController.instance.ChangeMoney(-cost, MITGameController.Currency.Crystal);
 		MITUI.instance.GoToWarp ();
 
 	}
@@ -149,7 +149,7 @@ public class WarpButton : MonoBehaviour
 	public string keyForText = "GOODS_WARP_DESCRIPTION_1";
 	public void OnButtonWarpPressed() {
 		if (ButtonState == WarpButtonState.Ready) {
-			DALVITIXGameController.PanelToggleNotifyObject.DeactivateWarpNofity();
+			MITGameController.PanelToggleNotifyObject.DeactivateWarpNofity();
 			MITUI.instance.GoToWarp();
 		}
 	}

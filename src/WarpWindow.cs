@@ -10,23 +10,23 @@ public class WarpWindow : MonoBehaviour {
 	public Image imgWeaponIcon;
 	public Image imgWeaponRank;
 
-	private DALVITIXBattleStage.WarpEnterWeaponCondition mCondition;
-	private DALVITIXBoosterUnit mWeapon;
+	private MITBattleStage.WarpEnterWeaponCondition mCondition;
+	private MITBoosterUnit mWeapon;
 
 
 	public bool CheckEnterWarpAllowed() {
-		if (DALVITIXBattleStage.warpEnterWeaponCondition == null) {
+		if (MITBattleStage.warpEnterWeaponCondition == null) {
 			return false;
 		}
 
 		// The stored index is clamped to the last condition, so a count past the list still uses
 		// the final one.
 		int cond = PlayerPrefs.GetInt("com.cyronor.tapodyssey.WaprNumber", 0);
-		if (cond >= DALVITIXBattleStage.warpEnterWeaponCondition.Count) {
-			cond = DALVITIXBattleStage.warpEnterWeaponCondition.Count - 1;
+		if (cond >= MITBattleStage.warpEnterWeaponCondition.Count) {
+			cond = MITBattleStage.warpEnterWeaponCondition.Count - 1;
 		}
-		mCondition = DALVITIXBattleStage.warpEnterWeaponCondition[cond];
-		foreach (DALVITIXBoosterUnit unit in DALVITIXPlayer.instance.weapons) {
+		mCondition = MITBattleStage.warpEnterWeaponCondition[cond];
+		foreach (MITBoosterUnit unit in MITPlayer.instance.weapons) {
 			if (unit.id == mCondition.WeaponID) {
 				mWeapon = unit;
 				// Returns on the first weapon with a matching id; mWeapon stays null when the

@@ -265,7 +265,7 @@ namespace UnityEngine.UI
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public RectOffset padding = new RectOffset();
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
+		protected RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
 	public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+using CyroNor.Utils;
+
+public class EnhancementNotification : MonoBehaviour
+{
+    public Text textEnhancementName;
+    public GameObject objectForActivateWithThis;
+
+    public void SetData(Enhancement e)
+    {
+        textEnhancementName.text = LocaleManager.GetString(e.string_id);
+
+        gameObject.SetActive(true);
+        objectForActivateWithThis.SetActive(true);
+    }
+}
