@@ -226,6 +226,12 @@ namespace UnityEngine
 			sTimers.Add(new Timer { due = (realtime ? Time.realtimeSinceStartup : Time.time) + seconds, action = action, realtime = realtime });
 		}
 
+		/// <summary>Runs an action on the next frame, in real time (a zero timeScale does not hold it); an exception is logged.</summary>
+		internal static void NextFrame(Action action)
+		{
+			After(FrameTime / 2f, () => { try { action(); } catch (Exception e) { Debug.LogException(e); } }, true);
+		}
+
 		internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat)
 		{
 			sTimers.Add(new Timer { due = Time.time + time, repeat = repeat, owner = mb, method = method });
