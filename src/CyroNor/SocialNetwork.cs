@@ -13,6 +13,14 @@ namespace CyroNor
 		/// </summary>
 		public class SocialNetwork
 		{
+			/// <summary>
+			/// Network codes for callers that pass them as int.
+			/// </summary>
+			public static class ESocialNetwork
+			{
+				public const int VK = SocialNetworkType.VK;
+			}
+
 			public delegate void SocNetEventHandler( DataEventArgs e );
 			public delegate void SocialProfilesEventHandler( List<SocialUserProfile> profiles );
 
@@ -76,7 +84,7 @@ namespace CyroNor
 				// Unity Mock API
 				else if ( networktype == 100 )
 				{
-					mProvider = new UnitySocialAPIProvider();
+					mProvider = new DummyUnitySocialAPIProvider();
 				}
 				// Dummy
 				else if ( networktype == 101 )

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using CyroNor.Snipe;
 using UnityEngine;
+using NetworkType = CyroNor.Social.SocialNetworkType;
 
 namespace CyroNor.Social
 {
