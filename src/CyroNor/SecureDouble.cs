@@ -10,7 +10,7 @@ namespace CyroNor
 	{
 		private static readonly byte[] mKey = { 0x5A, 0xC3, 0x17, 0x8E, 0x21, 0xF4, 0x6B, 0x9D };
 
-		private static readonly long mMask = new Random().Next() * 0x9E3779B97F4A7C15L;
+		private static readonly long mMask = ((long)new Random().Next() << 32) | (uint)new Random().Next();
 
 		private long mValue;
 

@@ -118,6 +118,24 @@ namespace UnityEngine
 		public void Play(string stateName, int layer) { Enter(stateName); }
 		public void Play(string stateName, int layer, float normalizedTime) { Enter(stateName); }
 
+		static readonly Dictionary<int, string> sHashes = new Dictionary<int, string>();
+
+		/// <summary>A stable id for a parameter or state name; the int overloads take it.</summary>
+		public static int StringToHash(string name)
+		{
+			int hash = name.Aggregate(17, (h, c) => unchecked(h * 31 + c));
+			sHashes[hash] = name;
+			return hash;
+		}
+
+		static string Name(int id) { return sHashes.TryGetValue(id, out string n) ? n : id.ToString(); }
+
+		public void SetTrigger(int id) { SetTrigger(Name(id)); }
+		public void ResetTrigger(int id) { ResetTrigger(Name(id)); }
+		public void SetBool(int id, bool value) { SetBool(Name(id), value); }
+		public void SetInteger(int id, int value) { SetInteger(Name(id), value); }
+		public void SetFloat(int id, float value) { SetFloat(Name(id), value); }
+		public void Play(int id) { Play(Name(id)); }
 		public void SetTrigger(string name) { mParameters[name] = true; Enter(name); }
 		public void ResetTrigger(string name) { mParameters[name] = false; }
 		public void SetBool(string name, bool value) { mParameters[name] = value; if (value) Enter(name); }
@@ -217,7 +235,7 @@ namespace UnityEngine
 		public MainModule main { get { return new MainModule(this); } }
 		public ShapeModule shape { get { return new ShapeModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
-		internal float mStartLifetime = 1f, mDuration = 1f, mSimulationSpeed = 1f, mShapeRadius = 1f, mShapeAngle;
+		internal float mStartSize = 1f, mStartLifetime = 1f, mDuration = 1f, mSimulationSpeed = 1f, mShapeRadius = 1f, mShapeAngle;
 		internal bool mLoop = true, mEmission = true;
 		internal Color mStartColor = Color.white;
 		internal Mesh mShapeMesh;
@@ -250,6 +268,7 @@ namespace UnityEngine
 			readonly ParticleSystem mSystem;
 			internal MainModule(ParticleSystem s) { mSystem = s; }
 			public MinMaxCurve startLifetime { get { return mSystem.mStartLifetime; } set { mSystem.mStartLifetime = value.constant; } }
+			public MinMaxCurve startSize { get { return mSystem.mStartSize; } set { mSystem.mStartSize = value.constant; } }
 			public MinMaxGradient startColor { get { return mSystem.mStartColor; } set { mSystem.mStartColor = value.color; } }
 			public float duration { get { return mSystem.mDuration; } set { mSystem.mDuration = value; } }
 			public float simulationSpeed { get { return mSystem.mSimulationSpeed; } set { mSystem.mSimulationSpeed = value; } }

@@ -185,6 +185,8 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>() { return mComponents.Where(c => c is T && Alive(c)).Cast<T>().ToArray(); }
 
+		public Component[] GetComponents(Type type) { return mComponents.Where(c => type.IsInstanceOfType(c) && Alive(c)).ToArray(); }
+
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
