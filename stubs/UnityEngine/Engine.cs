@@ -348,7 +348,7 @@ namespace UnityEngine
 			for (int i = 0; i < frames; i++) Frame();
 		}
 
-		internal static void Quit()
+		public static void Quit()
 		{
 			SendToAll("OnApplicationQuit", null);
 			PlayerPrefs.Save();
