@@ -97,6 +97,23 @@ namespace UnityEngine
 
 		static bool IsEngineType(Type t) { return t.Assembly == typeof(Object).Assembly; }
 
+		/// <summary>As Unity's serializer does for a new component: null strings, lists, arrays and [Serializable] classes get empty values.</summary>
+		internal static void InitSerialized(object target, int depth = 0)
+		{
+			if (depth > 7) return;
+			for (Type t = target.GetType(); t != null && !IsEngineType(t) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!IsSerialized(f) || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+					Type ft = f.FieldType;
+					object v = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
+						: ft.IsClass && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(ft, true) : null;
+					if (v == null) continue;
+					if (!ft.IsArray && ft != typeof(string) && !(v is IList)) InitSerialized(v, depth + 1);
+					f.SetValue(target, v);
+				}
+		}
+
 		/// <summary>The engine's own components keep all their state (all but the bookkeeping marked NonSerialized).</summary>
 		static void CopyEngineFields(object src, object dst, Type t, Dictionary<Object, Object> map)
 		{

@@ -165,6 +165,7 @@ namespace UnityEngine
 		{
 			if (typeof(Transform).IsAssignableFrom(type)) return mTransform;
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.InitSerialized(c);
 			c.mGameObject = this;
 			c.mName = mName;
 			mComponents.Add(c);
