@@ -818,7 +818,7 @@ public class MITGameController : MonoBehaviour
 
 	void Update()
 	{
-		if (!Initialized)
+		if (!Initialized || LoadingGameState)
 			return;
 
 		AnimateUpgradePanel();
@@ -1982,7 +1982,10 @@ public class MITGameController : MonoBehaviour
 	private IEnumerator CalculateDamageRoutine()
 	{
 		// Refreshes the DPS text every DPSRefreshInterval seconds. Each pass also advances
-		// shootingState.
+		// shootingState. It starts once the config has set the first stage, which it reads.
+		while (LoadingGameState)
+			yield return null;
+
 		while (true)
 		{
 		    if (MITUI.instance.damageIndicator)

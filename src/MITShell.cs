@@ -133,9 +133,8 @@ public class MITShell : MonoBehaviour, MITIPoolable
 				Vector3 direction = regionPos - currentPos;
 				direction.z = 0;
 				
-				// Squared distance is compared with an unsquared sum, so the reach is the square
-				// root: 0.5 + 0.5 gives reach 1, while 2 + 2 gives reach 2.
-				if (direction.sqrMagnitude < checkRegion.radius + hitRadius)
+				// The reach is the sum of both radii, compared squared with the squared distance.
+				if (direction.sqrMagnitude < (checkRegion.radius + hitRadius) * (checkRegion.radius + hitRadius))
 				{
 					e.ChangeHealth(gun.Damage, checkRegion.group);
 					hit = true;

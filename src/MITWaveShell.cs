@@ -38,7 +38,7 @@ public class MITWaveShell : MITShell
 						Vector3 direction = checkRegion.transform.position - sr.transform.position;
                         direction.z = 0;
                         
-						if (direction.sqrMagnitude < checkRegion.radius + hitRadius)
+						if (direction.sqrMagnitude < (checkRegion.radius + hitRadius) * (checkRegion.radius + hitRadius))
 						{
                             if (!e.IsDead)
                             {
@@ -57,8 +57,7 @@ public class MITWaveShell : MITShell
 				Vector3 direction = e.transform.position - transf.position;
 				direction.z = 0;
 				
-				// Again squared distance against plain hitRadius, so 0.25 gives a reach of 0.5.
-				if (direction.sqrMagnitude < hitRadius)
+				if (direction.sqrMagnitude < hitRadius * hitRadius)
 				{
 					e.ChangeHealth(gun.Damage, 0);
 					damagedEnemies.Add(e);
@@ -74,7 +73,7 @@ public class MITWaveShell : MITShell
                         direction = checkRegion.transform.position - transf.position;
                         direction.z = 0;
 						
-						if (direction.sqrMagnitude < checkRegion.radius + hitRadius)
+						if (direction.sqrMagnitude < (checkRegion.radius + hitRadius) * (checkRegion.radius + hitRadius))
 						{
                             if (!e.IsDead)
                             {

@@ -19,19 +19,30 @@ public static class GameScene
 		if (!Resources.IsRegistered("Prefabs/Coins/Coin"))
 			BuildPrefabs();
 
+		var controller = Obj("GameController").AddComponent<MITGameController>();
+		controller.advTimeDelayList = new[] { 2f, 5f, 10f };
+		controller.preloaderPrefab = Resources.Load<GameObject>("Prefabs/GUI/Preloader");
+
 		var services = Obj("Services");
 		services.AddComponent<SpreadsheetEntity>();
 		services.AddComponent<LSDPoolManager>();
 		services.AddComponent<FPSCounter>();
 		services.AddComponent<EasyTouch>();
+		services.AddComponent<IAPController>();
+		services.AddComponent<Statistics>();
+		services.AddComponent<TuneController>();
+		services.AddComponent<SystemNotificationsManager>();
+		services.AddComponent<CloudSaver>();
+		services.AddComponent<SocialController>();
+		Obj("AdsController").AddComponent<AdsController>();
+		Obj("OneSignalController").AddComponent<OneSignalController>();
 		BuildSound(services);
 		BuildEffects(services);
 
-		BuildWorld();
-		BuildUI();
+		var player = BuildWorld();
+		BuildUI(player);
 
-		var controller = Obj("GameController").AddComponent<MITGameController>();
-		controller.player = MITPlayer.instance;
+		controller.player = player;
 		controller.enemySpawner = MITSpawner.instance;
 	}
 
@@ -114,6 +125,17 @@ public static class GameScene
 		return a;
 	}
 
+	/// <summary>
+	/// A child whose clip, played when the object shows (or as the given state), ends by hiding it.
+	/// </summary>
+	static Animator AutoHide(GameObject go, float seconds, string state = "")
+	{
+		var animated = UIObj("Panel", go.transform);
+		var hide = animated.AddComponent<HideParent>();
+		hide.animator = Anim(animated, (state, seconds, new[] { "OnHideAnimationFinished" }));
+		return hide.animator;
+	}
+
 	static GameObject Prefab(string path, bool ui = false)
 	{
 		return Resources.NewPrefab(path, ui);
@@ -123,7 +145,7 @@ public static class GameScene
 
 	#region world
 
-	static void BuildWorld()
+	static MITPlayer BuildWorld()
 	{
 		var playerObj = Obj("Player");
 		var model = Obj("Model", playerObj.transform, 0f, 1f);
@@ -163,9 +185,10 @@ public static class GameScene
 		var spawnerObj = Obj("Spawner", playerObj.transform, 0f, 30f);
 		var spawner = spawnerObj.AddComponent<MITSpawner>();
 		for (int i = 0; i < 5; i++)
-			spawner.spawnPoints.Add(Obj("SpawnPoint_" + (i + 1), spawnerObj.transform, -6f + 3f * i).transform);
+			spawner.spawnPoints.Add(Obj("SpawnPoint_" + (i + 1), spawnerObj.transform, -1.5f + 0.75f * i).transform);
 		spawner.bossPoint = Obj("BossPoint", spawnerObj.transform).transform;
 		spawner.infinity = true;
+		spawner.waves.Add(new MITSpawnWave { name = "stage_wave" });
 		spawner.timeBetweenSpawns = 1f;
 		spawner.timeBetweenWaves = 0.5f;
 
@@ -178,10 +201,43 @@ public static class GameScene
 			location.SetActive(i == 1);
 			locations.locations.Add(location);
 		}
+		return player;
 	}
 
+	/// <summary>
+	/// One booster unit and gun per weapon of the config; the config names them and gives their
+	/// levels, the scene their type, gun kind and shoot points.
+	/// </summary>
 	static void BuildWeapons(MITPlayer player)
 	{
+		var weapons = new (int id, MITUpgradeType type, MITGunType gun, float r, float g, float b)[]
+		{
+			(0, MITUpgradeType.Primary, MITGunType.Common, 1f, 0.9f, 0.3f),
+			(1, MITUpgradeType.Secondary, MITGunType.Common, 0.5f, 0.8f, 1f),
+			(2, MITUpgradeType.Secondary, MITGunType.Common, 1f, 0.5f, 0.3f),
+			(3, MITUpgradeType.Secondary, MITGunType.Wave, 0.6f, 1f, 0.6f),
+			(26, MITUpgradeType.Super1, MITGunType.Laser, 1f, 0.3f, 0.3f),
+			(27, MITUpgradeType.Super2, MITGunType.Wave, 0.3f, 0.6f, 1f),
+			(28, MITUpgradeType.Super3, MITGunType.Common, 1f, 0.85f, 0.2f),
+			(29, MITUpgradeType.Super4, MITGunType.Common, 0.4f, 1f, 1f),
+			(30, MITUpgradeType.Super5, MITGunType.Common, 1f, 0.4f, 1f),
+			(31, MITUpgradeType.Super6, MITGunType.Common, 1f, 1f, 0.4f),
+		};
+		foreach (var w in weapons)
+		{
+			var gunObj = Obj("Weapon_" + w.id, player.airCraftModel);
+			var gun = gunObj.AddComponent<MITGun>();
+			gun.id = w.id;
+			gun.type = w.gun;
+			gun.shotSound = "shot";
+			gun.buySound = AudioClip.Blank("buy");
+			gun.parameters.level = w.type == MITUpgradeType.Primary ? 1 : 0;
+			gun.isActive = w.type == MITUpgradeType.Primary;
+			gun.drawGizmos = false;
+			for (int i = 0; i < (w.type == MITUpgradeType.Secondary ? 2 : 1); i++)
+				gun.shootPoints.Add(Obj("ShootPoint_" + (i + 1), gunObj.transform, i == 0 ? 0f : 0.8f, 1.5f).transform);
+			player.weapons.Add(new MITBoosterUnit { id = w.id, type = w.type, gun = gun, iconColor = new Color(w.r, w.g, w.b) });
+		}
 	}
 
 	#endregion
@@ -225,15 +281,250 @@ public static class GameScene
 
 	#region UI
 
-	static void BuildUI()
+	static void BuildUI(MITPlayer player)
 	{
 		var canvasObj = UIObj("Canvas", null);
 		canvasObj.AddComponent<Canvas>();
 		mCanvas = canvasObj.transform;
 		((RectTransform)mCanvas).sizeDelta = new Vector2(Screen.width, Screen.height);
-		canvasObj.SetActive(false);
-		var ui = Add<MITUI>(canvasObj, "cheatPanel");
-		canvasObj.SetActive(true);
+		var ui = canvasObj.AddComponent<MITUI>();
+		ui.SceneName = "Game";
+
+		// Top panel: currencies, score, DPS, stage progress and the boss button.
+		var top = UIObj("TopPanel", mCanvas);
+		ui.topPanel = top;
+		ui.scoreIndicator = Label(top.transform, "Score");
+		ui.moneyTopGoldIndicator = Label(UIObj("Gold", top.transform).transform, "Value");
+		ui.moneyTopSphereIndicator = Label(UIObj("Spheres", top.transform).transform, "Value");
+		ui.moneyTopCrystalIndicator = Label(UIObj("Crystals", top.transform).transform, "Value");
+		ui.damageIndicator = Label(top.transform, "DPS");
+		ui.totalGoldText = Label(top.transform, "TotalGold");
+		ui.commonProgressIndicator = Progress(top.transform, "StageProgress");
+		ui.warpProgressIndicator = Progress(top.transform, "WarpProgress");
+		ui.bossButton = BossButton(top.transform);
+		ui.bossArrivingIndicator = UIObj("BossArriving", top.transform);
+		ui.bossArrivingIndicator.AddComponent<BossArrivingNotification>().textfield = Label(ui.bossArrivingIndicator.transform, "Text");
+		AutoHide(ui.bossArrivingIndicator, 3f);
+		ui.bossArrivingIndicator.SetActive(false);
+		ui.buttonLeaveWarp = Btn(top.transform, "LeaveWarp", ui.LeaveWarp).gameObject;
+		ui.buttonMoneyAd = Add<TimerButton>(Btn(top.transform, "ShowMoneyAdWindow", ui.ShowMoneyAdWindow).gameObject);
+		ui.weaponsButtons = SuperWeaponButtons(top.transform, ui);
+
+		// Upgrade panel: three tabs with a grid each, the tab toggles and the currency counters.
+		var panel = UIObj("UpgradePanel", mCanvas);
+		ui.upgradePanelAnimator = Anim(panel);
+		Btn(mCanvas, "ShowHideUpgradePanel", ui.OnShowHideUpgradePanelButtonPressed);
+		var toggles = new ExtendedToggle[3];
+		string[] tabs = { "WeaponsTab", "HangarTab", "UnlocksTab" };
+		for (int i = 0; i < 3; i++)
+		{
+			var tab = UIObj(tabs[i], panel.transform);
+			var scroll = tab.AddComponent<ScrollRect>();
+			var grid = UIObj("Grid", tab.transform);
+			scroll.content = (RectTransform)grid.transform;
+			ui.boosterTabs.Add(tab.transform);
+			int index = i;
+			var toggleObj = UIObj(tabs[i] + "Button", panel.transform);
+			var toggle = toggleObj.AddComponent<Toggle>();
+			toggle.isOn = i == 0;
+			toggle.onValueChanged.AddListener(on => { if (on) ui.DoChangeBoosterTab(index); });
+			toggles[i] = Add<ExtendedToggle>(toggleObj);
+			ui.boosterButtons.Add(toggle);
+			tab.SetActive(i == 0);
+		}
+		var list = ui.boosterTabs[0].gameObject.AddComponent<MITUIBoosterPanelList>();
+		list.scrollrect_content = ui.boosterTabs[0].Find("Grid");
+		ui.moneyIndicator = Label(panel.transform, "GoldCounter");
+		ui.moneyIconAnimator = Anim(UIObj("GoldIcon", panel.transform));
+		ui.moneySphereIndicator = Label(panel.transform, "SphereCounter");
+		ui.moneySphereIconAnimator = Anim(UIObj("SphereIcon", panel.transform));
+		ui.moneyCrystalIndicator = Label(panel.transform, "CrystalCounter");
+		ui.moneyCrystalIconAnimator = Anim(UIObj("CrystalIcon", panel.transform));
+		ui.updateAvailableAnimator = Anim(UIObj("UpdateAvailable", mCanvas));
+		ui.updateAvailableOnceAnimator = Anim(UIObj("UpdateAvailableOnce", mCanvas));
+
+		BuildHangar(ui, ui.boosterTabs[1].Find("Grid"));
+		BuildUnlocks(ui, ui.boosterTabs[2].Find("Grid"));
+
+		// Notifications and windows.
+		ui.levelUpNotification = UIObj("LevelUpNotification", mCanvas);
+		ui.levelUpNotificationText = Loc(ui.levelUpNotification.transform, "Text", "LEVEL_UP_NOTIFICATION");
+		ui.levelUpNotificationText.replaces = new List<LocalizableTextReplaceItem>();
+		ui.levelUpAnim = AutoHide(ui.levelUpNotification, 2f, "LevelSwitch");
+		ui.bossBattleFailedNotification = UIObj("BossBattleFailedNotification", mCanvas);
+		Loc(ui.bossBattleFailedNotification.transform, "Text", "BOSS_BATTLE_FAILED");
+		AutoHide(ui.bossBattleFailedNotification, 3f);
+		var achievement = Add<AchievementNotification>(UIObj("AchievementNotification", mCanvas));
+		ui.achievementNotification = achievement;
+		AutoHide(achievement.gameObject, 3f);
+		var enhancement = Add<EnhancementNotification>(UIObj("EnhancementNotification", mCanvas));
+		ui.enhancementNotification = enhancement;
+		AutoHide(enhancement.gameObject, 3f);
+		ui.idleRewardWindow = UIObj("IdleRewardWindow", mCanvas);
+		ui.idleRewardWindowKills = Label(ui.idleRewardWindow.transform, "Kills");
+		ui.idleRewardWindowMoney = Label(ui.idleRewardWindow.transform, "Money");
+		ui.idleRewardWindowDays = Label(ui.idleRewardWindow.transform, "Days");
+		ui.idleRewardWindowTime = Label(ui.idleRewardWindow.transform, "Time");
+		ui.idleRewardWindow.SetActive(false);
+		ui.windowMoneyAd = Add<MoneyMobWindow>(UIObj("MoneyMobWindow", mCanvas));
+		ui.windowMoneyAd.gameObject.SetActive(false);
+		ui.IAPCongratWindow = Add<IAPCongratulationsWindow>(UIObj("IAPCongratulationsWindow", mCanvas));
+		ui.IAPCongratWindow.gameObject.SetActive(false);
+		ui.weaponInfoWindow = Add<WeaponInfoWindow>(UIObj("WeaponInfoWindow", mCanvas), "aircraft");
+		ui.weaponInfoWindow.gameObject.SetActive(false);
+		ui.inviteWindow = Add<InviteWindow>(UIObj("InviteWindow", mCanvas), "itemsList");
+		ui.inviteWindow.gameObject.SetActive(false);
+		ui.cheatPanel = UIObj("CheatsPanel", mCanvas);
+		Add<CheatsPanel>(ui.cheatPanel);
+		ui.cheatPanel.SetActive(false);
+		var notify = Add<CommonNotify>(UIObj("CommonNotify", mCanvas));
+		notify.gameObject.SetActive(false);
+
+		var indicators = Obj("EnemyIndicators").AddComponent<MITEnemyIndicatorDispatcher>();
+		indicators.parent = UIObj("EnemyIndicators", mCanvas).transform;
+
+		var notifier = Obj("PanelToggleNotify").AddComponent<PanelToggleNotify>();
+		NotifyItem(notifier.Weapons, toggles[0]);
+		NotifyItem(notifier.Hangar, toggles[1]);
+		NotifyItem(notifier.Unlocks, toggles[2]);
+		notifier.QuestItemUnlocksAttentionObject = UIObj("QuestAttention", toggles[2].transform);
+		notifier.QuestItemWarpAttentionObject = UIObj("WarpAttention", toggles[2].transform);
+		notifier.QuestItemPrestigeAttentionObject = UIObj("PrestigeAttention", toggles[2].transform);
+
+		var tutorial = UIObj("Tutorial", mCanvas).AddComponent<MITTutorial>();
+		tutorial.hintPanel = HintPanel("HintPanel");
+		tutorial.swipeHintPanel = HintPanel("SwipeHintPanel");
+		tutorial.tapHintPanel = HintPanel("TapHintPanel");
+		tutorial.toggleWeaponsTab = toggles[0];
+		tutorial.tapToGoOn = Btn(mCanvas, "TapToGoOn", () => ui.HideTitorial(false)).gameObject;
+		tutorial.tapToGoOnText = Loc(tutorial.tapToGoOn.transform, "Text", "TUTORIAL_TAP_TO_CONTINUE").gameObject;
+		tutorial.tapToGoOn.SetActive(false);
+		tutorial.tutorDeactivateButton = Btn(mCanvas, "SkipTutorial", () => tutorial.Deactivate()).gameObject;
+		Loc(tutorial.tutorDeactivateButton.transform, "Text", "TUTORIAL_SKIP");
+		tutorial.tutorDeactivateButton.SetActive(false);
+		tutorial.blocker = UIObj("Blocker", mCanvas);
+		tutorial.steps = new List<TutorialStep>
+		{
+			// 0: fire; shown at once, starts the spawner.
+			new TutorialStep { hintText = "TUTORIAL_HINT_1", type = TutorialStep.HintType.Tap, independent = true, activateEnemySpawner = true, lifeTime = 2f },
+			// 1: steer by dragging, on the second stage.
+			new TutorialStep { hintText = "TUTORIAL_HINT_2", type = TutorialStep.HintType.Swipe, independent = true, waitForStage = 2, lifeTime = 3f },
+			// 2: once the main gun's next level is affordable, open the upgrade panel.
+			new TutorialStep { hintText = "TUTORIAL_HINT_3", type = TutorialStep.HintType.Tap, independent = true, checkForUpgradeAccess = true, upgradeAccessID = 0, lifeTime = 6f, nexthintIndex = 3 },
+			// 3: in the panel, upgrade the main gun.
+			new TutorialStep { hintText = "TUTORIAL_HINT_4", type = TutorialStep.HintType.Tap, waitForBoosterPanel = true, activateBostersTab = 0 },
+			// 4: the first boss.
+			new TutorialStep { hintText = "TUTORIAL_HINT_6", type = TutorialStep.HintType.Common, independent = true, waitForStage = 5, tapToGoOn = true },
+			// 5: a lost boss fight and its retry button.
+			new TutorialStep { hintText = "TUTORIAL_HINT_7", type = TutorialStep.HintType.Common, independent = true, waitForBossBattleFailed = true, tapToGoOn = true },
+			// 6: the warp opens.
+			new TutorialStep { hintText = "TUTORIAL_HINT_9", type = TutorialStep.HintType.Common, independent = true, waitForStage = 6, tapToGoOn = true, enableIdleMode = true },
+		};
+	}
+
+	static void NotifyItem(NotificationItem item, ExtendedToggle toggle)
+	{
+		item.ObjectWithToggleComp = toggle.gameObject;
+		item.AttentionObjectOn = UIObj("AttentionOn", toggle.transform);
+		item.AttentionObjectOff = UIObj("AttentionOff", toggle.transform);
+	}
+
+	static LevelProgressIndicator Progress(Transform parent, string name)
+	{
+		return Add<LevelProgressIndicator>(UIObj(name, parent));
+	}
+
+	static MITUIBossButton BossButton(Transform parent)
+	{
+		var b = Btn(parent, "BossButton", null);
+		var boss = Add<MITUIBossButton>(b.gameObject, "button");
+		b.onClick.AddListener(() => MITGameController.instance.BossButtonReaction());
+		return boss;
+	}
+
+	static WeaponUseButtonRelation[] SuperWeaponButtons(Transform parent, MITUI ui)
+	{
+		var handlers = new (int id, UnityEngine.Events.UnityAction action, string name)[]
+		{
+			(26, ui.UseSuperWeaponLaser, "UseSuperWeaponLaser"),
+			(27, ui.UseSuperWeaponWave, "UseSuperWeaponWave"),
+			(28, ui.UseSuperWeaponMoneyMult, "UseSuperWeaponMoneyMult"),
+			(29, ui.UseSuperWeaponRechargeAccelerator, "UseSuperWeaponRechargeAccelerator"),
+			(30, ui.UseSuperWeaponDamageMult, "UseSuperWeaponDamageMult"),
+			(31, ui.UseSuperWeaponMoneyStorm, "UseSuperWeaponMoneyStorm"),
+		};
+		var result = new WeaponUseButtonRelation[handlers.Length];
+		for (int i = 0; i < handlers.Length; i++)
+		{
+			var b = Btn(parent, handlers[i].name, handlers[i].action);
+			var button = Add<MITUIButton>(b.gameObject, "button");
+			button.gameObject.SetActive(false);
+			result[i] = new WeaponUseButtonRelation { button = button, weapon_id = handlers[i].id };
+		}
+		return result;
+	}
+
+	static MITUITutorWindow HintPanel(string name)
+	{
+		var panel = Add<MITUITutorWindow>(UIObj(name, mCanvas), "animator");
+		var animated = UIObj("Panel", panel.transform);
+		animated.AddComponent<HideParent>().animator = panel.an = Anim(animated, ("main_panel_close", 0.3f, new[] { "OnHideAnimationFinished" }));
+		panel.gameObject.SetActive(false);
+		return panel;
+	}
+
+	/// <summary>
+	/// Hangar tab: body level and enhancement buttons, the skins button.
+	/// </summary>
+	static void BuildHangar(MITUI ui, Transform grid)
+	{
+		ui.buttonBodyLevel = SkinButton(Btn(grid, "BuyNextBodyLevel", ui.BuyNextBodyLevel).gameObject);
+		ui.labelBodyPrice = Label(ui.buttonBodyLevel.transform, "Price");
+		ui.labelBodyLevel = Label(ui.buttonBodyLevel.transform, "Level");
+		ui.labelNextBodyLevel = Label(ui.buttonBodyLevel.transform, "NextLevel");
+		ui.buttonEnhanecement = SkinButton(Btn(grid, "BuyNextEnhanecement", ui.BuyNextEnhanecement).gameObject);
+		var e = ui.buttonEnhanecement.transform;
+		ui.labelEnhanecementLevel = Label(e, "Level");
+		ui.labelEnhanecementNextLevel = Label(e, "NextLevel");
+		ui.labelEnhanecementNote = Loc(e, "Note", "");
+		ui.labelEnhanecementPriceSphere = Label(e, "PriceSphere");
+		ui.labelEnhanecementPriceCrystal = Label(e, "PriceCrystal");
+		ui.iconEnhanecementPriceSphere = UIObj("IconSphere", e);
+		ui.iconEnhanecementPriceCrystal = UIObj("IconCrystal", e);
+		ui.buttonBodySkin = SkinButton(Btn(grid, "ShowSkins", null).gameObject);
+	}
+
+	/// <summary>
+	/// Unlocks tab: the warp and prestige buttons.
+	/// </summary>
+	static void BuildUnlocks(MITUI ui, Transform grid)
+	{
+		var warp = Btn(grid, "Warp", null);
+		ui.buttonWarp = Add<WarpButton>(warp.gameObject, "button", "notAllowedText");
+		ui.buttonWarp.button = warp;
+		ui.buttonWarp.notAllowedText = Loc(warp.transform, "NotAllowed", "WARP_NOT_ALLOWED");
+		ui.buttonWarp.notAllowedText.replaces = new List<LocalizableTextReplaceItem>();
+		var prestige = Btn(grid, "Prestige", null);
+		ui.buttonPrestige = Add<PrestigeButton>(prestige.gameObject, "button", "PrestigeConfirmWidgetObjectWithAnim");
+		ui.buttonPrestige.button = prestige;
+		ui.buttonPrestige.CurrentDPSTextKey = "GOODS_PRESTIGE_CURRENT_DPS";
+		ui.buttonPrestige.FutureDPSTextKey = "GOODS_PRESTIGE_FUTURE_DPS";
+		ui.buttonPrestige.CurrentDPSText = Loc(prestige.transform, "CurrentDPS", "GOODS_PRESTIGE_CURRENT_DPS");
+		ui.buttonPrestige.FutureDPSText = Loc(prestige.transform, "FutureDPS", "GOODS_PRESTIGE_FUTURE_DPS");
+		ui.buttonPrestige.NotAllowedText = Loc(prestige.transform, "NotAllowed", "GOODS_PRESTIGE_NOT_READY");
+		foreach (var l in new[] { ui.buttonPrestige.CurrentDPSText, ui.buttonPrestige.FutureDPSText, ui.buttonPrestige.NotAllowedText })
+			l.replaces = new List<LocalizableTextReplaceItem> { new LocalizableTextReplaceItem("%value%", "") };
+		var confirm = UIObj("PrestigeConfirm", mCanvas);
+		Add<PrestigeConfirm>(confirm);
+		confirm.SetActive(false);
+		ui.buttonPrestige.PrestigeConfirmWidgetObjectWithAnim = confirm;
+	}
+
+	static SkinnedButton SkinButton(GameObject go)
+	{
+		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
+			go.AddComponent<BoosterButtonSkin>().type = type;
+		return go.AddComponent<SkinnedButton>();
 	}
 
 	#endregion
@@ -245,10 +536,115 @@ public static class GameScene
 		foreach (string name in new[] { "hit", "explosion", "muzzle", "trail" })
 		{
 			var effect = Prefab("Prefabs/Effects/" + name).AddComponent<MITEffect>();
-			effect.path = name;
+			effect.path = "Prefabs/Effects/" + name;
 			effect.particles = effect.gameObject.AddComponent<ParticleSystem>();
 			effect.lifeTime = new MITClampedValue(0.5f);
 		}
+
+		Shell<MITShell>("gun_1", MITShell.ShellType.Bullet, 40f);
+		Shell<MITShell>("gun_2", MITShell.ShellType.Bullet, 40f);
+		Shell<MITMissile>("rocket_1", MITShell.ShellType.Missile, 25f);
+		Shell<MITWaveShell>("impulse_1", MITShell.ShellType.Wave, 20f);
+		var laser = Shell<MITLaserRay>("laser_1", MITShell.ShellType.Laser, 0f);
+		laser.lineRenderer = laser.gameObject.AddComponent<LineRenderer>();
+		laser.lineRenderer.sharedMaterial = new Material { name = "Laser" };
+		laser.hitEffectObject = Obj("hitEffect", laser.transform).transform;
+		laser.additionalEffect = Obj("additionalEffect", laser.transform).AddComponent<ParticleSystem>();
+		Obj("endPoint", laser.transform, 0f, 10f);
+		laser.maxLength = 40f;
+		Shell<MITPulseWave>("wave_1", MITShell.ShellType.Wave, 0f).gameObject.AddComponent<ParticleSystem>();
+
+		foreach (var e in new[] { "1_drone", "1_fighter", "1_boss", "1_money_enemy", "2_drone", "2_interceptor", "2_boss", "3_gunship", "3_bomber", "3_superboss", "0_warp_orb", "0_warp_crystal", "0_warp_boss" })
+			Enemy(e);
+
+		Coin("Prefabs/Coins/Coin", false);
+		Coin("Prefabs/Spheres/Sphere", true);
+
+		foreach (string name in new[] { "Transition_Warp", "Transition_LeaveWarp", "Transition_Loc_2", "Transition_Loc_3", "Transition_Loc_4", "Transition_Loc_5" })
+		{
+			var transition = Prefab("Prefabs/ChangeLocation/" + name, true).AddComponent<Lev_Transition>();
+			transition.animator = Anim(transition.gameObject, ("", 1f, new[] { "SetReadyAnimationEvent" }));
+		}
+
+		var indicator = Prefab("Prefabs/GUI/EnemyIndicator", true);
+		var image = UIObj("image", indicator.transform).AddComponent<Image>();
+		var mark = indicator.AddComponent<MITUIEnemyIndicator>();
+		mark.image = image;
+		mark.frames = new[] { Sprite.Blank("indicator_near"), Sprite.Blank("indicator_far") };
+		mark.bossImage = Sprite.Blank("indicator_boss");
+
+		Prefab("Prefabs/GUI/Test/HPText").AddComponent<TextMesh>();
+		Prefab("Prefabs/GUI/Preloader", true);
+
+		BoosterPanel("Prefabs/GUI/MainWeaponBooster");
+		BoosterPanel("Prefabs/GUI/WeaponBooster");
+		BoosterPanel("Prefabs/GUI/SuperWeaponBooster");
+		foreach (string icon in new[] { "icon_main_gun", "icon_auto_cannon", "icon_missiles", "icon_impulse_gun", "icon_super_laser", "icon_super_wave", "icon_money_mult", "icon_recharge_accelerator", "icon_damage_mult", "icon_money_storm" })
+			Resources.Register("Prefabs/GUI/Sprites/WeaponIcons/WeaponIcons/" + icon, Sprite.Blank(icon));
+	}
+
+	static T Shell<T>(string name, MITShell.ShellType type, float speed) where T : MITShell
+	{
+		var shell = Prefab("Prefabs/Shells/" + name).AddComponent<T>();
+		shell.path = "Prefabs/Shells/" + name;
+		shell.shellType = type;
+		shell.speed = speed;
+		shell.hitEffect = "hit";
+		shell.muzzleEffect = "muzzle";
+		shell.hitSound = "hit";
+		shell.trailPoint = Obj("trailPoint", shell.transform).transform;
+		return shell;
+	}
+
+	/// <summary>
+	/// An enemy prefab: its path is its own Resources path, its damage regions sit under "regions".
+	/// </summary>
+	static void Enemy(string name)
+	{
+		string path = "Prefabs/Enemies/Level_" + name[0] + "/" + name;
+		var go = Prefab(path);
+		bool boss = name.Contains("boss");
+		var regions = Obj("regions", go.transform);
+		for (int i = 0; i < (boss ? 3 : 1); i++)
+			Obj("region_" + (i + 1), regions.transform, (i - (boss ? 1 : 0)) * 1.5f).AddComponent<MITDamagableRegion>().radius = 1.5f;
+		var enemy = go.AddComponent<MITEnemy>();
+		enemy.path = path;
+		enemy.destroyEffect = "explosion";
+		enemy.destroySound = "explosion";
+		enemy.HPBar = new List<Transform> { Obj("HPBar", go.transform, 0f, 2f).transform };
+		Obj("Model", go.transform).AddComponent<MeshRenderer>();
+		if (name.Contains("superboss"))
+			Anim(go, ("Die", 1f, new[] { "OnDeathAnimationFinished" }));
+	}
+
+	static void Coin(string path, bool sphere)
+	{
+		var coin = Prefab(path).AddComponent<MITCoin>();
+		coin.isSphere = sphere;
+		coin.particle = coin.gameObject.AddComponent<ParticleSystem>();
+		coin.sizeAnimation = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+		coin.flyAnimation = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		coin.harvestingTime = new MITClampedValue(1f);
+		coin.delay = new MITClampedValue(0.2f, 0.3f, 0.5f);
+		coin.minSize = 0.5f;
+		coin.maxSize = 1f;
+	}
+
+	/// <summary>
+	/// A weapon card; its buttons get their handlers from MITUIBoosterPanel.Init.
+	/// </summary>
+	static void BoosterPanel(string path)
+	{
+		var go = Prefab(path, true);
+		go.AddComponent<Button>();
+		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
+			go.AddComponent<BoosterButtonSkin>().type = type;
+		var panel = Add<MITUIBoosterPanel>(go, "myRectTransform", "animator", "booster");
+		panel.nameText = Loc(go.transform, "Name", "");
+		panel.levelUpDescriptionText = Loc(go.transform, "LevelUpDescription", "");
+		panel.buttonText = Loc(panel.button.transform, "Text", "PANEL_UPGRADES_BUY");
+		panel.weaponIcon.gameObject.AddComponent<Button>();
+		panel.weaponRanks = new[] { Sprite.Blank("rank_1"), Sprite.Blank("rank_2"), Sprite.Blank("rank_3"), Sprite.Blank("rank_4"), Sprite.Blank("rank_5"), Sprite.Blank("rank_6") };
 	}
 
 	#endregion

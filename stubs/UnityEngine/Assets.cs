@@ -185,6 +185,8 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys = new Keyframe[0];
 
+		public AnimationCurve() { }
+
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		public static AnimationCurve Linear(float t0, float v0, float t1, float v1) { return new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)); }

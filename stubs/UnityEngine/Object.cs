@@ -113,7 +113,7 @@ namespace UnityEngine
 
 		public GameObject(string name) : this(name, false) { }
 
-		public GameObject(string name, params Type[] components) : this(name, false)
+		public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
 		{
 			foreach (Type t in components) AddComponent(t);
 		}
