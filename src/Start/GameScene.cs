@@ -438,7 +438,7 @@ public static class GameScene
 	{
 		var b = Btn(parent, "BossButton", null);
 		var boss = Add<MITUIBossButton>(b.gameObject, "button");
-		b.onClick.AddListener(() => MITGameController.instance.BossButtonReaction());
+		b.onClick.AddListener(boss.OnButtonPressed);
 		return boss;
 	}
 

@@ -96,10 +96,11 @@ namespace UnityEngine
 			sPendingScene = name;
 		}
 
-		/// <summary>Forgets every object, timer and scene, for a fresh start (tests).</summary>
+		/// <summary>Destroys every object (as a scene unload does) and forgets timers and scenes, for a fresh start (tests).</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in sObjects.ToList()) { go.mDestroyed = true; foreach (Component c in go.mComponents) c.mDestroyed = true; }
+			foreach (GameObject go in sObjects.ToList())
+				if (!go.mDestroyed && go.mTransform.mParent == null) DestroyNow(go);
 			sObjects.Clear(); sDestroyQueue.Clear(); sStartQueue.Clear(); sTimers.Clear(); sScenes.Clear();
 			Coroutines.Clear();
 			Resources.Clear();

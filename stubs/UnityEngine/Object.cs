@@ -204,11 +204,12 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		static void Collect<T>(GameObject go, bool includeInactive, List<T> list)
+		/// <summary>The object itself is always searched; below it, inactive children only when asked.</summary>
+		static void Collect<T>(GameObject go, bool includeInactive, List<T> list, bool root = true)
 		{
-			if (!includeInactive && !go.activeInHierarchy) return;
+			if (!includeInactive && !root && !go.activeSelf) return;
 			foreach (Component c in go.mComponents) if (c is T t && Alive(c)) list.Add(t);
-			foreach (Transform child in go.mTransform.mChildren.ToList()) Collect(child.gameObject, includeInactive, list);
+			foreach (Transform child in go.mTransform.mChildren.ToList()) Collect(child.gameObject, includeInactive, list, false);
 		}
 
 		public T GetComponentInParent<T>()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +24,48 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		Application.logMessageReceived += OnLog;
 		Engine.Reset();
+		ResetGameStatics();
+	}
+
+	static Dictionary<FieldInfo, object> sInitialStatics;
+
+	/// <summary>The game's static state as a new process has it: every static field back to a copy of its initial value.</summary>
+	static void ResetGameStatics()
+	{
+		if (sInitialStatics == null)
+		{
+			sInitialStatics = new Dictionary<FieldInfo, object>();
+			foreach (Type t in typeof(MITGameController).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+			{
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsLiteral && !f.IsInitOnly)
+						sInitialStatics[f] = Copy(f.GetValue(null));
+			}
+		}
+		foreach (var pair in sInitialStatics)
+			pair.Key.SetValue(null, Copy(pair.Value));
+	}
+
+	static object Copy(object value)
+	{
+		if (value == null || value is string || value is Delegate || value is Type || value is UnityEngine.Object || value.GetType().IsValueType)
+			return value;
+		if (value is Array array)
+			return array.Clone();
+		if (value is System.Collections.IList list)
+		{
+			var copy = (System.Collections.IList)Activator.CreateInstance(value.GetType());
+			foreach (object item in list) copy.Add(item);
+			return copy;
+		}
+		if (value is System.Collections.IDictionary map)
+		{
+			var copy = (System.Collections.IDictionary)Activator.CreateInstance(value.GetType());
+			foreach (System.Collections.DictionaryEntry e in map) copy.Add(e.Key, e.Value);
+			return copy;
+		}
+		return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
 	}
 
 	void OnLog(string text, string trace, LogType type)
@@ -31,20 +74,31 @@ public abstract class GameTest : IDisposable
 		if (type == LogType.Exception) Exceptions.Add(text + "\n" + trace);
 	}
 
-	/// <summary>Builds the scene as the program does and runs its first frames.</summary>
-	protected void StartGame(float seconds = 1f, string scene = "Game")
+	/// <summary>Builds the scene as the program does, as a new process would, and runs until the game state is loaded.</summary>
+	protected void StartGame(bool tutorial = false, string scene = "Game", Action beforeFirstFrame = null)
 	{
+		if (!tutorial)
+		{
+			PlayerPrefs.SetInt("com.cyronor.tapodyssey.TutorialActive", 0);
+		}
+		UnityEngine.Random.InitState(7);
 		Program.RegisterScenes();
 		Engine.LoadSceneNow(scene);
-		Engine.Run(seconds);
+		beforeFirstFrame?.Invoke();
+		for (int i = 0; i < 300 && (MITGameController.instance == null || MITGameController.instance.LoadingGameState); i++)
+			Engine.Frame();
+		Engine.Run(0.5f);
 	}
 
+	protected static MITGameController Game { get { return MITGameController.instance; } }
+
 	/// <summary>Quits as the player does and starts the program again on the same data folder.</summary>
-	protected void Restart(float seconds = 1f)
+	protected void Restart()
 	{
 		Engine.Quit();
 		Engine.Reset();
-		StartGame(seconds);
+		ResetGameStatics();
+		StartGame(true);
 	}
 
 	protected void Play(params string[] commands)

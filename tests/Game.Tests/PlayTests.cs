@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using CyroNor.Utils;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 1-5: start, fire, steer, kill and earn, boss; and the rules they rest on.</summary>
+public class PlayTests : GameTest
+{
+	static string Bundled { get { return File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "gameparams.cfg")); } }
+
+	static string WithVersion(int version, string moveSpeed)
+	{
+		return Bundled.Replace("version = 1\n", "version = " + version + "\n").Replace("moveSpeed = 10\n", "moveSpeed = " + moveSpeed + "\n");
+	}
+
+	[Fact]
+	public void StartLoadsBundledConfigAndStringsAndEnemiesFly()
+	{
+		StartGame();
+		Assert.Equal("1", GameConfigReader.BalanceVersion.Trim());
+		Assert.Equal("en", LocaleManager.GetString("STRINGS_LOADED_LOCALE"));
+		Assert.Equal(1, MITGameController.CurrentStage.num);
+		Engine.Run(4f);
+		var enemy = Game.enemies.First();
+		float y = enemy.transform.position.y - MITPlayer.instance.transform.position.y;
+		Engine.Run(1f);
+		Assert.True(enemy.transform.position.y - MITPlayer.instance.transform.position.y < y);
+	}
+
+	[Fact]
+	public void NewerServerConfigWinsAndIsRemembered()
+	{
+		var listener = new HttpListener();
+		int port = 20000 + new System.Random().Next(20000);
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		var server = new Thread(() =>
+		{
+			try
+			{
+				while (listener.IsListening)
+				{
+					var context = listener.GetContext();
+					byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath.EndsWith(".ver") ? "5" : WithVersion(5, "12"));
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}
+			catch (HttpListenerException) { }
+		});
+		server.Start();
+		try
+		{
+			StartGame(beforeFirstFrame: () => SpreadsheetEntity.instance.configURL = "http://127.0.0.1:" + port + "/gameparams.cfg");
+		}
+		finally
+		{
+			listener.Stop();
+		}
+		Assert.Equal("5", GameConfigReader.BalanceVersion);
+		Assert.Equal(12f, MITPlayer.instance.moveSpeed);
+		Assert.Equal("5", PlayerPrefs.GetString(GameConfigReader.CONFIG_VERSION_KEY));
+	}
+
+	[Fact]
+	public void NewerCachedConfigWinsOverBundledOne()
+	{
+		File.WriteAllText(GameConfigReader.GetConfigFilePath(), WithVersion(3, "14"));
+		PlayerPrefs.SetString(GameConfigReader.CONFIG_VERSION_KEY, "3");
+		StartGame();
+		Assert.Equal(14f, MITPlayer.instance.moveSpeed);
+
+		PlayerPrefs.SetString(GameConfigReader.CONFIG_VERSION_KEY, "1");
+		Restart();
+		Assert.Equal(10f, MITPlayer.instance.moveSpeed);
+	}
+
+	[Fact]
+	public void HoldingFiresTheMainGunAndTheDpsLabelFollows()
+	{
+		StartGame();
+		Assert.Equal("0", MITUI.instance.damageIndicator.text);
+		Play("hold 2");
+		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<MITShell>());
+		Assert.NotEqual("0", MITUI.instance.damageIndicator.text);
+	}
+
+	[Fact]
+	public void DraggingSteersTheAircraftSideways()
+	{
+		StartGame();
+		float x = MITPlayer.instance.model.position.x;
+		Play("drag 540 900 900 900", "wait 1");
+		Assert.True(MITPlayer.instance.model.position.x > x + 1f);
+		Play("drag 540 900 100 900", "wait 1");
+		Assert.True(MITPlayer.instance.model.position.x < x - 1f);
+	}
+
+	[Fact]
+	public void KillsPayGoldAndScoreAndAdvanceTheStage()
+	{
+		StartGame();
+		Play("hold 20");
+		Assert.True(Game.money.Value > 0);
+		Assert.True(Game.score > 0);
+		Assert.True(MITGameController.CurrentStage.num >= 2);
+		Assert.Equal(MITGameController.CurrentStage.num.ToString(), MITUI.instance.commonProgressIndicator.textCurrentLevel.text);
+	}
+
+	[Fact]
+	public void NewLocationPlaysItsTransitionThenSwitches()
+	{
+		StartGame();
+		Game.ChangeStage(6, true, true);
+		Engine.Run(0.2f);
+		var transition = UnityEngine.Object.FindObjectsOfType<Lev_Transition>().Single();
+		Assert.Equal("Transition_Loc_2(Clone)", transition.name);
+		Assert.Equal(1, Game.currentLocation);
+		Engine.Run(1.5f);
+		Assert.True(transition.isReady);
+		Assert.Equal(2, Game.currentLocation);
+		Assert.True(Game.locations[2].activeSelf);
+		Assert.False(Game.locations[1].activeSelf);
+	}
+
+	[Fact]
+	public void KilledBossMovesOnAndTimeoutDropsBackWithRetryAfterCooldown()
+	{
+		StartGame();
+		Game.ChangeStage(5, true, true);
+		Engine.Run(3f);
+		Assert.True(MITGameController.CurrentStage.isBoss);
+		Assert.NotNull(Game.boss);
+		Assert.NotEmpty(MITUI.instance.bossButton.timerText.text);
+		Game.boss.ChangeHealth(new MITNumberValue(1e6), 0, false);
+		Engine.Run(2f);
+		Assert.Equal(6, MITGameController.CurrentStage.num);
+
+		Game.ChangeStage(5, true, true);
+		Engine.Run(40f);
+		Assert.Equal(4, MITGameController.CurrentStage.num);
+		Assert.True(MITUI.instance.bossButton.isWaitingCooldown || MITUI.instance.bossButton.button.interactable);
+		Play("press BossButton");
+		Assert.Equal(4, MITGameController.CurrentStage.num);
+		Engine.Run(10f);
+		Play("press BossButton", "wait 3");
+		Assert.Equal(5, MITGameController.CurrentStage.num);
+	}
+}
