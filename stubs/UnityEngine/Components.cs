@@ -19,7 +19,7 @@ namespace UnityEngine
 		/// <summary>The enabled camera tagged MainCamera.</summary>
 		public static Camera main
 		{
-			get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); }
+			get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
 		}
 
 		float HalfWidth { get { return orthographicSize * Screen.width / Screen.height; } }
@@ -428,7 +428,7 @@ namespace UnityEngine
 			hit = default(RaycastHit);
 			float best = maxDistance;
 			bool found = false;
-			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			foreach (Collider c in Object.FindObjectsOfType<Collider>().Where(c => c.enabled))
 			{
 				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				if (c.Intersect(ray, out float d) && d <= best)
