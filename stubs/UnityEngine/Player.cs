@@ -123,7 +123,7 @@ namespace UnityEngine
 		{
 			var sb = new System.Text.StringBuilder();
 			foreach (Text t in Object.FindObjectsOfType<Text>())
-				if (!string.IsNullOrEmpty(t.text)) sb.Append(PathOf(t.transform)).Append(": ").Append(t.text.Replace("\n", "\\n")).Append('\n');
+				if (t.enabled && !string.IsNullOrEmpty(t.text)) sb.Append(PathOf(t.transform)).Append(": ").Append(t.text.Replace("\n", "\\n")).Append('\n');
 			foreach (AudioSource s in Object.FindObjectsOfType<AudioSource>())
 				foreach (AudioClip c in s.Sounding())
 					sb.Append("audio ").Append(PathOf(s.transform)).Append(": ").Append(c.name).Append(s.loop && c == s.clip ? " (loop)" : "").Append('\n');
