@@ -103,12 +103,12 @@ namespace UnityEngine
 			Engine.Frame();
 		}
 
-		/// <summary>Clicks the active Button, or flips the active Toggle, whose GameObject has this name.</summary>
+		/// <summary>Clicks the active Button, or flips the active Toggle, whose GameObject has this name (or whose path ends with it).</summary>
 		public static bool Press(string name)
 		{
 			foreach (Selectable s in Object.FindObjectsOfType<Selectable>())
 			{
-				if (s.gameObject.name != name) continue;
+				if (s.gameObject.name != name && !PathOf(s.transform).EndsWith("/" + name)) continue;
 				if (s is Button b) { b.Press(); Engine.Frame(); return true; }
 				if (s is Toggle t) { t.Press(); Engine.Frame(); return true; }
 			}
