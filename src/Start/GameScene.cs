@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using HedgehogTeam.EasyTouch;
 using CyroNor.TapOdyssey;
+using CyroNor.Utils;
 
 /// <summary>
 /// Builds the "Game" scene as the scene file would hold it: the game's objects with their
@@ -373,6 +374,7 @@ public static class GameScene
 		ui.weaponInfoWindow = Add<WeaponInfoWindow>(UIObj("WeaponInfoWindow", mCanvas), "aircraft");
 		ui.weaponInfoWindow.gameObject.SetActive(false);
 		ui.inviteWindow = Add<InviteWindow>(UIObj("InviteWindow", mCanvas), "itemsList");
+		BuildInviteWindow(ui.inviteWindow);
 		ui.inviteWindow.gameObject.SetActive(false);
 		ui.cheatPanel = UIObj("CheatsPanel", mCanvas);
 		Add<CheatsPanel>(ui.cheatPanel);
@@ -529,6 +531,41 @@ public static class GameScene
 
 	#endregion
 
+	#region social
+
+	/// <summary>
+	/// The invite window: a pooled list of the invitable friends, shown once the list arrives.
+	/// </summary>
+	static void BuildInviteWindow(InviteWindow window)
+	{
+		Loc(window.transform, "Title", "INVITE_TITLE");
+		Btn(window.transform, "Hide", window.Hide);
+		var listObj = UIObj("itemsList", window.transform);
+		var list = listObj.AddComponent<InviteWindowItemsList>();
+		list.scrollRect = listObj.AddComponent<ScrollRect>();
+		list.scrollRect.content = (RectTransform)UIObj("Content", listObj.transform).transform;
+		list.elementPrefab = Resources.Load<InviteWindowItem>("Prefabs/GUI/InviteWindowItem");
+		listObj.SetActive(false);
+		window.itemsList = list;
+	}
+
+	/// <summary>
+	/// A row of the invite list (the whole row is its invite button) and the friend marker on the map.
+	/// </summary>
+	static void SocialPrefabs()
+	{
+		var row = Prefab("Prefabs/GUI/InviteWindowItem", true);
+		var button = row.AddComponent<Button>();
+		var item = Add<InviteWindowItem>(row);
+		item.imageAvatar = Add<ImageWithPreloader>(UIObj("imageAvatar", row.transform));
+		item.labelInvite = Loc(row.transform, "labelInvite", "BTN_INVITE");
+		button.onClick.AddListener(item.OnBtnInvitePressed);
+
+		Add<MapWindowFriendItem>(Prefab("Prefabs/MapFriend", true));
+	}
+
+	#endregion
+
 	#region prefabs
 
 	static void BuildPrefabs()
@@ -581,6 +618,7 @@ public static class GameScene
 		BoosterPanel("Prefabs/GUI/SuperWeaponBooster");
 		foreach (string icon in new[] { "icon_main_gun", "icon_auto_cannon", "icon_missiles", "icon_impulse_gun", "icon_super_laser", "icon_super_wave", "icon_money_mult", "icon_recharge_accelerator", "icon_damage_mult", "icon_money_storm" })
 			Resources.Register("Prefabs/GUI/Sprites/WeaponIcons/WeaponIcons/" + icon, Sprite.Blank(icon));
+		SocialPrefabs();
 	}
 
 	static T Shell<T>(string name, MITShell.ShellType type, float speed) where T : MITShell

@@ -108,7 +108,7 @@ public abstract class GameTest : IDisposable
 
 	protected bool Logged(string part) { return Log.Any(l => l.Contains(part)); }
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		Application.logMessageReceived -= OnLog;
 		Engine.Reset();

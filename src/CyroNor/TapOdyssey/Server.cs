@@ -67,7 +67,7 @@ namespace CyroNor.TapOdyssey
         public Server()
         {
             mCommunicator = new ServerCommunicator();
-            mCommunicator.Init(SERVER_HOST, SERVER_PORT);
+            mCommunicator.Init(Environment.GetEnvironmentVariable("GAME_SERVER_HOST") ?? SERVER_HOST, Convert.ToInt32(Environment.GetEnvironmentVariable("GAME_SERVER_PORT") ?? SERVER_PORT.ToString()));
 
             mCommunicator.ConnectionSucceeded += OnConnected;
             mCommunicator.ConnectionFailed += OnConnectionFailed;

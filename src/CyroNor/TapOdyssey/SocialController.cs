@@ -58,7 +58,7 @@ namespace CyroNor.TapOdyssey
             Server.Instance.LoginSucceeded += Server_LoginSucceeded;
             Server.Instance.LoginFailed += Server_LoginFailed;
 
-            string name = "$" + SocialNetwork.ViewerProfile.network_type.StringID + "$";
+            string name = "$" + SocialNetwork.ViewerProfile.network_type.StringID + "$" + SocialNetwork.ViewerProfile.id;
             string password = SocialNetwork.ViewerProfile.id + "PASSWORD_SALT_PLACEHOLDER";
 
             Server.Instance.Login(name, password);

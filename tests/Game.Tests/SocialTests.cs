@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using CyroNor.Social;
+using CyroNor.TapOdyssey;
+using com.playGenesis.VkUnityPlugin;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 32-35: social login, the game server, map friends, invite; against the VK and game server stand-ins.</summary>
+public class SocialTests : GameTest
+{
+	readonly Process mServer;
+	readonly List<string> mServerLog = new List<string>();
+
+	/// <summary>Starts the game server stand-in on a free loopback port and points the game at it.</summary>
+	public SocialTests()
+	{
+		var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GameServer.dll"));
+		info.ArgumentList.Add("0");
+		mServer = Process.Start(info);
+		new Thread(() => { string line; while ((line = mServer.StandardOutput.ReadLine()) != null) lock (mServerLog) mServerLog.Add(line); }) { IsBackground = true }.Start();
+		for (int i = 0; i < 200 && ServerLog.Length == 0; i++)
+			Thread.Sleep(50);
+		Environment.SetEnvironmentVariable("GAME_SERVER_HOST", "127.0.0.1");
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", Regex.Match(ServerLog[0], @":(\d+)").Groups[1].Value);
+	}
+
+	string[] ServerLog { get { lock (mServerLog) return mServerLog.ToArray(); } }
+
+	public override void Dispose()
+	{
+		mServer.Kill();
+		mServer.WaitForExit();
+		base.Dispose();
+	}
+
+	/// <summary>Signs in as OptionsWindow.OnBtnSocialLogin does and runs until the server has answered.</summary>
+	void SocialLogin()
+	{
+		SocialNetwork.Init(1);
+		Engine.Run(2f);
+	}
+
+	[Fact]
+	public void ServerLoginRegistersFirstAndStoresTheLevel()
+	{
+		StartGame();
+		Game.ChangeStage(4, true, true);
+		SocialLogin();
+		Assert.True(Server.Instance.LoggedIn);
+		string[] log = ServerLog;
+		Assert.Contains(log, l => l.Contains("\"type\":\"user.register\",\"name\":\"$VK$100001\"") && l.Contains("\"errorCode\":\"ok\""));
+		Assert.Contains(log, l => l.Contains("\"type\":\"user.login\"") && l.Contains("\"errorCode\":\"ok\""));
+		Assert.Contains(log, l => l.Contains("{\"type\":\"kit/attr.set\",\"key\":\"level\",\"val\":4} -> {\"type\":\"kit/attr.set\",\"errorCode\":\"ok\"}"));
+
+		// The server answers the stored level back, and the next start logs in again without registering.
+		object level = null;
+		Server.Instance.UserShortInfo += data => level = ((CyroNor.ExpandoObject)data["attrs"])["level"];
+		Server.Instance.RequestUserShortInfo("VK", "100001");
+		Engine.Run(0.5f);
+		Assert.Equal(4, level);
+		Restart();
+		Engine.Run(2f);
+		Assert.True(Server.Instance.LoggedIn);
+		Assert.Equal(2, ServerLog.Count(l => l.Contains("\"errorCode\":\"ok\",\"id\":3,")));
+		Assert.Single(ServerLog, l => l.Contains("user.register"));
+	}
+
+	[Fact]
+	public void InviteWindowListsInvitableFriendsAndSendsAnInvite()
+	{
+		StartGame();
+		SocialLogin();
+		MITUI.instance.ShowInviteWindow();
+		Engine.Run(0.5f);
+		var rows = MITUI.instance.inviteWindow.GetComponentsInChildren<InviteWindowItem>();
+		Assert.Equal(new[] { "Maria\nZvezdina", "Oleg\nKrylov", "Olga\nNebesnaya" }, rows.Select(r => r.labelName.text));
+
+		Play("press InviteWindowItem(Clone)");
+		Engine.Run(0.5f);
+		Assert.Contains(VkApi.Calls, c => c.StartsWith("apps.sendRequest?user_id=100004&") && c.Contains("type=invite"));
+		Assert.Equal("Sent", rows[0].labelInvite.textfield.text);
+		Assert.False(rows[0].GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.Equal("Invite", rows[1].labelInvite.textfield.text);
+	}
+}
