@@ -81,6 +81,7 @@ public class SocialTests : GameTest
 		Engine.Run(0.5f);
 		var rows = MITUI.instance.inviteWindow.GetComponentsInChildren<InviteWindowItem>();
 		Assert.Equal(new[] { "Maria\nZvezdina", "Oleg\nKrylov", "Olga\nNebesnaya" }, rows.Select(r => r.labelName.text));
+		Assert.True(rows.All(r => r.imageAvatar.image.sprite != null && r.imageAvatar.image.gameObject.activeSelf));
 
 		Play("press InviteWindowItem(Clone)");
 		Engine.Run(0.5f);
