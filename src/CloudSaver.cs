@@ -64,7 +64,8 @@ public class CloudSaver : MonoBehaviour
             userSignedIn = true;
             // Runs the save or load queued before sign-in, so a request made while signed out
             // continues once sign-in succeeds.
-            mCallAfterSignIn();
+            if (mCallAfterSignIn != null)
+                mCallAfterSignIn();
         }
         else
         {
@@ -131,9 +132,9 @@ public class CloudSaver : MonoBehaviour
             Action<SavedGameRequestStatus, ISavedGameMetadata> writeCallback = (status, game) =>
             {
                 Debug.Log("writeCallback: " + ((status == SavedGameRequestStatus.Success) ? "success" : "fail"));
+                Processing = false;
                 if (status == SavedGameRequestStatus.Success)
                 {
-                    Processing = false;
                     CommonNotify.Hide();
                 } else
                     CommonNotify.Show(LocaleManager.GetString("OPTIONS_SAVER_SAVE_ERROR_HEADER"), LocaleManager.GetString("OPTIONS_SAVER_SAVE_ERROR_TEXT"), CommonNotify.IconType.Negative);
@@ -159,7 +160,10 @@ public class CloudSaver : MonoBehaviour
 
                     WriteSaveGame(currentGame, savedData, writeCallback);
                 } else
+                {
+                    Processing = false;
                     CommonNotify.Show(LocaleManager.GetString("OPTIONS_SAVER_SAVE_ERROR_HEADER"), LocaleManager.GetString("OPTIONS_SAVER_SAVE_ERROR_TEXT"), CommonNotify.IconType.Negative);
+                }
             };
 
             ReadSaveGame(FILENAME, readCallback);
@@ -193,6 +197,7 @@ public class CloudSaver : MonoBehaviour
             Action<SavedGameRequestStatus, byte[]> readBinaryCallback = (status, data) =>
             {
                 Debug.Log("DoLoadGame - readBinaryCallback: " + ((status == SavedGameRequestStatus.Success) ? "success" : "fail"));
+                Processing = false;
                 if (status == SavedGameRequestStatus.Success)
                 {
                     try
@@ -208,14 +213,11 @@ public class CloudSaver : MonoBehaviour
                         }
 
                         MITGameController.instance.LoadGameState();
-                        Processing = false;
                         CommonNotify.Hide();
                     }
                     catch (Exception error)
                     {
                         Debug.LogError("Failed to read binary data: " + error);
-                        // A parse or reload error leaves the load flag set, so later save and load
-                        // requests are dropped.
                         CommonNotify.Show(LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_HEADER"), LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_TEXT"), CommonNotify.IconType.Negative);
                     }
                 }
@@ -226,11 +228,15 @@ public class CloudSaver : MonoBehaviour
             Action<SavedGameRequestStatus, ISavedGameMetadata> readCallback = (status, game) =>
             {
                 Debug.Log("DoLoadGame - readCallback: " + ((status == SavedGameRequestStatus.Success) ? "success" : "fail"));
-                // On a failed open no notice is shown and the flags stay set.
                 if (status == SavedGameRequestStatus.Success)
                 {
                     currentGame = game;
                     PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, readBinaryCallback);
+                }
+                else
+                {
+                    Processing = false;
+                    CommonNotify.Show(LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_HEADER"), LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_TEXT"), CommonNotify.IconType.Negative);
                 }
             };
 

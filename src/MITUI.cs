@@ -928,9 +928,9 @@ public class MITUI : MonoBehaviour
 		MoneyMobReward temp_reward = new MoneyMobReward();
 		temp_reward.ad = true;
 		temp_reward.sphere = false;
-		temp_reward.value = idleMoneyReward;
+		temp_reward.value = idleMoneyReward * 2;
 
-		// Pays out double right after the ad starts, not after it finishes. A failed start pays
+		// Pays out double when the ad finishes, through RewardForAd. A failed start pays
 		// nothing.
 		var executed = AdsController.ShowAd();
 
@@ -940,7 +940,7 @@ public class MITUI : MonoBehaviour
 			return;
 		}
 
-		GetMoneyForIdleX2();
+		windowMoneyAd.SetReward(temp_reward);
 	}
 
 	public void RejectAd()

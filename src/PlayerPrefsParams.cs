@@ -233,7 +233,7 @@ public class PlayerPrefsParams
     	FillData(data, APP_VERSION, "");
 
         FillData(data, BODY_LEVEL, 0);
-        FillData(data, STAGE_INDEX, 0);
+        FillData(data, STAGE_INDEX, 1);
         FillData(data, STAGE_WIN, 0);
         FillData(data, STAGE_IS_WARP, 0);
         FillData(data, STAGE_WARP_INDEX, 0);
@@ -252,7 +252,7 @@ public class PlayerPrefsParams
         FillData(data, TAPS_COUNT, 0);
 
         FillData(data, WARP_NUMBER, 0);
-        FillData(data, WARP_EXIT_TIME, 0);
+        FillData(data, WARP_EXIT_TIME, "0");
 
         FillData(data, ENHANCEMENT_LEVEL, 0);
 
@@ -262,7 +262,7 @@ public class PlayerPrefsParams
 
         FillData(data, BOSS_IS_WAITING, 0);
 
-        FillData(data, NOTIFICATIONS_ENABLED, 0);
+        FillData(data, NOTIFICATIONS_ENABLED, 1);
         FillData(data, LOGIN_NETWORK, "");
 
         for (int i=0; i<50; i++)
@@ -310,7 +310,7 @@ public class PlayerPrefsParams
         ReadDataInt(data, TAPS_COUNT);
 
         ReadDataInt(data, WARP_NUMBER);
-        ReadDataInt(data, WARP_EXIT_TIME);
+        ReadDataString(data, WARP_EXIT_TIME);
 
         ReadDataInt(data, ENHANCEMENT_LEVEL);
 

@@ -41,6 +41,7 @@ public static class GameScene
 
 		var player = BuildWorld();
 		BuildUI(player);
+		BuildServices(services);
 
 		controller.player = player;
 		controller.enemySpawner = MITSpawner.instance;
@@ -525,6 +526,77 @@ public static class GameScene
 		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
 			go.AddComponent<BoosterButtonSkin>().type = type;
 		return go.AddComponent<SkinnedButton>();
+	}
+
+	#endregion
+
+	#region services
+
+	/// <summary>
+	/// The shop window with its crystal panel, the buttons and hide clips of the money-mob and
+	/// purchase windows, the cloud save buttons (their place is the options window) and the
+	/// purchase tracker the billing reports to.
+	/// </summary>
+	static void BuildServices(GameObject services)
+	{
+		var ui = mCanvas.GetComponent<MITUI>();
+		Obj("FBTracker").AddComponent<CyroNor.Analytics.FBTracker>();
+
+		var shop = UIObj("IAPWindow", mCanvas);
+		var iap = shop.AddComponent<IAPWindow>();
+		Loc(shop.transform, "Title", "GOODS_MARKET");
+		iap.txtMoneyGold = Label(UIObj("Gold", shop.transform).transform, "Value");
+		iap.txtMoneySphere = Label(UIObj("Spheres", shop.transform).transform, "Value");
+		iap.txtMoneyCrystal = Label(UIObj("Crystals", shop.transform).transform, "Value");
+		iap.txtGoldPrice = new Text[6]; iap.txtGoldCount = new Text[6]; iap.txtGoldProfit = new Text[6];
+		iap.txtSpherePrice = new Text[6]; iap.txtSphereCount = new Text[6]; iap.txtSphereProfit = new Text[6];
+		iap.txtCrystalPrice = new Text[6]; iap.txtCrystalCount = new Text[6]; iap.txtCrystalProfit = new Text[6];
+		for (int i = 0; i < 6; i++)
+		{
+			int n = i + 1;
+			iap.txtGoldProfit[i] = Label(ShopItem(Btn(shop.transform, "BuyGold" + n, () => iap.BuyGold(n)), out iap.txtGoldPrice[i], out iap.txtGoldCount[i]), "Profit");
+			iap.txtSphereProfit[i] = Label(ShopItem(Btn(shop.transform, "BuySphere" + n, () => iap.BuySphere(n)), out iap.txtSpherePrice[i], out iap.txtSphereCount[i]), "Profit");
+			iap.txtCrystalProfit[i] = Label(ShopItem(Btn(shop.transform, "BuyCrystal" + n, () => iap.BuyCrystal(n)), out iap.txtCrystalPrice[i], out iap.txtCrystalCount[i]), "Profit");
+		}
+		var panel = UIObj("IAPPanel", shop.transform).AddComponent<IAPPanel>();
+		panel.txtCrystalPrice = new Text[3]; panel.txtCrystalCount = new Text[3]; panel.txtCrystalProfit = new LocalizableText[3];
+		for (int i = 0; i < 3; i++)
+		{
+			int n = i + 1;
+			panel.txtCrystalProfit[i] = Loc(ShopItem(Btn(panel.transform, "BuyCrystal" + n, () => panel.BuyCrystal(n)), out panel.txtCrystalPrice[i], out panel.txtCrystalCount[i]), "Profit", "");
+			panel.txtCrystalProfit[i].replaces = new List<LocalizableTextReplaceItem>();
+		}
+		Btn(shop.transform, "CloseWindow", iap.CloseWindow);
+		shop.SetActive(false);
+		var open = Btn(ui.topPanel.transform, "ShowIAPWindow", ui.HideAndDisableUpgradePanel);
+		open.onClick.AddListener(ui.HideTopPanel);
+		open.onClick.AddListener(() => shop.SetActive(true));
+
+		// Watching closes the offer; closing it rejects the offer.
+		var mob = ui.windowMoneyAd;
+		Anim(mob.animator.gameObject, ("main_panel_close", 0.3f, new[] { "OnHideAnimationFinished" })).gameObject.AddComponent<HideParent>();
+		Btn(mob.transform, "ShowAd", ui.ShowAd).onClick.AddListener(() => mob.animator.Play("main_panel_close"));
+		Btn(mob.transform, "Hide", mob.Hide);
+
+		var congrat = ui.IAPCongratWindow;
+		Loc(congrat.transform, "Header", "IAP_CONGRATULATIONS_HEADER");
+		Anim(congrat.animator.gameObject, ("main_panel_close", 0.3f, new[] { "OnHideAnimationFinished" })).gameObject.AddComponent<HideParent>();
+		Btn(congrat.transform, "Close", () => congrat.animator.Play("main_panel_close"));
+
+		var saver = services.GetComponent<CloudSaver>();
+		var cloud = UIObj("CloudSave", mCanvas).transform;
+		Loc(Btn(cloud, "SaveGame", saver.SaveGame).transform, "Text", "OPTIONS_CLOUD_SAVE");
+		Loc(Btn(cloud, "LoadGame", saver.LoadGame).transform, "Text", "OPTIONS_CLOUD_LOAD");
+	}
+
+	/// <summary>
+	/// A pack's price and count labels on its buy button.
+	/// </summary>
+	static Transform ShopItem(Button b, out Text price, out Text count)
+	{
+		price = Label(b.transform, "Price");
+		count = Label(b.transform, "Count");
+		return b.transform;
 	}
 
 	#endregion
