@@ -574,13 +574,13 @@ public static class GameScene
 
 		// Watching closes the offer; closing it rejects the offer.
 		var mob = ui.windowMoneyAd;
-		Anim(mob.animator.gameObject, ("main_panel_close", 0.3f, new[] { "OnHideAnimationFinished" })).gameObject.AddComponent<HideParent>();
+		mob.animator = AutoHide(mob.gameObject, 0.3f, "main_panel_close");
 		Btn(mob.transform, "ShowAd", ui.ShowAd).onClick.AddListener(() => mob.animator.Play("main_panel_close"));
 		Btn(mob.transform, "Hide", mob.Hide);
 
 		var congrat = ui.IAPCongratWindow;
 		Loc(congrat.transform, "Header", "IAP_CONGRATULATIONS_HEADER");
-		Anim(congrat.animator.gameObject, ("main_panel_close", 0.3f, new[] { "OnHideAnimationFinished" })).gameObject.AddComponent<HideParent>();
+		congrat.animator = AutoHide(congrat.gameObject, 0.3f, "main_panel_close");
 		Btn(congrat.transform, "Close", () => congrat.animator.Play("main_panel_close"));
 
 		var saver = services.GetComponent<CloudSaver>();
