@@ -110,11 +110,14 @@ public class MITSoundDispatcher : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Common effects are never ticked, so once a common effect with a nonzero cooldown has played
-	/// it stays blocked.
+	/// Ticks the cooldowns of every effect list, common effects included.
 	/// </summary>
 	private void Update()
 	{
+		for (int i = 0; i < this.common.Count; i++)
+		{
+			this.common[i].UpdateCooldown(Time.deltaTime);
+		}
 		for (int i = 0; i < this.shots.Count; i++)
 		{
 			this.shots[i].UpdateCooldown(Time.deltaTime);
@@ -141,8 +144,7 @@ public class MITSoundDispatcher : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Reloads the saved flags and then plays music even when music is saved as off, because Play
-	/// is called unconditionally after SetMusicEnabled.
+	/// Reloads the saved flags and plays music again only when it is saved as on.
 	/// </summary>
 	public void RestoreAllSounds()
 	{
@@ -154,7 +156,8 @@ public class MITSoundDispatcher : MonoBehaviour
 		{
 			this.SelectMusicClip();
 		}
-		this.mMusicSource.Play();
+		if (MITSoundDispatcher.musicEnabled)
+			this.mMusicSource.Play();
 	}
 
 	public void SetSoundEnabled(bool value)

@@ -444,6 +444,7 @@ public class MITTutorial : MonoBehaviour {
 
 			curStep.UnSubscribe();
 			curStep = null;
+			SaveTutorialState();
 		}
 
 		// Ends the whole tutorial only when the hidden step has no follow-up and nothing is still
@@ -619,6 +620,7 @@ public class MITTutorial : MonoBehaviour {
 									waitingSteps.Add (step);
 								step.isWaiting = true;
 								step.Subscribe ();
+								step.firstShowCalled = true;
 							}
 						}
 					} catch {
@@ -630,7 +632,7 @@ public class MITTutorial : MonoBehaviour {
 			if (PlayerPrefs.HasKey ("com.cyronor.tapodyssey.TutorialCurrentStepId")) {
 				// A saved id outside the list throws, because nothing catches it here.
 				TutorialStep step = steps [PlayerPrefs.GetInt ("com.cyronor.tapodyssey.TutorialCurrentStepId")];
-				curStep = step;
+				curStep = step.completed ? null : step;
 				// A restored current step appears at once instead of waiting through its delay
 				// again.
 				step.delay = 0f;
@@ -643,6 +645,7 @@ public class MITTutorial : MonoBehaviour {
 					waitingSteps.Add(step);
 					step.isWaiting = true;
 					step.Subscribe();
+					step.firstShowCalled = true;
 				}
 			}
 		} else {

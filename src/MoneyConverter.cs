@@ -142,8 +142,8 @@ public class MoneyConverter : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Under one unit nothing converts. Init afterwards rebuilds sliders from the new balances.
-	/// Only the gained currency is changed here.
+	/// Under one unit nothing converts. The spent currency is taken, the gained one paid; Init
+	/// afterwards rebuilds sliders from the new balances.
 	/// </summary>
 	public void OnButtonCrystalToGoldClick()
 	{
@@ -155,6 +155,7 @@ public class MoneyConverter : MonoBehaviour
 		double gold = GoldFromCrystals(val );
 
 		MITGameController.instance.ChangeMoney( new MITNumberValue( gold ) , MITGameController.Currency.Gold);
+		MITGameController.instance.ChangeMoney( new MITNumberValue( -val ), MITGameController.Currency.Crystal);
 
 		Init();
 	}
@@ -169,6 +170,7 @@ public class MoneyConverter : MonoBehaviour
 		double spheres = SpheresFromCrystals( val );
 		
 		MITGameController.instance.ChangeMoney( new MITNumberValue( spheres ), MITGameController.Currency.Sphere);
+		MITGameController.instance.ChangeMoney( new MITNumberValue( -val ), MITGameController.Currency.Crystal);
 
 		Init();
 	}
@@ -183,6 +185,7 @@ public class MoneyConverter : MonoBehaviour
 		double gold = GoldFromSpheres( val );
 
 		MITGameController.instance.ChangeMoney( new MITNumberValue( gold ), MITGameController.Currency.Gold);
+		MITGameController.instance.ChangeMoney( new MITNumberValue( -val ), MITGameController.Currency.Sphere);
 
 		Init();
 	}

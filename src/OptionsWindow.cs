@@ -40,6 +40,7 @@ public class OptionsWindow : MonoBehaviour
 			btnScreenSleep.isOn = (PlayerPrefs.GetInt("com.cyronor.tapodyssey.PreventScreenSleep") <= 0);
 		else
 			btnScreenSleep.isOn = false;
+		btnNotifications.isOn = PlayerPrefs.GetInt("com.cyronor.tapodyssey.NotificationsEnabled", 1) == 1;
 
 		textVersion.text = Application.version;
 
@@ -150,6 +151,7 @@ public class OptionsWindow : MonoBehaviour
 		if (btnTutorial.isOn)
 		{
 			MITGameController.instance.tutorial = true;
+			PlayerPrefs.SetInt("com.cyronor.tapodyssey.TutorialActive", 1);
 			MITTutorial.instance.Activate();
 			UpdateTutorialButtonState();
 		}

@@ -41,6 +41,7 @@ public static class GameScene
 
 		var player = BuildWorld();
 		BuildUI(player);
+		BuildWindows();
 
 		controller.player = player;
 		controller.enemySpawner = MITSpawner.instance;
@@ -375,9 +376,10 @@ public static class GameScene
 		ui.inviteWindow = Add<InviteWindow>(UIObj("InviteWindow", mCanvas), "itemsList");
 		ui.inviteWindow.gameObject.SetActive(false);
 		ui.cheatPanel = UIObj("CheatsPanel", mCanvas);
-		Add<CheatsPanel>(ui.cheatPanel);
+		Add<CheatsPanel>(ui.cheatPanel, "buttonShowPanel");
 		ui.cheatPanel.SetActive(false);
-		var notify = Add<CommonNotify>(UIObj("CommonNotify", mCanvas));
+		var notify = Add<CommonNotify>(UIObj("CommonNotify", mCanvas), "animator");
+		notify.animator = Anim(notify.gameObject, ("PanelClose", 0.3f, new[] { "OnHideAnimationFinished" }));
 		notify.gameObject.SetActive(false);
 
 		var indicators = Obj("EnemyIndicators").AddComponent<MITEnemyIndicatorDispatcher>();
@@ -405,20 +407,24 @@ public static class GameScene
 		tutorial.blocker = UIObj("Blocker", mCanvas);
 		tutorial.steps = new List<TutorialStep>
 		{
-			// 0: fire; shown at once, starts the spawner.
-			new TutorialStep { hintText = "TUTORIAL_HINT_1", type = TutorialStep.HintType.Tap, independent = true, activateEnemySpawner = true, lifeTime = 2f },
-			// 1: steer by dragging, on the second stage.
-			new TutorialStep { hintText = "TUTORIAL_HINT_2", type = TutorialStep.HintType.Swipe, independent = true, waitForStage = 2, lifeTime = 3f },
+			// 0: fire; shown at once, starts the spawner; a tap goes on once tap-to-go-on shows.
+			new TutorialStep { hintText = "TUTORIAL_HINT_1", type = TutorialStep.HintType.Tap, independent = true, activateEnemySpawner = true, lifeTime = 4f, tapToGoOn = true },
+			// 1: steer by dragging, on the second stage; then the upgrade hints.
+			new TutorialStep { hintText = "TUTORIAL_HINT_2", type = TutorialStep.HintType.Swipe, independent = true, waitForStage = 2, lifeTime = 3f, tapToGoOn = true, nexthintIndex = 2 },
 			// 2: once the main gun's next level is affordable, open the upgrade panel.
-			new TutorialStep { hintText = "TUTORIAL_HINT_3", type = TutorialStep.HintType.Tap, independent = true, checkForUpgradeAccess = true, upgradeAccessID = 0, lifeTime = 6f, nexthintIndex = 3 },
+			new TutorialStep { hintText = "TUTORIAL_HINT_3", type = TutorialStep.HintType.Tap, checkForUpgradeAccess = true, upgradeAccessID = 0, lifeTime = 6f, nexthintIndex = 3 },
 			// 3: in the panel, upgrade the main gun.
-			new TutorialStep { hintText = "TUTORIAL_HINT_4", type = TutorialStep.HintType.Tap, waitForBoosterPanel = true, activateBostersTab = 0 },
-			// 4: the first boss.
+			new TutorialStep { hintText = "TUTORIAL_HINT_4", type = TutorialStep.HintType.Tap, waitForBoosterPanel = true, activateBostersTab = 0, nexthintIndex = 4 },
+			// 4: once the auto cannon is affordable, the panel opens to buy it.
+			new TutorialStep { hintText = "TUTORIAL_HINT_5", type = TutorialStep.HintType.Tap, checkForUpgradeAccess = true, upgradeAccessID = 1, showUpgradePanel = true, activateBostersTab = 0 },
+			// 5: the first boss.
 			new TutorialStep { hintText = "TUTORIAL_HINT_6", type = TutorialStep.HintType.Common, independent = true, waitForStage = 5, tapToGoOn = true },
-			// 5: a lost boss fight and its retry button.
+			// 6: a lost boss fight and its retry button.
 			new TutorialStep { hintText = "TUTORIAL_HINT_7", type = TutorialStep.HintType.Common, independent = true, waitForBossBattleFailed = true, tapToGoOn = true },
-			// 6: the warp opens.
+			// 7: the warp opens.
 			new TutorialStep { hintText = "TUTORIAL_HINT_9", type = TutorialStep.HintType.Common, independent = true, waitForStage = 6, tapToGoOn = true, enableIdleMode = true },
+			// 8: once the first engine is affordable with spheres, the hangar tab opens.
+			new TutorialStep { hintText = "TUTORIAL_HINT_10", type = TutorialStep.HintType.Tap, independent = true, checkForUpgradeAccess = true, enhancementAccessID = 1, showUpgradePanel = true, activateBostersTab = 1, lifeTime = 6f },
 		};
 	}
 
@@ -529,6 +535,230 @@ public static class GameScene
 
 	#endregion
 
+	#region windows
+
+	/// <summary>
+	/// Levels of each achievement badge (badge ids 1..15), as the achievements window lays them out.
+	/// </summary>
+	static readonly int[] sBadgeLevels = { 1, 1, 1, 1, 2, 1, 1, 3, 1, 2, 1, 1, 2, 2, 2 };
+
+	/// <summary>
+	/// The windows a player opens: options with language and stats, achievements, map, currency
+	/// converter and cheats; the "new" marks of the bottom tabs.
+	/// </summary>
+	static void BuildWindows()
+	{
+		var ui = mCanvas.GetComponent<MITUI>();
+		var top = ui.topPanel.transform;
+		Obj("AchievementsController").AddComponent<AchievementsController>();
+		Loc(ui.achievementNotification.transform, "Title", "ACHIEVEMENT_REACHED");
+		foreach (Toggle tab in ui.boosterButtons)
+			foreach (string mark in new[] { "AttentionOn", "AttentionOff" })
+				Label(tab.transform.Find(mark), "Mark", "!");
+
+		// Options, in place of the top and upgrade panels; language and stats open over it.
+		var optionsObj = Window("OptionsWindow", "OPTIONS_TITLE");
+		var options = optionsObj.AddComponent<OptionsWindow>();
+		options.textVersion = Label(Btn(optionsObj.transform, "OnVersionClick", options.OnVersionClick).transform, "Version");
+		Loc(options.textVersion.transform.parent, "Caption", "OPTIONS_VERSION");
+		Blank(options);
+		options.btnSound.isOn = options.btnMusic.isOn = options.btnNotifications.isOn = true;
+		options.btnSound.onValueChanged.AddListener(options.SetSoundEnabled);
+		options.btnMusic.onValueChanged.AddListener(options.SetMusicEnabled);
+		options.btnScreenSleep.onValueChanged.AddListener(on => options.OnToggleScreenSleep());
+		options.btnNotifications.onValueChanged.AddListener(on => options.OnToggleNotifications());
+		var toggles = new[] { options.btnSound, options.btnMusic, options.btnTutorial, options.btnScreenSleep, options.btnNotifications };
+		string[] keys = { "OPTIONS_SOUND", "OPTIONS_MUSIC", "OPTIONS_TUTORIAL", "OPTIONS_SCREEN_SLEEP", "OPTIONS_NOTIFICATIONS" };
+		for (int i = 0; i < toggles.Length; i++)
+			Loc(toggles[i].transform, "Label", keys[i]);
+		Btn(optionsObj.transform, "OpenSiteCyroNor", options.OpenSiteCyroNor);
+		Btn(optionsObj.transform, "OpenSiteCastle", options.OpenSiteCastle);
+		Btn(optionsObj.transform, "OpenSiteVKGames", options.OpenSiteVKGames);
+		Btn(optionsObj.transform, "OpenSiteVKGroup", options.OpenSiteVKGroup);
+		Close(optionsObj, options.CloseWindow);
+		Loc(Opener(top, "ShowOptions", optionsObj, ui).transform, "Text", "OPTIONS_TITLE");
+
+		var languageObj = Window("LanguageWindow", "LANGUAGE_TITLE");
+		var language = languageObj.AddComponent<LanguageWindow>();
+		foreach (string code in new[] { "en", "ru" })
+		{
+			var b = Btn(languageObj.transform, "SetLocale_" + code, () => language.SetLocale(code));
+			b.gameObject.AddComponent<LanguageWindowButton>().locale = code;
+			Loc(b.transform, "Text", "LANGUAGE_" + code.ToUpper());
+		}
+		Close(languageObj, language.CloseWindow);
+		Loc(Opener(optionsObj.transform, "ShowLanguage", languageObj).transform, "Text", "OPTIONS_LANGUAGE");
+
+		var statsObj = Window("StatsWindow", "STATS_TITLE");
+		var stats = statsObj.AddComponent<StatsWindow>();
+		stats.txtTapsCount = Label(Btn(statsObj.transform, "OnTxtTapsCountClick", stats.OnTxtTapsCountClick).transform, "txtTapsCount");
+		Blank(stats);
+		var values = new[] { stats.txtTapsCount, stats.txtTotalPlayTime, stats.txtUpgradesCount, stats.txtPassedLevels, stats.txtIdleTime };
+		keys = new[] { "STATS_TAPS", "STATS_PLAY_TIME", "STATS_UPGRADES", "STATS_LEVELS", "STATS_IDLE_TIME" };
+		for (int i = 0; i < values.Length; i++)
+			Loc(values[i].transform, "Caption", keys[i]);
+		Close(statsObj, stats.CloseWindow);
+		var showStats = Opener(optionsObj.transform, "OnStatsClick", statsObj);
+		showStats.onClick.AddListener(options.OnStatsClick);
+		Loc(showStats.transform, "Text", "OPTIONS_STATS");
+
+		// Cheats: the button the hidden click sequence shows, and the panel's actions.
+		var cheatButton = Btn(optionsObj.transform, "ToggleCheats", null);
+		var toggleCheats = cheatButton.gameObject.AddComponent<CheatButton>();
+		toggleCheats.obj = ui.cheatPanel;
+		cheatButton.onClick.AddListener(toggleCheats.ToggleCheats);
+		Loc(cheatButton.transform, "Text", "CHEATS_TITLE");
+		cheatButton.gameObject.SetActive(false);
+		ui.cheatPanel.GetComponent<CheatsPanel>().buttonShowPanel = cheatButton.gameObject;
+		Loc(ui.cheatPanel.transform, "Title", "CHEATS_TITLE");
+		var cheats = new (string name, string text, UnityEngine.Events.UnityAction action)[]
+		{
+			("CheatAddMoneyGold", "Gold", ui.CheatAddMoneyGold),
+			("CheatAddMoneySphere", "Spheres", ui.CheatAddMoneySphere),
+			("CheatAddMoneyCrystal", "Crystals", ui.CheatAddMoneyCrystal),
+			("CheatIdleReward", "Idle 1 h", () => ui.CheatIdleReward(3600f)),
+			("CheatRechargeAllWeapons", "Recharge", ui.CheatRechargeAllWeapons),
+			("GoToLevel", "Level 5", () => ui.GoToLevel(5)),
+			("GoToNextLevel", "Next level", ui.GoToNextLevel),
+			("SetLocation", "Location 2", () => ui.SetLocation(2)),
+			("ResetSavedState", "Reset", ui.ResetSavedState),
+			("ShowCheatsPanel", "Close", ui.ShowCheatsPanel),
+		};
+		foreach (var c in cheats)
+			Label(Btn(ui.cheatPanel.transform, c.name, c.action).transform, "Text", c.text);
+
+		// Achievements, from the unlocks tab in place of both panels: one toggle per badge.
+		var achievementsObj = Window("AchievementsWindow", "ACHIEVEMENTS_TITLE");
+		var achievements = Add<AchievementsWindow>(achievementsObj);
+		var group = UIObj("Badges", achievementsObj.transform).AddComponent<ToggleGroup>();
+		achievements.badges = new List<AchievementBadge>();
+		for (int id = 1; id <= sBadgeLevels.Length; id++)
+			for (int level = 1; level <= sBadgeLevels[id - 1]; level++)
+			{
+				var badge = Badge(UIObj("Badge_" + id + "_" + level, group.transform), id, level);
+				var toggle = badge.gameObject.AddComponent<Toggle>();
+				toggle.group = group;
+				toggle.onValueChanged.AddListener(on => achievements.UpdateDescription());
+				var fresh = UIObj("New", badge.transform);
+				Label(fresh.transform, "Mark", "!");
+				fresh.SetActive(false);
+				badge.gameObject.AddComponent<BoosterButtonSkin>().type = BoosterButtonSkinType.Ferrum;
+				var gold = badge.gameObject.AddComponent<BoosterButtonSkin>();
+				gold.type = BoosterButtonSkinType.Gold;
+				gold.items = new[] { new BoosterButtonSkinItem { type = BoosterButtonSkinItemType.SetActive, mSetActiveTarget = fresh, mSetActiveValue = true } };
+				badge.gameObject.AddComponent<SkinnedButton>();
+				achievements.badges.Add(badge);
+			}
+		Close(achievementsObj, achievements.CloseWindow);
+		Loc(Opener(ui.boosterTabs[2].Find("Grid"), "ShowAchievements", achievementsObj, ui).transform, "Text", "GOODS_ACHIEVEMENTS");
+
+		Loc(Btn(top, "ShowMap", ui.ShowMap).transform, "Text", "MAP_TITLE");
+
+		// Currency converter, from the top panel.
+		var converterObj = Window("MoneyConverter", "CONVERTER_TITLE");
+		var converter = Add<MoneyConverter>(converterObj);
+		var sliders = new[] { converter.sliderCrystalToGold, converter.sliderCrystalToSphere, converter.sliderSphereToGold };
+		var buttons = new[] { converter.buttonCrystalToGold, converter.buttonCrystalToSphere, converter.buttonSphereToGold };
+		var changes = new UnityEngine.Events.UnityAction[] { converter.OnSliderCrystalToGoldChange, converter.OnSliderCrystalToSphereChange, converter.OnSliderSphereToGoldChange };
+		var clicks = new UnityEngine.Events.UnityAction[] { converter.OnButtonCrystalToGoldClick, converter.OnButtonCrystalToSphereClick, converter.OnButtonSphereToGoldClick };
+		keys = new[] { "CONVERTER_CRYSTALS_TO_GOLD", "CONVERTER_CRYSTALS_TO_SPHERES", "CONVERTER_SPHERES_TO_GOLD" };
+		for (int i = 0; i < sliders.Length; i++)
+		{
+			var change = changes[i];
+			sliders[i].wholeNumbers = true;
+			sliders[i].onValueChanged.AddListener(v => change());
+			buttons[i].onClick.AddListener(clicks[i]);
+			Loc(sliders[i].transform, "Caption", keys[i]);
+			Loc(buttons[i].transform, "Text", "CONVERTER_BTN_CONVERT");
+		}
+		Close(converterObj, () => converterObj.SetActive(false));
+		Loc(Opener(top, "ShowMoneyConverter", converterObj).transform, "Text", "GOODS_MARKET_CONVERTER");
+	}
+
+	static GameObject Window(string name, string title)
+	{
+		var go = UIObj(name, mCanvas);
+		Loc(go.transform, "Title", title);
+		go.SetActive(false);
+		return go;
+	}
+
+	/// <summary>
+	/// A button that shows the window; given the UI, it first hides the top and upgrade panels,
+	/// which the window's CloseWindow brings back.
+	/// </summary>
+	static Button Opener(Transform parent, string name, GameObject window, MITUI hidePanels = null)
+	{
+		var b = Btn(parent, name, null);
+		if (hidePanels != null)
+		{
+			b.onClick.AddListener(hidePanels.HideAndDisableUpgradePanel);
+			b.onClick.AddListener(hidePanels.HideTopPanel);
+		}
+		b.onClick.AddListener(() => window.SetActive(true));
+		return b;
+	}
+
+	static void Close(GameObject window, UnityEngine.Events.UnityAction action)
+	{
+		Loc(Btn(window.transform, "CloseWindow", action).transform, "Text", "BTN_CLOSE");
+	}
+
+	/// <summary>
+	/// A badge with a skin per level: level 0 shows it unreached, the others light "Reached".
+	/// </summary>
+	static AchievementBadge Badge(GameObject go, int id, int level)
+	{
+		var reached = UIObj("Reached", go.transform);
+		reached.SetActive(false);
+		for (int i = 0; i < 4; i++)
+		{
+			var skin = go.AddComponent<AchievementSkin>();
+			skin.level = i;
+			skin.items = new[] { new BoosterButtonSkinItem { type = BoosterButtonSkinItemType.SetActive, mSetActiveTarget = reached, mSetActiveValue = i > 0 } };
+		}
+		var badge = go.AddComponent<AchievementBadge>();
+		badge.badge_id = id;
+		badge.badge_level = level;
+		return badge;
+	}
+
+	/// <summary>
+	/// The badge of each achievement for its notification, and the map window: level marks from
+	/// 1 to 255, the aircraft with its bodies, a close button; its social part stays blank.
+	/// </summary>
+	static void WindowPrefabs()
+	{
+		for (int id = 1; id <= sBadgeLevels.Length; id++)
+			Badge(Prefab("Prefabs/GUI/Achievements/" + id, true), id, 1);
+
+		var map = Prefab("Prefabs/MapWindow", true).AddComponent<MapWindow>();
+		Loc(map.transform, "Title", "MAP_TITLE");
+		map.contentCamera = UIObj("ContentCamera", map.transform).AddComponent<Camera>();
+		map.content = UIObj("Content", map.transform).transform;
+		map.layout = UIObj("Levels", map.content).AddComponent<VerticalLayoutGroup>();
+		for (int level = 0; level <= 255; level += 25)
+		{
+			var mark = UIObj("Level_" + Math.Max(level, 1), map.layout.transform);
+			mark.transform.localPosition = new Vector3(0f, Math.Max(level, 1) * 100f, 0f);
+			Label(mark.transform, "Number", Math.Max(level, 1).ToString());
+			if (level == 0)
+				map.minItem = mark.transform;
+			map.maxItem = mark.transform;
+		}
+		map.maxItemLevel = 250;
+		map.aircraft = UIObj("Aircraft", map.content).transform;
+		map.bodies = new List<GameObject>();
+		for (int i = 0; i < 3; i++)
+			map.bodies.Add(UIObj("Body_" + (i + 1), map.aircraft));
+		Add<MapWindowSocialController>(map.gameObject);
+		var close = Btn(map.transform, "CloseWindow", null);
+		close.onClick.AddListener(close.gameObject.AddComponent<HideParent>().OnHideAnimationFinished);
+		Loc(close.transform, "Text", "BTN_CLOSE");
+	}
+
+	#endregion
+
 	#region prefabs
 
 	static void BuildPrefabs()
@@ -539,6 +769,7 @@ public static class GameScene
 			effect.path = "Prefabs/Effects/" + name;
 			effect.particles = effect.gameObject.AddComponent<ParticleSystem>();
 			effect.lifeTime = new MITClampedValue(0.5f);
+			effect.stopSound = name == "explosion" ? "coin" : "";
 		}
 
 		Shell<MITShell>("gun_1", MITShell.ShellType.Bullet, 40f);
@@ -581,6 +812,7 @@ public static class GameScene
 		BoosterPanel("Prefabs/GUI/SuperWeaponBooster");
 		foreach (string icon in new[] { "icon_main_gun", "icon_auto_cannon", "icon_missiles", "icon_impulse_gun", "icon_super_laser", "icon_super_wave", "icon_money_mult", "icon_recharge_accelerator", "icon_damage_mult", "icon_money_storm" })
 			Resources.Register("Prefabs/GUI/Sprites/WeaponIcons/WeaponIcons/" + icon, Sprite.Blank(icon));
+		WindowPrefabs();
 	}
 
 	static T Shell<T>(string name, MITShell.ShellType type, float speed) where T : MITShell
