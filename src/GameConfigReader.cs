@@ -235,6 +235,7 @@ public class GameConfigReader : MonoBehaviour
 			int.TryParse(mConfig.GetValue("warp_allowed_level", "Common"), out MITGameController.WarpAllowedLevel);
 			int.TryParse(mConfig.GetValue("warp_charge_time", "Common"), out MITGameController.WarpChargeTime);
 			int.TryParse(mConfig.GetValue("warp_unlock_price", "Common"), out MITGameController.WarpUnlockPrice);
+			MITBattleStage.warpEnterWeaponCondition = JsonConvert.DeserializeObject<List<MITBattleStage.WarpEnterWeaponCondition>>(mConfig.GetValue("warp_enter_weapon_condition", "Common"));
 
 			MITGameController.PrestigeResetAllowedLvl = int.Parse(mConfig.GetValue("prestige_allowed_level", "Common"));
 			MITGameController.PrestigeLogK = double.Parse(mConfig.GetValue("prestige_log_k", "Common"));

@@ -142,6 +142,8 @@ public class MITBattleStage
 
 	public void Start()
 	{
+		// Each start counts kills from zero; while the saved state loads, Reset keeps them.
+		Reset();
 		bool isBoss = this.isBoss;
 		// Enhancements are applied each time Start runs. For example, needkill 5 with a
 		// LessLevelMobs value of 0.6 becomes RoundToInt(3.0) = 3.

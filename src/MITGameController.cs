@@ -512,9 +512,10 @@ public class MITGameController : MonoBehaviour
 	/// </summary>
 	public bool LoadGameState()
 	{
-		// The screen stays awake unless the player stored a zero for this setting.
+		// The screen stays awake unless the player stored a non-zero value (OptionsWindow stores 0
+		// for "never sleep").
 		if (PlayerPrefs.HasKey("com.cyronor.tapodyssey.PreventScreenSleep")) {
-			if (PlayerPrefs.GetInt("com.cyronor.tapodyssey.PreventScreenSleep") > 0) {
+			if (PlayerPrefs.GetInt("com.cyronor.tapodyssey.PreventScreenSleep") <= 0) {
 				Screen.sleepTimeout = SleepTimeout.NeverSleep;
 			} else {
 				Screen.sleepTimeout = SleepTimeout.SystemSetting;
@@ -666,7 +667,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mSphere;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneySphere"), out mSphere))
 				mSphere = MITNumberValue.Zero;
-			ChangeMoney(mSphere, MoneyBegin.Sphere);
+			moneySphere = mSphere;
 		}
 		if (PlayerPrefs.HasKey("com.cyronor.tapodyssey.MoneyCrystal"))
 		{
@@ -674,7 +675,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mCrystal;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneyCrystal"), out mCrystal))
 				mCrystal = MITNumberValue.Zero;
-			ChangeMoney(mCrystal, MoneyBegin.Crystal);
+			moneyCrystal = mCrystal;
 		}
 
 
@@ -1785,8 +1786,9 @@ public class MITGameController : MonoBehaviour
 		// Adding all enhancements included in shop
 		mCurrentEnhancementLevel = PlayerPrefs.GetInt("com.cyronor.tapodyssey.EnhancementLevel", 0);
 		// Re-adds the effects of every owned enhancement level from 1 to the saved level, then
-		// saves the list.
-		for (int i = 1; i <= mCurrentEnhancementLevel; i++)
+		// saves the list. Only a save holding no effects yet needs it: LoadActiveEnhancementEffects
+		// has restored the saved ones.
+		for (int i = 1; i <= mCurrentEnhancementLevel && !PlayerPrefs.HasKey("com.cyronor.tapodyssey.ActiveEnhancementEffect"); i++)
 			if (mShopEnhancements.ContainsKey(i))
 				foreach (var effect in mShopEnhancements[i].effects)
 					ActiveEnhancementEffects.Add(effect);
@@ -2217,11 +2219,12 @@ public class MITGameController : MonoBehaviour
 	/// <param name="currency">Currency</param>
 	public void ChangeMoney(MITNumberValue delta, MoneyBegin currency = MoneyBegin.Unspecified)
 	{
-		// Crystals and spheres add ten times the delta, so 3 adds 30. Gold is scaled by
+		// Crystals and spheres add ten times the delta, so 3 adds 30, and a spend takes the price
+		// as shown, which HaveMoneyCrystal and HaveMoneySphere compare. Gold is scaled by
 		// incomeFactor. Balances never go below zero.
 		if (currency == MoneyBegin.Crystal)
 		{
-			moneyCrystal += delta * 10;
+			moneyCrystal += delta.IsPositive ? delta * 10 : delta;
 
 			// check for negative numbers
 			if (moneyCrystal.IsNegative)
@@ -2237,7 +2240,7 @@ public class MITGameController : MonoBehaviour
 		}
 		else if (currency == MoneyBegin.Sphere)
 		{
-			moneySphere += delta * 10;
+			moneySphere += delta.IsPositive ? delta * 10 : delta;
 
 			// check for negative numbers
 			if (moneySphere.IsNegative)
@@ -2391,7 +2394,9 @@ public class MITGameController : MonoBehaviour
 			PlayerPrefs.SetInt("com.cyronor.tapodyssey.BossIsWaiting", 0);
 		}
 
-		BossBattleFailedEvent();
+		// ClearAllEvents (prestige) leaves it null until a tutorial step subscribes.
+		if (BossBattleFailedEvent != null)
+			BossBattleFailedEvent();
 		MITUI.instance.ShowBossBattleFailedNotification();
 
 		if (CurrentStage.stageType == BattleStage.BattleStageType.Warp)
@@ -2400,7 +2405,8 @@ public class MITGameController : MonoBehaviour
 
 	internal void DispatchBossButtonCooldownEvent()
 	{
-		BossButtonCooldownEvent();
+		if (BossButtonCooldownEvent != null)
+			BossButtonCooldownEvent();
 	}
 
 	/// <summary>
@@ -3131,6 +3137,8 @@ public class MITGameController : MonoBehaviour
 		if (baseWeakMobsProbability > 0f)
 		{
 			EnhancementEffect weak_probability = new EnhancementEffect(EnhancementType.WeakMobProbability, baseWeakMobsProbability);
+			// Comes from the config at every load, so it is not saved with the bought effects.
+			weak_probability.temp = true;
 			instance.ActiveEnhancementEffects.Add(weak_probability);
 		}
 

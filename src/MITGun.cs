@@ -1138,8 +1138,9 @@ public class MITGunUpgrade
             return;
         }
 
-        gun.Level ++;
-        gun.parameters = gun.gunData.GetParametersByLevel(gun.Level);
+        // The next level's own parameters replace the current ones, which may be the config's
+        // shared copy, so they are not raised in place.
+        gun.parameters = gun.gunData.GetParametersByLevel(gun.Level + 1);
         gun.Refresh();
         if (gun.UseType == MITGunParameter.UseType.AutoUse) {
             gun.SetShooting(true);

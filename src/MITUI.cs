@@ -1248,6 +1248,10 @@ public class MITUI : MonoBehaviour
 		}
 		// Cleared before the reset so the next prestige takes the additive branch.
 		MITGameController.SceneLoadedFirstTime = false;
+		// Saved now as well: the controller of "PrestigeScene" reads both in its Start, before
+		// PrestigeReset saves them again with the wiped progress.
+		PlayerPrefsParams.SavePrestigeDps(MITGameController.PrestigeMultiplyer);
+		PlayerPrefsParams.SaveSceneLoadedFirstTime(false);
 
 		PrestigeReset.Reset(true);
 	}

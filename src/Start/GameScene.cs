@@ -379,6 +379,7 @@ public static class GameScene
 		ui.cheatPanel.SetActive(false);
 		var notify = Add<CommonNotify>(UIObj("CommonNotify", mCanvas));
 		notify.gameObject.SetActive(false);
+		BuildProgress(ui);
 
 		var indicators = Obj("EnemyIndicators").AddComponent<MITEnemyIndicatorDispatcher>();
 		indicators.parent = UIObj("EnemyIndicators", mCanvas).transform;
@@ -505,7 +506,7 @@ public static class GameScene
 		ui.buttonWarp.notAllowedText = Loc(warp.transform, "NotAllowed", "WARP_NOT_ALLOWED");
 		ui.buttonWarp.notAllowedText.replaces = new List<LocalizableTextReplaceItem>();
 		var prestige = Btn(grid, "Prestige", null);
-		ui.buttonPrestige = Add<PrestigeButton>(prestige.gameObject, "button", "PrestigeConfirmWidgetObjectWithAnim");
+		ui.buttonPrestige = Add<PrestigeButton>(prestige.gameObject, "button", "PrestigeConfirmWidgetObjectWithAnim", "NotificationDamageText");
 		ui.buttonPrestige.button = prestige;
 		ui.buttonPrestige.CurrentDPSTextKey = "GOODS_PRESTIGE_CURRENT_DPS";
 		ui.buttonPrestige.FutureDPSTextKey = "GOODS_PRESTIGE_FUTURE_DPS";
@@ -518,6 +519,70 @@ public static class GameScene
 		Add<PrestigeConfirm>(confirm);
 		confirm.SetActive(false);
 		ui.buttonPrestige.PrestigeConfirmWidgetObjectWithAnim = confirm;
+	}
+
+	/// <summary>
+	/// Warp window, warp charge unlock, prestige confirm and the idle reward window's buttons.
+	/// </summary>
+	static void BuildProgress(MITUI ui)
+	{
+		// The warp button opens the warp window in place of both panels; its enter button closes
+		// it and enters the warp once the weapon requirement is met.
+		var window = Add<WarpWindow>(UIObj("WarpWindow", mCanvas), "buttonEnter");
+		window.buttonEnter = Btn(window.transform, "EnterWarp", window.CloseWindow);
+		window.buttonEnter.onClick.AddListener(ui.buttonWarp.OnButtonWarpPressed);
+		window.buttonEnter.targetGraphic = window.buttonEnter.gameObject.AddComponent<Image>();
+		Loc(window.buttonEnter.transform, "Text", "GOODS_WARP_ENTER");
+		Btn(window.transform, "CloseWarpWindow", window.CloseWindow);
+		window.gameObject.SetActive(false);
+		var warp = ui.buttonWarp.button;
+		warp.onClick.AddListener(ui.HideAndDisableUpgradePanel);
+		warp.onClick.AddListener(ui.HideTopPanel);
+		warp.onClick.AddListener(() => window.gameObject.SetActive(true));
+
+		// Unavailable shows the level note, charging the countdown and the crystal unlock.
+		var unlock = Btn(warp.transform, "BuyWarpUnlock", ui.buttonWarp.BuyWarpUnlock).gameObject;
+		Loc(unlock.transform, "Text", "GOODS_WARP_UNLOCK");
+		ui.buttonWarp.notAllowedText.transform.SetParent(ui.buttonWarp.notAllowedByLevelField.transform, false);
+		ShownBySkin(warp.gameObject, BoosterButtonSkinType.BuyInavailable, ui.buttonWarp.notAllowedByLevelField);
+		ShownBySkin(warp.gameObject, BoosterButtonSkinType.UpgradeAvailable, unlock, ui.buttonWarp.cooldownTimeText.gameObject, ui.buttonWarp.unlockPriceText.gameObject);
+
+		// The code shows the DPS texts by state; the level note sits in its own field.
+		var prestige = ui.buttonPrestige;
+		prestige.button.onClick.AddListener(prestige.OnButtonPrestigePressed);
+		prestige.NotAllowedText.transform.SetParent(prestige.notAllowedByLevelField.transform, false);
+		prestige.CurrentDPSText.gameObject.SetActive(false);
+		prestige.FutureDPSText.gameObject.SetActive(false);
+		var confirm = prestige.PrestigeConfirmWidgetObjectWithAnim;
+		Loc(confirm.transform, "Title", "PRESTIGE_CONFIRM_TITLE");
+		prestige.NotificationDamageText = Label(confirm.transform, "Text");
+		Loc(Btn(confirm.transform, "PrestigeRestart", ui.PrestigeRestart).transform, "Text", "PRESTIGE_CONFIRM_YES");
+		Loc(Btn(confirm.transform, "ClosePrestigeConfirm", () => confirm.SetActive(false)).transform, "Text", "PRESTIGE_CONFIRM_NO");
+
+		// The reset sits with the other debug actions of MITUI in the cheats panel.
+		Btn(ui.cheatPanel.transform, "ResetSavedState", ui.ResetSavedState);
+
+		// Closing first lets the ad start: the open window holds a popup lock.
+		var idle = ui.idleRewardWindow.transform;
+		Loc(idle, "Title", "IDLE_REWARD_TITLE");
+		var take = Btn(idle, "GetMoneyForIdle", ui.GetMoneyForIdle);
+		take.onClick.AddListener(ui.DestroyIdleRewardWindow);
+		Loc(take.transform, "Text", "IDLE_REWARD_TAKE");
+		var twice = Btn(idle, "ShowAdForX2Idle", ui.DestroyIdleRewardWindow);
+		twice.onClick.AddListener(ui.ShowAdForX2Idle);
+		Loc(twice.transform, "Text", "IDLE_REWARD_TAKE_X2");
+	}
+
+	/// <summary>
+	/// A skin of the given type that shows the targets, hidden otherwise.
+	/// </summary>
+	static void ShownBySkin(GameObject go, BoosterButtonSkinType type, params GameObject[] targets)
+	{
+		var skin = go.AddComponent<BoosterButtonSkin>();
+		skin.type = type;
+		skin.items = Array.ConvertAll(targets, t => new BoosterButtonSkinItem { type = BoosterButtonSkinItemType.SetActive, mSetActiveTarget = t, mSetActiveValue = true });
+		foreach (GameObject t in targets)
+			t.SetActive(false);
 	}
 
 	static SkinnedButton SkinButton(GameObject go)

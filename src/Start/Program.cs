@@ -9,6 +9,8 @@ public static class Program
 	public static void RegisterScenes()
 	{
 		Engine.RegisterScene("Game", GameScene.Build);
+		Engine.RegisterScene("PrestigeScene", PrestigeScene.Build);
+		Engine.RegisterScene("Restart", RestartScene.Build);
 	}
 
 	public static int Main(string[] args)
