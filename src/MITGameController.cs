@@ -667,7 +667,8 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mSphere;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneySphere"), out mSphere))
 				mSphere = MITNumberValue.Zero;
-			moneySphere = mSphere;
+			// Added as saved: ChangeMoney would add it tenfold.
+			moneySphere += mSphere;
 		}
 		if (PlayerPrefs.HasKey("com.cyronor.tapodyssey.MoneyCrystal"))
 		{
@@ -675,7 +676,8 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mCrystal;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneyCrystal"), out mCrystal))
 				mCrystal = MITNumberValue.Zero;
-			moneyCrystal = mCrystal;
+			// Added as saved: ChangeMoney would add it tenfold.
+			moneyCrystal += mCrystal;
 		}
 
 
