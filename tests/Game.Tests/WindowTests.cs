@@ -157,8 +157,8 @@ public class WindowTests : GameTest
 		Play("press ShowMoneyConverter");
 		var converter = Find<MoneyConverter>();
 		var crystals = Game.moneyCrystal;
-		converter.sliderCrystalToSphere.value = 5;
-		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(5)), converter.textCrystalToSphereSpheres.text);
+		converter.sliderCrystalToSphere.value = 4;
+		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), converter.textCrystalToSphereSpheres.text);
 		Play("press buttonCrystalToSphere");
 		Assert.True(Game.moneyCrystal < crystals && Game.moneySphere.Value > 0);
 		var spheres = Game.moneySphere;
