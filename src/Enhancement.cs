@@ -44,16 +44,16 @@ public class Enhancement
     public bool bought;
 
     /// <summary>
-    /// The result is always scaled by zero, so the price is zero whatever price_sphere holds.
+    /// The price scaled by the active EnhancementsPriceMultiplyer effects (see GetPriceEffect).
     /// </summary>
     public MITNumberValue GetPriceSphere()
     {
-        return price_sphere * 0d;
+        return price_sphere * GetPriceEffect();
     }
 
     public MITNumberValue GetPriceCrystal()
     {
-        return price_crystal * 0d;
+        return price_crystal * GetPriceEffect();
     }
 
     /// <summary>

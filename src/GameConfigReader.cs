@@ -558,6 +558,21 @@ public class GameConfigReader : MonoBehaviour
 		{
 			SpreadsheetEntity.GetSuperWeaponsEffects();
 		}
+		else
+		{
+			var effects_json = mConfig.GetValue("super_weapons_effects", "Common");
+			if(!string.IsNullOrEmpty(effects_json))
+			{
+				var effects = JsonConvert.DeserializeObject<List<WeaponEffect>>(effects_json);
+				if(effects != null)
+				{
+					foreach(var effect in effects)
+					{
+						MITGameController.instance.mSuperWeaponsEffects[effect.string_id] = effect;
+					}
+				}
+			}
+		}
 	}
 
 	//-------------------------------------------------------------------------

@@ -360,12 +360,14 @@ public class MITBoosterUnit
 	}
 
 	/// <summary>
-	/// This returns the DPS at the target level, not the difference from the current DPS.
+	/// The DPS gained at the target level, scaled by the same multipliers as the current DPS (as
+	/// the one-level delta is); a gun with no base DPS gains nothing.
 	/// </summary>
 	public MITNumberValue GetMultiDeltaDamage(int lvlsUp)
 	{
 		int lvl = gun.Level + lvlsUp;
-		return gun.gunData.GetParametersByLevel(lvl).DamagePerSecond;
+		MITNumberValue baseDps = gun.parameters.DamagePerSecond;
+		return gun.gunData.GetParametersByLevel(lvl).DamagePerSecond * (baseDps > MITNumberValue.Zero ? (gun.DamagePerSecond / baseDps).Value : 0d) - gun.DamagePerSecond;
 	}
 
 	private void SetPrice(MITNumberValue prc)

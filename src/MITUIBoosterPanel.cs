@@ -247,6 +247,8 @@ public class MITUIBoosterPanel : MITUIWidjet
         if (!hide)
         {
             multipState = MultiplierState.x1;
+            // Each bulk button is enabled below only while its price is affordable.
+            multiplierButton10.interactable = multiplierButton100.interactable = false;
 
 
             MITNumberValue price = null;

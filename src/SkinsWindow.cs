@@ -67,6 +67,7 @@ public class SkinsWindow : MonoBehaviour
 	void OnEnable()
 	{
 		MITUI.LockPopups();
+		mBoughtSkin = PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin", mBoughtSkin);
 
 		mAircraft = Instantiate(Resources.Load(AIRCRAFT_PREFAB_PATH)) as GameObject;
 		mAircraft.transform.parent = null;

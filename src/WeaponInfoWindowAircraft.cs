@@ -69,7 +69,7 @@ public class WeaponInfoWindowAircraft : MonoBehaviour
                     // level 1 shows body 3.
                     CurBodyLevel = Mathf.Max(item.needBodyLevel, MITPlayer.instance.curBodyLevel);
                     // A gun at Level 0 is previewed with its level-1 parameters.
-                    if (gun.Level > 0)
+                    if (original_gun.Level > 0)
                     {
                         item.gun.parameters = original_gun.parameters.Clone();
                     }

@@ -236,7 +236,7 @@ public static class GameScene
 			gun.drawGizmos = false;
 			for (int i = 0; i < (w.type == MITUpgradeType.Secondary ? 2 : 1); i++)
 				gun.shootPoints.Add(Obj("ShootPoint_" + (i + 1), gunObj.transform, i == 0 ? 0f : 0.8f, 1.5f).transform);
-			player.weapons.Add(new MITBoosterUnit { id = w.id, type = w.type, gun = gun, iconColor = new Color(w.r, w.g, w.b) });
+			player.weapons.Add(new MITBoosterUnit { id = w.id, type = w.type, gun = gun, iconColor = new Color(w.r, w.g, w.b), unitLevel = gun.parameters.level });
 		}
 	}
 
@@ -372,6 +372,7 @@ public static class GameScene
 		ui.IAPCongratWindow.gameObject.SetActive(false);
 		ui.weaponInfoWindow = Add<WeaponInfoWindow>(UIObj("WeaponInfoWindow", mCanvas), "aircraft");
 		ui.weaponInfoWindow.gameObject.SetActive(false);
+		BuildUpgradeWindows(ui);
 		ui.inviteWindow = Add<InviteWindow>(UIObj("InviteWindow", mCanvas), "itemsList");
 		ui.inviteWindow.gameObject.SetActive(false);
 		ui.cheatPanel = UIObj("CheatsPanel", mCanvas);
@@ -520,6 +521,33 @@ public static class GameScene
 		ui.buttonPrestige.PrestigeConfirmWidgetObjectWithAnim = confirm;
 	}
 
+	/// <summary>
+	/// The weapon info and skins windows: each hides the top panel while open and has a close
+	/// button; the hangar's skins button opens the skins window, whose items are copies of a
+	/// prototype toggle.
+	/// </summary>
+	static void BuildUpgradeWindows(MITUI ui)
+	{
+		ui.weaponInfoWindow.objectsToHide.Add(ui.topPanel);
+		Btn(ui.weaponInfoWindow.transform, "CloseWindow", ui.weaponInfoWindow.CloseWindow);
+
+		var skins = Add<SkinsWindow>(UIObj("SkinsWindow", mCanvas), "protoItem", "btnBuy", "textBtnBuy");
+		skins.objectsToHide.Add(ui.topPanel);
+		skins.container.gameObject.AddComponent<ToggleGroup>();
+		skins.btnBuy = Btn(skins.transform, "BuySelectedSkin", skins.BuySelectedSkin);
+		skins.btnBuy.targetGraphic = skins.btnBuy.gameObject.AddComponent<Image>();
+		skins.textBtnBuy = Label(skins.btnBuy.transform, "Text");
+		Btn(skins.transform, "CloseWindow", skins.CloseWindow);
+		var item = UIObj("SkinItem", skins.container);
+		item.AddComponent<Toggle>().group = skins.container.GetComponent<ToggleGroup>();
+		skins.protoItem = Add<SkinsWindowItem>(item, "textBought");
+		skins.protoItem.textBought = Loc(item.transform, "textBought", "SKINS_BOUGHT").textfield;
+		item.SetActive(false);
+		skins.gameObject.SetActive(false);
+		ui.buttonBodySkin.GetComponent<Button>().onClick.AddListener(() => { ui.HideAndDisableUpgradePanel(); skins.gameObject.SetActive(true); });
+		Loc(ui.buttonBodySkin.transform, "Text", "HANGAR_SKINS");
+	}
+
 	static SkinnedButton SkinButton(GameObject go)
 	{
 		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
@@ -581,6 +609,7 @@ public static class GameScene
 		BoosterPanel("Prefabs/GUI/SuperWeaponBooster");
 		foreach (string icon in new[] { "icon_main_gun", "icon_auto_cannon", "icon_missiles", "icon_impulse_gun", "icon_super_laser", "icon_super_wave", "icon_money_mult", "icon_recharge_accelerator", "icon_damage_mult", "icon_money_storm" })
 			Resources.Register("Prefabs/GUI/Sprites/WeaponIcons/WeaponIcons/" + icon, Sprite.Blank(icon));
+		BuildUpgradePrefabs();
 	}
 
 	static T Shell<T>(string name, MITShell.ShellType type, float speed) where T : MITShell
@@ -640,11 +669,50 @@ public static class GameScene
 		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
 			go.AddComponent<BoosterButtonSkin>().type = type;
 		var panel = Add<MITUIBoosterPanel>(go, "myRectTransform", "animator", "booster");
+		foreach (Component c in new Component[] { panel.multiplierButton10, panel.multiplierButton100 })
+			c.transform.SetParent(panel.multiplierButtons, false);
+		foreach (Text t in new[] { panel.price10xText, panel.delta10xText })
+			t.transform.SetParent(panel.multiplierButton10.transform, false);
+		foreach (Text t in new[] { panel.price100xText, panel.delta100xText })
+			t.transform.SetParent(panel.multiplierButton100.transform, false);
+		panel.multiplierButtons.gameObject.SetActive(false);
+		Loc(panel.multiplierButton10.transform, "Text", "PANEL_UPGRADES_X10");
+		Loc(panel.multiplierButton100.transform, "Text", "PANEL_UPGRADES_X25");
 		panel.nameText = Loc(go.transform, "Name", "");
 		panel.levelUpDescriptionText = Loc(go.transform, "LevelUpDescription", "");
 		panel.buttonText = Loc(panel.button.transform, "Text", "PANEL_UPGRADES_BUY");
 		panel.weaponIcon.gameObject.AddComponent<Button>();
 		panel.weaponRanks = new[] { Sprite.Blank("rank_1"), Sprite.Blank("rank_2"), Sprite.Blank("rank_3"), Sprite.Blank("rank_4"), Sprite.Blank("rank_5"), Sprite.Blank("rank_6") };
+	}
+
+	/// <summary>
+	/// The previews the weapon info and skins windows put in the world (far to the side, so their
+	/// shells leave the screen at once), the skin icons and the blank skin textures.
+	/// </summary>
+	static void BuildUpgradePrefabs()
+	{
+		var preview = Prefab("Prefabs/WeaponInfoWindowAircraft").AddComponent<WeaponInfoWindowAircraft>();
+		preview.transform.position = new Vector3(1000f, 0f, 0f);
+		preview.airCraftModel = Obj("Aircraft", preview.transform).transform;
+		var bodies = Obj("Bodies", preview.airCraftModel);
+		for (int i = 0; i < 3; i++)
+		{
+			preview.bodies.Add(Obj("Body_" + (i + 1), bodies.transform));
+			preview.yPosByBody.Add(0f);
+		}
+		foreach (int id in new[] { 0, 1, 2, 3, 26, 27, 28, 29, 30, 31 })
+		{
+			var gun = Obj("Weapon_" + id, preview.airCraftModel).AddComponent<MITGun>();
+			gun.id = id;
+			gun.drawGizmos = false;
+			gun.shootPoints.Add(Obj("ShootPoint_1", gun.transform, 0f, 1.5f).transform);
+			preview.weapons.Add(new MITBoosterUnit { id = id, gun = gun });
+		}
+		Obj("Model", Prefab("Prefabs/SkinsWindowAircraft").transform).AddComponent<MeshRenderer>();
+		foreach (string icon in new[] { "skin_icon_default", "skin_icon_crimson", "skin_icon_stealth" })
+			Resources.Register("Prefabs/GUI/Sprites/SkinIcons/SkinIcons/" + icon, Sprite.Blank(icon));
+		foreach (string texture in new[] { "Default_Skin", "Crimson_Skin", "Stealth_Skin" })
+			Resources.Register("PlaneSkins/" + texture, new Texture2D(4, 4) { name = texture });
 	}
 
 	#endregion

@@ -103,12 +103,13 @@ namespace UnityEngine
 			Engine.Frame();
 		}
 
-		/// <summary>Clicks the active Button, or flips the active Toggle, whose GameObject has this name (or whose path ends with it).</summary>
+		/// <summary>Clicks the active Button, or flips the active Toggle, whose GameObject has this name (or whose path ends with it),
+		/// else the one whose label (a Text on it or under it) reads it, as in a list of copied items.</summary>
 		public static bool Press(string name)
 		{
-			foreach (Selectable s in Object.FindObjectsOfType<Selectable>())
+			var all = Object.FindObjectsOfType<Selectable>();
+			foreach (Selectable s in all.Where(s => s.gameObject.name == name || PathOf(s.transform).EndsWith("/" + name)).Concat(all.Where(s => s.GetComponentsInChildren<Text>().Any(t => t.text == name))))
 			{
-				if (s.gameObject.name != name && !PathOf(s.transform).EndsWith("/" + name)) continue;
 				if (s is Button b) { b.Press(); Engine.Frame(); return true; }
 				if (s is Toggle t) { t.Press(); Engine.Frame(); return true; }
 			}

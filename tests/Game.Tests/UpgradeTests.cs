@@ -1,0 +1,194 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Jobs 6-11: upgrade panel, weapons, body, enhancements, skins, super weapons; and the rules they rest on.</summary>
+public class UpgradeTests : GameTest
+{
+	static MITBoosterUnit Weapon(string name) { return MITPlayer.instance.weapons.Single(w => w.name == name); }
+
+	static string Label(string path) { return GameObject.Find("Canvas").transform.Find(path).GetComponent<Text>().text; }
+
+	void StartRich(double gold)
+	{
+		StartGame();
+		Game.ChangeMoney(new MITNumberValue(gold), MITGameController.Currency.Gold);
+		Play("press ShowHideUpgradePanel", "wait 1");
+	}
+
+	[Fact]
+	public void PanelShowsAndHidesByButtonAndSwipesAndTabsSwitch()
+	{
+		StartGame();
+		Play("press ShowHideUpgradePanel", "wait 1");
+		Assert.True(Game.upgradePanelIsActive);
+		Assert.True(MITUI.instance.boosterTabs[0].Find("Grid/MainGun").gameObject.activeInHierarchy);
+		Play("swipe down", "wait 1");
+		Assert.False(Game.upgradePanelIsActive);
+		Play("swipe up", "wait 1");
+		Assert.True(Game.upgradePanelIsActive);
+		Play("press HangarTabButton");
+		Assert.True(MITUI.instance.boosterTabs[1].gameObject.activeSelf);
+		Assert.False(MITUI.instance.boosterTabs[0].gameObject.activeSelf);
+		Assert.False(MITUI.instance.boosterButtons[0].isOn);
+		Play("press UnlocksTabButton");
+		Assert.True(MITUI.instance.boosterTabs[2].gameObject.activeSelf);
+		Play("press ShowHideUpgradePanel", "wait 1");
+		Assert.False(Game.upgradePanelIsActive);
+	}
+
+	[Fact]
+	public void WeaponLevelsByOneTenAndTwentyFiveSpendingGold()
+	{
+		StartRich(1e9);
+		var gun = Weapon("MainGun");
+		Play("press MainGun/button");
+		Assert.Equal(1, gun.unitLevel);
+		Assert.True(gun.panel.multiplierButtons.gameObject.activeSelf);
+		MITNumberValue dps = gun.gun.DamagePerSecond, gold = Game.money, earned = Game.totalGold, price = gun.GetMultiPrice(10);
+		string gain = Label("UpgradePanel/WeaponsTab/Grid/MainGun/multiplierButtons/multiplierButton10/delta10xText");
+		Play("press MainGun/multiplierButtons/multiplierButton10");
+		Assert.Equal(11, gun.unitLevel);
+		Assert.Equal(price.Value, (gold - Game.money + Game.totalGold - earned).Value, 6); // achievement rewards come back out
+		Assert.Equal("+" + (gun.gun.DamagePerSecond - dps).ToRoundedString(), gain);
+		Play("press MainGun/button");
+		Assert.Equal(12, gun.unitLevel);
+		Play("press MainGun/multiplierButtons/multiplierButton100");
+		Assert.Equal(37, gun.unitLevel);
+		Assert.Equal("37", Label("UpgradePanel/WeaponsTab/Grid/MainGun/levelText"));
+	}
+
+	[Fact]
+	public void TooLittleGoldBuysNothingAndEnoughForOneLevelSkipsTheBulkOffer()
+	{
+		StartGame();
+		Play("press ShowHideUpgradePanel", "wait 1", "press AutoCannon/button");
+		Assert.Equal(0, Weapon("AutoCannon").unitLevel);
+		Assert.Equal(0d, Game.money.Value);
+		var gun = Weapon("MainGun");
+		Game.ChangeMoney(gun.GetPrice() * 1.5, MITGameController.Currency.Gold);
+		Play("press MainGun/button");
+		Assert.Equal(2, gun.unitLevel);
+		Assert.False(gun.panel.multiplierButtons.gameObject.activeSelf);
+		Play("press MainGun/button");
+		Assert.Equal(2, gun.unitLevel);
+
+		Game.ChangeMoney(gun.GetMultiPrice(10), MITGameController.Currency.Gold);
+		Play("press MainGun/button", "press MainGun/multiplierButtons/multiplierButton100");
+		Assert.Equal(2, gun.unitLevel);
+		Play("press MainGun/multiplierButtons/multiplierButton10");
+		Assert.Equal(12, gun.unitLevel);
+	}
+
+	[Fact]
+	public void BoughtSecondaryFiresByItselfAndTheNextWeaponShows()
+	{
+		StartRich(1000);
+		Assert.False(Weapon("Missiles").panel.gameObject.activeSelf);
+		Play("press AutoCannon/button", "wait 2");
+		Assert.Contains(Object.FindObjectsOfType<MITShell>(), s => s.gun == Weapon("AutoCannon").gun);
+		Assert.True(Weapon("Missiles").panel.gameObject.activeSelf);
+		Assert.False(Weapon("ImpulseGun").panel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void WeaponIconOpensTheInfoWindowWithItsPreviewAndItCloses()
+	{
+		StartGame();
+		Play("press ShowHideUpgradePanel", "wait 1", "press AutoCannon/weaponIcon", "wait 1");
+		var window = MITUI.instance.weaponInfoWindow;
+		Assert.True(window.gameObject.activeSelf);
+		Assert.Equal("Auto Cannon", window.labelWeaponName.text);
+		Assert.False(MITUI.instance.topPanel.activeSelf);
+		Assert.Equal(1, window.aircraft.gun.id);
+		Play("press CloseWindow");
+		Assert.False(window.gameObject.activeSelf);
+		Assert.True(MITUI.instance.topPanel.activeSelf && Game.upgradePanelIsActive);
+		Assert.Empty(Object.FindObjectsOfType<WeaponInfoWindowAircraft>());
+	}
+
+	[Fact]
+	public void BodyLevelIsBoughtWithSpheres()
+	{
+		StartGame();
+		Game.moneySphere = new MITNumberValue(1000);
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press BuyNextBodyLevel");
+		Assert.Equal(1, MITPlayer.instance.curBodyLevel);
+		Assert.True(MITPlayer.instance.bodies[1].activeSelf && !MITPlayer.instance.bodies[0].activeSelf);
+		Assert.True(MITPlayer.instance.slots[1].activeSelf);
+		Assert.True(Game.moneySphere.Value < 1000);
+		Assert.Equal(1, PlayerPrefs.GetInt("com.cyronor.tapodyssey.BodyLevel"));
+		Assert.Equal("60", MITUI.instance.labelBodyPrice.text);
+	}
+
+	[Fact]
+	public void EnhancementSpendsItsPriceAddsItsEffectsAndShowsItsNotification()
+	{
+		StartGame();
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press BuyNextEnhanecement");
+		Assert.Equal(0, Game.mCurrentEnhancementLevel);
+		Assert.Equal("10", MITUI.instance.labelEnhanecementPriceSphere.text);
+		Game.moneySphere = new MITNumberValue(1000);
+		Play("press BuyNextEnhanecement");
+		Assert.Equal(1, Game.mCurrentEnhancementLevel);
+		Assert.True(Game.moneySphere.Value < 1000);
+		Assert.Contains(Game.ActiveEnhancementEffects, e => e.type == EnhancementType.IdleGoldMultiplyer);
+		Assert.Equal(1, PlayerPrefs.GetInt("com.cyronor.tapodyssey.EnhancementLevel"));
+		Assert.Equal("Engine Mk 1: gold earned while away x1.5", MITUI.instance.enhancementNotification.textEnhancementName.text);
+		Assert.True(MITUI.instance.enhancementNotification.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void SkinIsBoughtSetAndKeptAfterRestartAndReopeningTheWindow()
+	{
+		StartGame();
+		Game.moneyCrystal = new MITNumberValue(100);
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press ShowSkins");
+		Assert.Equal(3, Object.FindObjectsOfType<SkinsWindowItem>().Length);
+		Play("press Crimson", "press BuySelectedSkin", "press CloseWindow");
+		Assert.True(Game.moneyCrystal.Value < 100);
+		Assert.Equal("Crimson_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
+		Assert.Equal("Crimson_Skin", MITPlayer.instance.bodySharedMaterial.mainTexture.name);
+
+		Restart();
+		Assert.Equal("Crimson_Skin", MITPlayer.instance.bodySharedMaterial.mainTexture.name);
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press ShowSkins", "press CloseWindow");
+		Assert.Equal("Crimson_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
+	}
+
+	/// <summary>Buys the weapons in their order (each card shows once the one before it is bought), up to the given one.</summary>
+	void BuyWeaponsUpTo(string last)
+	{
+		foreach (string name in new[] { "AutoCannon", "Missiles", "ImpulseGun", "Laser", "PulseWave", "MoneyMultiplier", "RechargeAccelerator", "DamageMultiplier", "MoneyStorm" })
+		{
+			Play("press " + name + "/button");
+			if (name == last) break;
+		}
+	}
+
+	[Fact]
+	public void DamageMultiplierDoublesDamageForItsTime()
+	{
+		StartRich(1e6);
+		BuyWeaponsUpTo("DamageMultiplier");
+		var main = Weapon("MainGun").gun;
+		float multiplier = main.DamageMultiplyer;
+		Play("press UseSuperWeaponDamageMult");
+		Assert.Equal(multiplier * 2, main.DamageMultiplyer);
+		Engine.Run(11f);
+		Assert.Equal(multiplier, main.DamageMultiplyer);
+	}
+
+	[Fact]
+	public void MoneyStormSendsMoneyEnemiesForItsTime()
+	{
+		StartRich(1e6);
+		BuyWeaponsUpTo("MoneyStorm");
+		Play("press UseSuperWeaponMoneyStorm", "wait 1");
+		Assert.True(Game.moneyStormMode);
+		Assert.Contains(Object.FindObjectsOfType<MITEnemy>(), e => e.isMoneyStormItem);
+		Engine.Run(8f);
+		Assert.False(Game.moneyStormMode);
+	}
+}
