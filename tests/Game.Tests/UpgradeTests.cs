@@ -140,7 +140,7 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
-	public void SkinIsBoughtSetAndKeptAfterRestartAndReopeningTheWindow()
+	public void SkinIsPreviewedBoughtSetAndKeptAfterRestartAndReopeningTheWindow()
 	{
 		StartGame();
 		Game.moneyCrystal = new MITNumberValue(100);
@@ -153,8 +153,13 @@ public class UpgradeTests : GameTest
 
 		Restart();
 		Assert.Equal("Crimson_Skin", MITPlayer.instance.bodySharedMaterial.mainTexture.name);
-		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press ShowSkins", "press CloseWindow");
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press ShowSkins", "press Stealth");
+		Assert.Equal("Stealth_Skin", MITPlayer.instance.bodySharedMaterial.mainTexture.name);
+		Play("press CloseWindow");
+		Assert.Equal("Crimson_Skin", MITPlayer.instance.bodySharedMaterial.mainTexture.name);
 		Assert.Equal("Crimson_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
+		Play("press ShowSkins", "press Standard", "press BuySelectedSkin", "press CloseWindow");
+		Assert.Equal("Default_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
 	}
 
 	/// <summary>Buys the weapons in their order (each card shows once the one before it is bought), up to the given one.</summary>
