@@ -569,8 +569,6 @@ public static class GameScene
 		Loc(Btn(confirm.transform, "PrestigeRestart", ui.PrestigeRestart).transform, "Text", "PRESTIGE_CONFIRM_YES");
 		Loc(Btn(confirm.transform, "ClosePrestigeConfirm", () => confirm.SetActive(false)).transform, "Text", "PRESTIGE_CONFIRM_NO");
 
-		// The reset sits with the other debug actions of MITUI in the cheats panel.
-		Btn(ui.cheatPanel.transform, "ResetSavedState", ui.ResetSavedState);
 
 		// Closing first lets the ad start: the open window holds a popup lock.
 		var idle = ui.idleRewardWindow.transform;
@@ -670,8 +668,7 @@ public static class GameScene
 
 	/// <summary>
 	/// The shop window with its crystal panel, the buttons and hide clips of the money-mob and
-	/// purchase windows, the cloud save buttons (their place is the options window) and the
-	/// purchase tracker the billing reports to.
+	/// purchase windows and the purchase tracker the billing reports to.
 	/// </summary>
 	static void BuildServices(GameObject services)
 	{
@@ -718,11 +715,6 @@ public static class GameScene
 		Loc(congrat.transform, "Header", "IAP_CONGRATULATIONS_HEADER");
 		congrat.animator = AutoHide(congrat.gameObject, 0.3f, "main_panel_close");
 		Btn(congrat.transform, "Close", () => congrat.animator.Play("main_panel_close"));
-
-		var saver = services.GetComponent<CloudSaver>();
-		var cloud = UIObj("CloudSave", mCanvas).transform;
-		Loc(Btn(cloud, "SaveGame", saver.SaveGame).transform, "Text", "OPTIONS_CLOUD_SAVE");
-		Loc(Btn(cloud, "LoadGame", saver.LoadGame).transform, "Text", "OPTIONS_CLOUD_LOAD");
 	}
 
 	/// <summary>
@@ -777,6 +769,9 @@ public static class GameScene
 		Btn(optionsObj.transform, "OpenSiteCastle", options.OpenSiteCastle);
 		Btn(optionsObj.transform, "OpenSiteVKGames", options.OpenSiteVKGames);
 		Btn(optionsObj.transform, "OpenSiteVKGroup", options.OpenSiteVKGroup);
+		var saver = GameObject.Find("Services").GetComponent<CloudSaver>();
+		Loc(Btn(optionsObj.transform, "SaveGame", saver.SaveGame).transform, "Text", "OPTIONS_CLOUD_SAVE");
+		Loc(Btn(optionsObj.transform, "LoadGame", saver.LoadGame).transform, "Text", "OPTIONS_CLOUD_LOAD");
 		Close(optionsObj, options.CloseWindow);
 		Loc(Opener(top, "ShowOptions", optionsObj, ui).transform, "Text", "OPTIONS_TITLE");
 

@@ -130,7 +130,7 @@ public class ServiceTests : GameTest
 	{
 		StartGame();
 		Game.ChangeMoney(new MITNumberValue(500), MITGameController.Currency.Gold);
-		Play("press SaveGame", "wait 1");
+		Play("press ShowOptions", "press SaveGame", "wait 1");
 		Game.ChangeMoney(new MITNumberValue(-300), MITGameController.Currency.Gold);
 		Play("press LoadGame", "wait 1");
 		Assert.Equal(500d, Game.money.Value);
@@ -149,7 +149,7 @@ public class ServiceTests : GameTest
 		Engine.Run(0.5f);
 		string blocker = Path.Combine(Application.persistentDataPath, "SavedGames");
 		File.WriteAllText(blocker, "");
-		Play("press SaveGame", "wait 1");
+		Play("press ShowOptions", "press SaveGame", "wait 1");
 		Assert.Equal(LocaleManager.GetString("OPTIONS_SAVER_SAVE_ERROR_HEADER"), Text("CommonNotify/txtHeader"));
 		File.Delete(blocker);
 		Play("press SaveGame", "wait 1");
