@@ -156,6 +156,7 @@ public class MapWindowSocialController : MonoBehaviour
 		// one call.
 		if (!Server.Instance.LoggedIn)
 		{
+			Server.Instance.LoginSucceeded -= Server_LoginSucceeded;
 			Server.Instance.LoginSucceeded += Server_LoginSucceeded;
 		}
 	}

@@ -662,6 +662,36 @@ public static class GameScene
 		Add<MapWindowFriendItem>(Prefab("Prefabs/MapFriend", true));
 	}
 
+	/// <summary>
+	/// The options window's login panel, and the player's panel with avatar, name and logout.
+	/// </summary>
+	static void SocialOptions(OptionsWindow options)
+	{
+		options.panelSocialLogin = UIObj("panelSocialLogin", options.transform);
+		Loc(Btn(options.panelSocialLogin.transform, "OnBtnSocialLogin", options.OnBtnSocialLogin).transform, "Text", "OPTIONS_LOGIN");
+		options.panelUserInfo = UIObj("panelUserInfo", options.transform);
+		options.imageAvatar = Add<ImageWithPreloader>(UIObj("imageAvatar", options.panelUserInfo.transform));
+		options.labelPlayerName = Label(options.panelUserInfo.transform, "labelPlayerName");
+		Loc(Btn(options.panelUserInfo.transform, "OnBtnSocialLogout", options.OnBtnSocialLogout).transform, "Text", "OPTIONS_LOGOUT");
+	}
+
+	/// <summary>
+	/// The map's login panel, the player's panel with the invite button, and the friends' markers
+	/// that scroll with the level marks.
+	/// </summary>
+	static void SocialMap(MapWindow map)
+	{
+		var social = map.gameObject.AddComponent<MapWindowSocialController>();
+		social.panelLogin = UIObj("panelLogin", map.transform);
+		social.buttonLogin = Btn(social.panelLogin.transform, "OnButonLoginPressed", social.OnButonLoginPressed);
+		Loc(social.buttonLogin.transform, "Text", "OPTIONS_LOGIN");
+		social.panelUserInfo = UIObj("panelUserInfo", map.transform);
+		social.imageAvatar = UIObj("imageAvatar", social.panelUserInfo.transform).AddComponent<Image>();
+		social.labelPlayerName = Label(social.panelUserInfo.transform, "labelPlayerName");
+		Loc(Btn(social.panelUserInfo.transform, "OnBtnInvitePressed", social.OnBtnInvitePressed).transform, "Text", "BTN_INVITE");
+		social.friendsContainer = UIObj("friendsContainer", map.content).transform;
+	}
+
 	#endregion
 
 	#region services
@@ -755,6 +785,7 @@ public static class GameScene
 		var options = optionsObj.AddComponent<OptionsWindow>();
 		options.textVersion = Label(Btn(optionsObj.transform, "OnVersionClick", options.OnVersionClick).transform, "Version");
 		Loc(options.textVersion.transform.parent, "Caption", "OPTIONS_VERSION");
+		SocialOptions(options);
 		Blank(options);
 		options.btnSound.isOn = options.btnMusic.isOn = options.btnNotifications.isOn = true;
 		options.btnSound.onValueChanged.AddListener(options.SetSoundEnabled);
@@ -922,7 +953,7 @@ public static class GameScene
 
 	/// <summary>
 	/// The badge of each achievement for its notification, and the map window: level marks from
-	/// 1 to 255, the aircraft with its bodies, a close button; its social part stays blank.
+	/// 1 to 255, the aircraft with its bodies, a close button and its social part.
 	/// </summary>
 	static void WindowPrefabs()
 	{
@@ -948,7 +979,7 @@ public static class GameScene
 		map.bodies = new List<GameObject>();
 		for (int i = 0; i < 3; i++)
 			map.bodies.Add(UIObj("Body_" + (i + 1), map.aircraft));
-		Add<MapWindowSocialController>(map.gameObject);
+		SocialMap(map);
 		var close = Btn(map.transform, "CloseWindow", null);
 		close.onClick.AddListener(close.gameObject.AddComponent<HideParent>().OnHideAnimationFinished);
 		Loc(close.transform, "Text", "BTN_CLOSE");

@@ -73,6 +73,46 @@ public class SocialTests : GameTest
 	}
 
 	[Fact]
+	public void LoginFromOptionsShowsTheNameAndLogoutClearsIt()
+	{
+		StartGame();
+		Play("press ShowOptions", "press OnBtnSocialLogin", "wait 2");
+		var options = UnityEngine.Object.FindObjectOfType<OptionsWindow>();
+		Assert.Equal("Ivan Localov", options.labelPlayerName.text);
+		Assert.True(options.panelUserInfo.activeSelf && !options.panelSocialLogin.activeSelf);
+		Assert.NotNull(options.imageAvatar.image.sprite);
+		Assert.True(Server.Instance.LoggedIn);
+
+		Play("press OnBtnSocialLogout", "wait 0.5");
+		Assert.True(options.panelSocialLogin.activeSelf && !options.panelUserInfo.activeSelf);
+		Assert.False(Server.Instance.LoggedIn || SocialNetwork.Initialized);
+		Assert.False(PlayerPrefs.HasKey("com.cyronor.tapodyssey.LoginNetwork"));
+		Assert.Contains(ServerLog, l => l.Contains("{\"type\":\"common/user.logout\"}"));
+
+		// Logging in again connects and stores the level once.
+		Play("press OnBtnSocialLogin", "wait 2");
+		Assert.Equal(2, ServerLog.Count(l => l.Contains("kit/attr.set")));
+	}
+
+	[Fact]
+	public void LoginFromTheMapPlacesFriendsAtTheirLevels()
+	{
+		StartGame();
+		// Once opened, the options window asks for the profile too: both answers place each friend once.
+		Play("press ShowOptions", "press CloseWindow", "press ShowMap", "wait 0.5");
+		var map = UnityEngine.Object.FindObjectOfType<MapWindow>();
+		var social = map.GetComponent<MapWindowSocialController>();
+		Assert.True(social.panelLogin.activeSelf);
+		Play("press OnButonLoginPressed", "wait 2");
+		Assert.Equal("Ivan", social.labelPlayerName.text);
+		Assert.NotNull(social.imageAvatar.sprite);
+		var friends = map.GetComponentsInChildren<MapWindowFriendItem>();
+		Assert.Equal(new[] { "Anna", "Pyotr" }, friends.Select(f => f.labelName.text));
+		Assert.Equal(map.CalculateYForLevel(7), friends[0].transform.position.y, 3);
+		Assert.Equal(map.CalculateYForLevel(12), friends[1].transform.position.y, 3);
+	}
+
+	[Fact]
 	public void InviteWindowListsInvitableFriendsAndSendsAnInvite()
 	{
 		StartGame();

@@ -31,6 +31,7 @@ namespace CyroNor.TapOdyssey
         private void OnSocNetInitialized(DataEventArgs e)
         {
             Debug.Log("[SocialController] OnSocNetInitialized");
+            SocialNetwork.ProfilesEvent -= OnPlayerProfile;
             SocialNetwork.ProfilesEvent += OnPlayerProfile;
 
             SocialNetwork.RequestProfiles(SocialNetwork.ViewerID);
@@ -42,6 +43,7 @@ namespace CyroNor.TapOdyssey
             Debug.Log("[SocialController] Social Profile received");
             if (!Server.Instance.LoggedIn)
             {
+                Server.Instance.ConnectionSucceeded -= Server_ConnectionSucceeded;
                 Server.Instance.ConnectionSucceeded += Server_ConnectionSucceeded;
                 Server.Instance.ConnectionFailed += Server_ConnectionFailed;
                 Server.Instance.Connect();
@@ -55,6 +57,7 @@ namespace CyroNor.TapOdyssey
             Server.Instance.ConnectionSucceeded -= Server_ConnectionSucceeded;
             Server.Instance.ConnectionFailed -= Server_ConnectionFailed;
 
+            Server.Instance.LoginSucceeded -= Server_LoginSucceeded;
             Server.Instance.LoginSucceeded += Server_LoginSucceeded;
             Server.Instance.LoginFailed += Server_LoginFailed;
 
