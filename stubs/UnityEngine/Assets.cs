@@ -79,7 +79,6 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		public static void UnloadUnusedAssets() { }
 	}
 
 	public class TextAsset : Object
@@ -98,15 +97,12 @@ namespace UnityEngine
 		public int height { get { return mHeight; } set { mHeight = value; } }
 	}
 
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
 	/// <summary>A blank texture: keeps its size and the bytes it was given.</summary>
 	public class Texture2D : Texture
 	{
 		internal byte[] mData = new byte[0];
 
 		public Texture2D(int width, int height) { mWidth = width; mHeight = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
 
 		public bool LoadImage(byte[] data) { mData = data ?? new byte[0]; return data != null && data.Length > 0; }
 		public void Apply() { }
@@ -122,7 +118,6 @@ namespace UnityEngine
 		internal Rect mRect;
 
 		public Texture2D texture { get { return mTexture; } }
-		public Rect rect { get { return mRect; } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
@@ -133,27 +128,19 @@ namespace UnityEngine
 		public static Sprite Blank(string name) { return new Sprite { mTexture = new Texture2D(4, 4), mRect = new Rect(0, 0, 4, 4), name = name }; }
 	}
 
-	public class Shader : Object
-	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
-	}
-
 	/// <summary>Keeps its texture, colour and offsets.</summary>
 	public class Material : Object
 	{
 		readonly Dictionary<string, Vector2> mOffsets = new Dictionary<string, Vector2>();
 		public Texture mainTexture { get; set; }
 		public Color color { get; set; } = Color.white;
-		public Shader shader { get; set; }
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
 		public Material() { }
-		public Material(Material source) { mainTexture = source.mainTexture; color = source.color; shader = source.shader; foreach (var p in source.mOffsets) mOffsets[p.Key] = p.Value; }
-		public Material(Shader shader) { this.shader = shader; }
+		public Material(Material source) { mainTexture = source.mainTexture; color = source.color; foreach (var p in source.mOffsets) mOffsets[p.Key] = p.Value; }
 
 		public void SetTextureOffset(string propertyName, Vector2 offset) { mOffsets[propertyName] = offset; }
 		public Vector2 GetTextureOffset(string propertyName) { return mOffsets.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.zero; }
-		public void SetColor(string propertyName, Color c) { if (propertyName == "_Color") color = c; }
 		public void SetTexture(string propertyName, Texture t) { if (propertyName == "_MainTex") mainTexture = t; }
 	}
 
@@ -161,7 +148,6 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public Color[] colors { get; set; } = new Color[0];
-		public Vector2[] uv { get; set; } = new Vector2[0];
 	}
 
 	/// <summary>A blank clip: a name and a length.</summary>
@@ -190,8 +176,6 @@ namespace UnityEngine
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		public static AnimationCurve Linear(float t0, float v0, float t1, float v1) { return new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)); }
-
-		public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) { return Linear(t0, v0, t1, v1); }
 
 		public float Evaluate(float time)
 		{

@@ -13,11 +13,10 @@ namespace UnityEngine
 
 		public static bool Cloning { get { return sCloning > 0; } }
 
-		public static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays = false)
+		public static Object Clone(Object original, Transform parent, Vector3? position = null, Quaternion? rotation = null)
 		{
 			if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
-			if (srcRoot == null) return CloneAsset(original);
+			GameObject srcRoot = original as GameObject ?? ((Component)original).gameObject;
 
 			var map = new Dictionary<Object, Object>();
 			GameObject copy;
@@ -32,11 +31,6 @@ namespace UnityEngine
 				{
 					copy.mTransform.mParent = parent;
 					parent.mChildren.Add(copy.mTransform);
-					if (worldPositionStays && !position.HasValue)
-					{
-						copy.mTransform.position = srcRoot.mTransform.position;
-						copy.mTransform.rotation = srcRoot.mTransform.rotation;
-					}
 				}
 				if (position.HasValue) copy.mTransform.position = position.Value;
 				if (rotation.HasValue) copy.mTransform.rotation = rotation.Value;
@@ -47,14 +41,6 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in copy.GetComponentsInChildren<MonoBehaviour>(true))
 					if (mb.gameObject.activeInHierarchy) Engine.Wake(mb);
 			return map[original];
-		}
-
-		static Object CloneAsset(Object original)
-		{
-			var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-			CopyEngineFields(original, copy, original.GetType(), new Dictionary<Object, Object>());
-			copy.mName = original.mName + "(Clone)";
-			return copy;
 		}
 
 		static GameObject CopyHierarchy(GameObject src, Dictionary<Object, Object> map)

@@ -9,17 +9,12 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float orthographicSize = 5f;
-		public bool orthographic = true;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
-		public Color backgroundColor = Color.black;
-		public int cullingMask = -1;
-		public float depth;
 
 		/// <summary>The enabled camera tagged MainCamera.</summary>
 		public static Camera main
 		{
-			get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
+			get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.CompareTag("MainCamera")); }
 		}
 
 		float HalfWidth { get { return orthographicSize * Screen.width / Screen.height; } }
@@ -42,8 +37,6 @@ namespace UnityEngine
 			return transform.position + transform.rotation * local;
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 vp) { return ScreenToWorldPoint(new Vector3(vp.x * Screen.width, vp.y * Screen.height, vp.z)); }
-
 		public Ray ScreenPointToRay(Vector3 screen)
 		{
 			Vector3 origin = ScreenToWorldPoint(new Vector3(screen.x, screen.y, nearClipPlane));
@@ -51,21 +44,11 @@ namespace UnityEngine
 		}
 	}
 
-	public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
-
-	public struct AnimatorStateInfo
-	{
-		internal string mName;
-		internal float mLength, mNormalizedTime;
-		public bool IsName(string name) { return mName == name; }
-		public float length { get { return mLength; } }
-		public float normalizedTime { get { return mNormalizedTime; } }
-	}
+	public struct AnimatorStateInfo { }
 
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
 	public class ScriptableObject : Object
@@ -84,12 +67,8 @@ namespace UnityEngine
 
 		internal Dictionary<string, Clip> mClips = new Dictionary<string, Clip>();
 		internal Dictionary<string, object> mParameters = new Dictionary<string, object>();
-		public AnimatorUpdateMode updateMode = AnimatorUpdateMode.Normal;
-		public float speed = 1f;
-		[NonSerialized] string mState = "";
-		[NonSerialized] float mStateTime;
 		[NonSerialized] bool mWasActive;
-		[NonSerialized] readonly List<(float due, string name, string state)> mPending = new List<(float, string, string)>();
+		[NonSerialized] readonly List<(float due, string name)> mPending = new List<(float, string)>();
 
 		static readonly List<WeakReference<Animator>> sAll = new List<WeakReference<Animator>>();
 
@@ -101,22 +80,14 @@ namespace UnityEngine
 			mClips[stateOrParameter] = new Clip { length = length, events = events };
 		}
 
-		public string currentState { get { return mState; } }
-
-		float Now { get { return updateMode == AnimatorUpdateMode.UnscaledTime ? Time.realtimeSinceStartup : Time.time; } }
-
 		void Enter(string state)
 		{
 			if (!mClips.TryGetValue(state, out Clip clip)) return;
-			mState = state;
-			mStateTime = Now;
-			mPending.RemoveAll(p => true);
-			foreach (string e in clip.events) mPending.Add((Now + clip.length / Math.Max(speed, 1e-4f), e, state));
+			mPending.Clear();
+			foreach (string e in clip.events) mPending.Add((Time.time + clip.length, e));
 		}
 
 		public void Play(string stateName) { Enter(stateName); }
-		public void Play(string stateName, int layer) { Enter(stateName); }
-		public void Play(string stateName, int layer, float normalizedTime) { Enter(stateName); }
 
 		static readonly Dictionary<int, string> sHashes = new Dictionary<int, string>();
 
@@ -132,25 +103,10 @@ namespace UnityEngine
 
 		public void SetTrigger(int id) { SetTrigger(Name(id)); }
 		public void ResetTrigger(int id) { ResetTrigger(Name(id)); }
-		public void SetBool(int id, bool value) { SetBool(Name(id), value); }
-		public void SetInteger(int id, int value) { SetInteger(Name(id), value); }
-		public void SetFloat(int id, float value) { SetFloat(Name(id), value); }
-		public void Play(int id) { Play(Name(id)); }
 		public void SetTrigger(string name) { mParameters[name] = true; Enter(name); }
 		public void ResetTrigger(string name) { mParameters[name] = false; }
 		public void SetBool(string name, bool value) { mParameters[name] = value; if (value) Enter(name); }
 		public void SetInteger(string name, int value) { mParameters[name] = value; Enter(name); }
-		public void SetFloat(string name, float value) { mParameters[name] = value; }
-		public bool GetBool(string name) { return mParameters.TryGetValue(name, out object v) && v is bool b && b; }
-		public int GetInteger(string name) { return mParameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
-		public float GetFloat(string name) { return mParameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-		public void Rebind() { }
-
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			float len = mClips.TryGetValue(mState, out Clip c) ? c.length : 1f;
-			return new AnimatorStateInfo { mName = mState, mLength = len, mNormalizedTime = len > 0f ? (Now - mStateTime) / len : 1f };
-		}
 
 		internal static void Tick()
 		{
@@ -165,7 +121,7 @@ namespace UnityEngine
 				if (!active) continue;
 				foreach (var p in a.mPending.ToList())
 				{
-					if (a.Now + 1e-5f < p.due) continue;
+					if (Time.time + 1e-5f < p.due) continue;
 					a.mPending.Remove(p);
 					a.gameObject.SendMessage(p.name, SendMessageOptions.DontRequireReceiver);
 					if (!Object.Alive(a) || !a.isActiveAndEnabled) break;
@@ -183,7 +139,6 @@ namespace UnityEngine
 		public string sortingLayerName = "Default";
 		public Material material { get { if (mMaterial == null) mMaterial = mSharedMaterial != null ? new Material(mSharedMaterial) : new Material(); return mMaterial; } set { mMaterial = value; } }
 		public Material sharedMaterial { get { return mMaterial ?? mSharedMaterial; } set { mSharedMaterial = value; mMaterial = null; } }
-		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 	}
 
@@ -193,39 +148,29 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX, flipY;
 	}
 
 	public class LineRenderer : Renderer
 	{
-		internal Vector3[] mPositions = new Vector3[2];
-		public float startWidth = 1f, endWidth = 1f;
-		public Color startColor = Color.white, endColor = Color.white;
-		public bool useWorldSpace = true;
-		public int positionCount { get { return mPositions.Length; } set { Array.Resize(ref mPositions, value); } }
-		public void SetPosition(int index, Vector3 position) { if (index >= mPositions.Length) positionCount = index + 1; mPositions[index] = position; }
-		public Vector3 GetPosition(int index) { return mPositions[index]; }
-		public void SetVertexCount(int count) { positionCount = count; }
+		internal readonly List<Vector3> mPositions = new List<Vector3>();
+		public void SetPosition(int index, Vector3 position) { while (mPositions.Count <= index) mPositions.Add(Vector3.zero); mPositions[index] = position; }
 	}
 
 	public class TrailRenderer : Renderer
 	{
 		public float time = 1f;
-		public bool emitting = true;
 		public void Clear() { }
 	}
 
 	public class MeshFilter : Component
 	{
 		public Mesh mesh = new Mesh();
-		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 	}
 
 	public class TextMesh : Component
 	{
 		public string text = "";
 		public Color color = Color.white;
-		public int fontSize;
 	}
 
 	/// <summary>Keeps its play state and settings; emits nothing.</summary>
@@ -234,33 +179,24 @@ namespace UnityEngine
 		[NonSerialized] bool mPlaying;
 		public MainModule main { get { return new MainModule(this); } }
 		public ShapeModule shape { get { return new ShapeModule(this); } }
-		public EmissionModule emission { get { return new EmissionModule(this); } }
-		internal float mStartSize = 1f, mStartLifetime = 1f, mDuration = 1f, mSimulationSpeed = 1f, mShapeRadius = 1f, mShapeAngle;
-		internal bool mLoop = true, mEmission = true;
-		internal Color mStartColor = Color.white;
-		internal Mesh mShapeMesh;
+		internal float mStartSize = 1f, mStartLifetime = 1f, mShapeRadius = 1f;
 		public bool isPlaying { get { return mPlaying; } }
-		public bool isStopped { get { return !mPlaying; } }
-		public bool isEmitting { get { return mPlaying && mEmission; } }
 		public void Play() { mPlaying = true; }
-		public void Play(bool withChildren) { mPlaying = true; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.mPlaying = true; }
+		public void Play(bool withChildren) { SetPlaying(true, withChildren); }
 		public void Stop() { mPlaying = false; }
-		public void Stop(bool withChildren) { mPlaying = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.mPlaying = false; }
+		public void Stop(bool withChildren) { SetPlaying(false, withChildren); }
 		public void Clear() { }
-		public void Emit(int count) { }
+
+		void SetPlaying(bool on, bool withChildren)
+		{
+			mPlaying = on;
+			if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.mPlaying = on;
+		}
 
 		public struct MinMaxCurve
 		{
 			public float constant;
-			public MinMaxCurve(float value) { constant = value; }
-			public static implicit operator MinMaxCurve(float value) { return new MinMaxCurve(value); }
-		}
-
-		public struct MinMaxGradient
-		{
-			public Color color;
-			public MinMaxGradient(Color c) { color = c; }
-			public static implicit operator MinMaxGradient(Color c) { return new MinMaxGradient(c); }
+			public static implicit operator MinMaxCurve(float value) { return new MinMaxCurve { constant = value }; }
 		}
 
 		public struct MainModule
@@ -269,10 +205,6 @@ namespace UnityEngine
 			internal MainModule(ParticleSystem s) { mSystem = s; }
 			public MinMaxCurve startLifetime { get { return mSystem.mStartLifetime; } set { mSystem.mStartLifetime = value.constant; } }
 			public MinMaxCurve startSize { get { return mSystem.mStartSize; } set { mSystem.mStartSize = value.constant; } }
-			public MinMaxGradient startColor { get { return mSystem.mStartColor; } set { mSystem.mStartColor = value.color; } }
-			public float duration { get { return mSystem.mDuration; } set { mSystem.mDuration = value; } }
-			public float simulationSpeed { get { return mSystem.mSimulationSpeed; } set { mSystem.mSimulationSpeed = value; } }
-			public bool loop { get { return mSystem.mLoop; } set { mSystem.mLoop = value; } }
 		}
 
 		public struct ShapeModule
@@ -280,15 +212,6 @@ namespace UnityEngine
 			readonly ParticleSystem mSystem;
 			internal ShapeModule(ParticleSystem s) { mSystem = s; }
 			public float radius { get { return mSystem.mShapeRadius; } set { mSystem.mShapeRadius = value; } }
-			public float angle { get { return mSystem.mShapeAngle; } set { mSystem.mShapeAngle = value; } }
-			public Mesh mesh { get { return mSystem.mShapeMesh; } set { mSystem.mShapeMesh = value; } }
-		}
-
-		public struct EmissionModule
-		{
-			readonly ParticleSystem mSystem;
-			internal EmissionModule(ParticleSystem s) { mSystem = s; }
-			public bool enabled { get { return mSystem.mEmission; } set { mSystem.mEmission = value; } }
 		}
 	}
 
@@ -299,8 +222,6 @@ namespace UnityEngine
 		public bool loop;
 		public bool playOnAwake = true;
 		public float volume = 1f;
-		public float pitch = 1f;
-		public bool mute;
 		[NonSerialized] bool mPlaying;
 		[NonSerialized] float mStartedAt;
 		[NonSerialized] internal readonly List<(AudioClip clip, float until)> mOneShots = new List<(AudioClip, float)>();
@@ -317,13 +238,9 @@ namespace UnityEngine
 			}
 		}
 
-		public float time { get { return mPlaying ? Time.realtimeSinceStartup - mStartedAt : 0f; } set { } }
-
 		public void Play() { mPlaying = true; mStartedAt = Time.realtimeSinceStartup; }
 		public void Play(ulong delay) { Play(); }
 		public void Stop() { mPlaying = false; }
-		public void Pause() { mPlaying = false; }
-		public void UnPause() { mPlaying = clip != null; }
 		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
 		public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) mOneShots.Add((c, Time.realtimeSinceStartup + c.length)); }
 
@@ -339,7 +256,6 @@ namespace UnityEngine
 	public class AudioListener : Behaviour
 	{
 		public static bool pause { get; set; }
-		public static float volume { get; set; } = 1f;
 	}
 
 	public struct LayerMask
@@ -347,22 +263,17 @@ namespace UnityEngine
 		public int value;
 		public static implicit operator int(LayerMask m) { return m.value; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-		public static int NameToLayer(string name) { return name == "Default" ? 0 : -1; }
-		public static int GetMask(params string[] names) { return 1; }
 	}
 
 	public struct RaycastHit
 	{
 		public Vector3 point { get; internal set; }
-		public float distance { get; internal set; }
 		public Collider collider { get; internal set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 		internal virtual bool Intersect(Ray ray, out float distance) { distance = 0f; return false; }
 	}
 
@@ -391,50 +302,21 @@ namespace UnityEngine
 		}
 	}
 
-	public class SphereCollider : Collider
-	{
-		public Vector3 center = Vector3.zero;
-		public float radius = 0.5f;
-
-		internal override bool Intersect(Ray ray, out float distance)
-		{
-			Vector3 c = transform.TransformPoint(center);
-			float r = radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Abs(transform.lossyScale.y));
-			Vector3 oc = ray.origin - c;
-			float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-			distance = 0f;
-			if (disc < 0f) return false;
-			float t = -b - (float)Math.Sqrt(disc);
-			if (t < 0f) t = -b + (float)Math.Sqrt(disc);
-			if (t < 0f) return false;
-			distance = t;
-			return true;
-		}
-	}
-
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-
-		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity, DefaultRaycastLayers); }
-
-		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { return Raycast(ray, out hit, maxDistance, DefaultRaycastLayers); }
-
-		public static bool Raycast(Ray ray, out RaycastHit hit, int layerMask) { return Raycast(ray, out hit, float.PositiveInfinity, layerMask); }
-
 		/// <summary>The nearest enabled collider on an active object in the mask that the ray meets.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
+		public static bool Raycast(Ray ray, out RaycastHit hit, int layerMask)
 		{
 			hit = default(RaycastHit);
-			float best = maxDistance;
+			float best = float.PositiveInfinity;
 			bool found = false;
-			foreach (Collider c in Object.FindObjectsOfType<Collider>().Where(c => c.enabled))
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
 			{
 				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				if (c.Intersect(ray, out float d) && d <= best)
 				{
 					best = d; found = true;
-					hit = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = c };
+					hit = new RaycastHit { point = ray.GetPoint(d), collider = c };
 				}
 			}
 			return found;
@@ -446,6 +328,5 @@ namespace UnityEngine
 		public static Color color { get; set; }
 		public static void DrawWireSphere(Vector3 center, float radius) { }
 		public static void DrawSphere(Vector3 center, float radius) { }
-		public static void DrawLine(Vector3 a, Vector3 b) { }
 	}
 }

@@ -15,9 +15,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return sDelta; } }
 		public static float unscaledDeltaTime { get { return sUnscaledDelta; } }
 		public static float realtimeSinceStartup { get { return sRealtime; } }
-		public static float unscaledTime { get { return sRealtime; } }
-		public static float fixedDeltaTime { get { return 0.02f; } set { } }
-		public static int frameCount { get { return Engine.FrameCount; } }
 		public static float timeScale { get { return sTimeScale; } set { sTimeScale = Math.Max(0f, value); } }
 
 		internal static void Reset() { sTime = sRealtime = sDelta = sUnscaledDelta = 0f; sTimeScale = 1f; }
@@ -41,12 +38,10 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Return = 13 }
+	public enum KeyCode { None = 0, Escape = 27, Alpha1 = 49, Alpha2 = 50 }
 
 	/// <summary>Input as the console player injects it: one finger, keys pressed for one frame.</summary>
 	public static class Input
@@ -60,14 +55,7 @@ namespace UnityEngine
 
 		public static int touchCount { get { return sTouches.Count; } }
 		public static Touch GetTouch(int index) { return sTouches[index]; }
-		public static Touch[] touches { get { return sTouches.ToArray(); } }
-		public static bool touchSupported { get { return true; } }
 		public static bool GetKeyDown(KeyCode key) { return sKeysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return sKeysDown.Contains(key); }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && sTouches.Any(t => t.phase == TouchPhase.Began); }
-		public static bool GetMouseButton(int button) { return button == 0 && sTouches.Count > 0 && sTouches[0].phase != TouchPhase.Ended; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && sTouches.Any(t => t.phase == TouchPhase.Ended); }
-		public static Vector3 mousePosition { get { return sPosition; } }
 
 		internal static void Reset() { sTouches.Clear(); sKeysDown.Clear(); sNextKeys.Clear(); sNextPosition = null; sNextDown = sHeld = false; }
 
@@ -89,18 +77,17 @@ namespace UnityEngine
 			{
 				Vector2 p = sNextPosition ?? sPosition;
 				TouchPhase phase = !sHeld ? TouchPhase.Began : (p != sPosition ? TouchPhase.Moved : TouchPhase.Stationary);
-				sTouches.Add(new Touch { fingerId = 0, position = p, deltaPosition = sHeld ? p - sPosition : Vector2.zero, phase = phase, tapCount = 1 });
+				sTouches.Add(new Touch { fingerId = 0, position = p, phase = phase });
 				sPosition = p;
 				sHeld = true;
 			}
 			else if (sHeld)
 			{
-				sTouches.Add(new Touch { fingerId = 0, position = sPosition, phase = TouchPhase.Ended, tapCount = 1 });
+				sTouches.Add(new Touch { fingerId = 0, position = sPosition, phase = TouchPhase.Ended });
 				sHeld = false;
 			}
 		}
 
-		internal static void EndFrame() { }
 	}
 
 	public static class SleepTimeout
@@ -113,13 +100,10 @@ namespace UnityEngine
 	{
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
-		public static float dpi { get { return 420f; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 
 	public enum SystemLanguage { English = 10, Russian = 30, Belarusian = 2, Ukrainian = 39, Unknown = 42 }
-
-	public enum RuntimePlatform { LinuxPlayer = 13, Android = 11, IPhonePlayer = 8 }
 
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
@@ -131,11 +115,6 @@ namespace UnityEngine
 
 		public static string version { get { return "1.0.0"; } }
 		public static string buildGUID { get { return "00000000000000000000000000000000"; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static int targetFrameRate { get; set; } = 30;
 
 		/// <summary>LANG decides it (ru* is Russian), else English.</summary>
 		public static SystemLanguage systemLanguage
@@ -146,8 +125,6 @@ namespace UnityEngine
 				return lang.StartsWith("ru") ? SystemLanguage.Russian : SystemLanguage.English;
 			}
 		}
-
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
 
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets", "StreamingAssets"); } }
 
@@ -191,18 +168,12 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(message, LogType.Log); }
 		public static void Log(object message, Object context) { Write(message, LogType.Log); }
-		public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
 		public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
 		public static void LogError(object message, Object context) { Write(message, LogType.Error); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Error); }
 		public static void LogException(Exception exception) { Write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
-		public static void Assert(bool condition) { if (!condition) Write("Assertion failed", LogType.Assert); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
 	}
 
 	/// <summary>PlayerPrefs kept in a JSON file in persistentDataPath, written by Save and on quit.</summary>
@@ -235,8 +206,6 @@ namespace UnityEngine
 
 		public static void DeleteKey(string key) { Data.ints.Remove(key); Data.floats.Remove(key); Data.strings.Remove(key); }
 
-		public static void DeleteAll() { sStore = new Store(); }
-
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Data.ints.TryGetValue(key, out int v) ? v : defaultValue; }
 		public static float GetFloat(string key) { return GetFloat(key, 0f); }
@@ -256,12 +225,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute

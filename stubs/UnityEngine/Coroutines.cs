@@ -17,7 +17,6 @@ namespace UnityEngine
 		internal float mWaitUntil;
 		internal bool mRealtime;
 		internal bool mDone;
-		internal string mMethodName;
 		internal Coroutines.Phase mPhase = Coroutines.Phase.Update;
 	}
 
@@ -46,20 +45,6 @@ namespace UnityEngine
 		public void Reset() { }
 	}
 
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> mPredicate;
-		public WaitUntil(Func<bool> predicate) { mPredicate = predicate; }
-		public override bool keepWaiting { get { return !mPredicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> mPredicate;
-		public WaitWhile(Func<bool> predicate) { mPredicate = predicate; }
-		public override bool keepWaiting { get { return mPredicate(); } }
-	}
-
 	internal static class Coroutines
 	{
 		public enum Phase { Update, FixedUpdate, EndOfFrame }
@@ -83,12 +68,12 @@ namespace UnityEngine
 			return c;
 		}
 
-		public static void Stop(MonoBehaviour owner, Coroutine handle, IEnumerator routine, string method)
+		public static void Stop(MonoBehaviour owner, Coroutine handle, IEnumerator routine)
 		{
 			foreach (Coroutine c in sAll.ToList())
 			{
 				if (c.mOwner != (object)owner) continue;
-				if ((handle != null && c == handle) || (routine != null && c.mRoot == routine) || (method != null && c.mMethodName == method))
+				if ((handle != null && c == handle) || (routine != null && c.mRoot == routine))
 					Finish(c);
 			}
 		}

@@ -22,8 +22,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static bool Has(MonoBehaviour mb, string name) { return Find(mb.GetType(), name) != null; }
-
 		/// <summary>Sends a message; exceptions are logged as Unity does. Returns whether a receiver existed.</summary>
 		public static bool Send(MonoBehaviour mb, string name, object arg = null)
 		{
@@ -238,16 +236,6 @@ namespace UnityEngine
 			sTimers.Add(new Timer { due = Time.time + time, repeat = repeat, owner = mb, method = method });
 		}
 
-		internal static void CancelInvoke(MonoBehaviour mb, string method)
-		{
-			sTimers.RemoveAll(t => t.owner == (object)mb && (method == null || t.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour mb, string method)
-		{
-			return sTimers.Any(t => t.owner == (object)mb && t.method == method);
-		}
-
 		static void RunTimers()
 		{
 			foreach (Timer t in sTimers.ToList())
@@ -333,7 +321,6 @@ namespace UnityEngine
 			Broadcast("LateUpdate");
 			Coroutines.Step(Coroutines.Phase.EndOfFrame);
 			FlushDestroyQueue();
-			Input.EndFrame();
 			if (sPendingScene != null)
 			{
 				string scene = sPendingScene;

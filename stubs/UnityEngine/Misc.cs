@@ -10,11 +10,6 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single, Additive }
 
-	public struct Scene
-	{
-		public string name { get; internal set; }
-	}
-
 	public static class SceneManager
 	{
 		/// <summary>At frame end: destroys every object not kept by DontDestroyOnLoad and builds the named scene.</summary>
@@ -22,7 +17,6 @@ namespace UnityEngine.SceneManagement
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.RequestScene(sceneName); }
 
-		public static Scene GetActiveScene() { return new Scene { name = Engine.ActiveSceneName }; }
 	}
 }
 
@@ -30,16 +24,7 @@ namespace UnityEngine.SocialPlatforms
 {
 	public interface IUserProfile
 	{
-		string userName { get; }
-		string id { get; }
-		bool isFriend { get; }
 		Texture2D image { get; }
-	}
-
-	public interface ILocalUser : IUserProfile
-	{
-		bool authenticated { get; }
-		void Authenticate(Action<bool> callback);
 	}
 }
 
@@ -52,7 +37,6 @@ namespace UnityEngine.Audio
 		public bool GetFloat(string name, out float value) { return mValues.TryGetValue(name, out value); }
 	}
 
-	public class AudioMixerGroup : Object { }
 }
 
 namespace UnityEngine
@@ -121,8 +105,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return mTask.IsCompleted; } }
 
-		public float progress { get { return isDone ? 1f : 0f; } }
-
 		public string error { get { WaitDone(); return mError; } }
 
 		public byte[] bytes { get { WaitDone(); return mBytes; } }
@@ -138,8 +120,6 @@ namespace UnityEngine
 				return t;
 			}
 		}
-
-		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 
 		public void Dispose() { }
 

@@ -16,8 +16,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return mName; } set { mName = value; } }
 
-		public int GetInstanceID() { return mId; }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public override int GetHashCode() { return mId; }
@@ -46,38 +44,19 @@ namespace UnityEngine
 			else Engine.QueueDestroy(obj);
 		}
 
-		public static void DestroyImmediate(Object obj) { if (Alive(obj)) Engine.DestroyNow(obj); }
-
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go != null) go.transform.root.gameObject.mKeepOnLoad = true;
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, null, null); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent); }
 
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, null, null, worldPositionStays);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Cloner.Clone(original, null, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, position, rotation);
-		}
-
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, null, null); }
+		public static Object Instantiate(Object original) { return Cloner.Clone(original, null); }
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, position, rotation); }
-
-		public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, null, null); }
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
@@ -108,8 +87,6 @@ namespace UnityEngine
 		[NonSerialized] internal Transform mTransform;
 		[NonSerialized] internal int mLayer;
 		[NonSerialized] internal string mTag = "Untagged";
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, false) { }
 
@@ -148,7 +125,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>True when this object belongs to a registered prefab (it gets no messages).</summary>
-		public bool isPrefabAsset { get { return transform.root.gameObject.mIsAsset; } }
+		internal bool isPrefabAsset { get { return transform.root.gameObject.mIsAsset; } }
 
 		public void SetActive(bool value)
 		{
@@ -223,17 +200,11 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			bool received = false;
 			foreach (Component c in mComponents.ToList())
-				if (c is MonoBehaviour mb && Alive(mb)) received |= Messages.Send(mb, methodName, value);
+				if (c is MonoBehaviour mb && Alive(mb)) received |= Messages.Send(mb, methodName);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
@@ -270,13 +241,7 @@ namespace UnityEngine
 
 		public Transform transform { get { return mGameObject.mTransform; } }
 
-		public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
-
-		public bool CompareTag(string t) { return mGameObject.CompareTag(t); }
-
 		public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
-
-		public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
 
 		public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
 
@@ -289,12 +254,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
 
 		public T GetComponentInParent<T>() { return mGameObject.GetComponentInParent<T>(); }
-
-		public void SendMessage(string methodName) { mGameObject.SendMessage(methodName); }
-
-		public void SendMessage(string methodName, object value) { mGameObject.SendMessage(methodName, value); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { mGameObject.SendMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -322,40 +281,15 @@ namespace UnityEngine
 		[NonSerialized] internal bool mStartQueued;
 		[NonSerialized] internal bool mOnEnabled;
 
-		public bool useGUILayout { get; set; }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
 
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine, null); }
 
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			var m = Messages.Find(GetType(), methodName);
-			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-			Coroutine c = StartCoroutine(routine);
-			if (c != null) c.mMethodName = methodName;
-			return c;
-		}
-
-		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine, null, null); }
-
-		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, null, routine, null); }
-
-		public void StopCoroutine(string methodName) { Coroutines.Stop(this, null, null, methodName); }
+		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, null, routine); }
 
 		public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
 		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
 
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
-
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-
-		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

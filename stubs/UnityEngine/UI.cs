@@ -18,8 +18,6 @@ namespace UnityEngine.Events
 
 		public void RemoveAllListeners() { mListeners.Clear(); }
 
-		public int GetPersistentEventCount() { return mListeners.Count; }
-
 		protected void Add(Delegate d) { if (d != null) mListeners.Add(d); }
 
 		protected void Remove(Delegate d) { int i = mListeners.FindLastIndex(x => x.Equals(d)); if (i >= 0) mListeners.RemoveAt(i); }
@@ -61,25 +59,17 @@ namespace UnityEngine.Events
 
 namespace UnityEngine
 {
-	public sealed class Canvas : Behaviour
-	{
-		public int sortingOrder;
-		public bool overrideSorting;
-		public Camera worldCamera;
-	}
+	public sealed class Canvas : Behaviour { }
 
 	public sealed class CanvasGroup : Component
 	{
 		public float alpha = 1f;
-		public bool interactable = true;
-		public bool blocksRaycasts = true;
 	}
 
 	public sealed class CanvasRenderer : Component
 	{
 		public float alpha = 1f;
 		public void SetAlpha(float a) { alpha = a; }
-		public float GetAlpha() { return alpha; }
 	}
 }
 
@@ -89,65 +79,40 @@ namespace UnityEngine.UI
 	{
 		public Color color = Color.white;
 		public bool raycastTarget = true;
-		public Material material;
 
 		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); } }
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
-
-		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
-
-		public virtual void SetAllDirty() { }
 	}
 
 	public abstract class MaskableGraphic : Graphic { }
 
 	public class UIBehaviour : MonoBehaviour { }
 
-	public class Font : Object { }
-
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
 	/// <summary>Keeps its text; the console player's screen command prints it.</summary>
 	public class Text : MaskableGraphic
 	{
 		[SerializeField] protected string m_Text = "";
-		public int fontSize = 14;
-		public Font font;
-		public TextAnchor alignment;
 
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-
 		public Sprite sprite;
-		public Sprite overrideSprite;
-		public Type type;
 		public float fillAmount = 1f;
-		public bool preserveAspect;
-
-		public void SetNativeSize() { }
-	}
-
-	public class RawImage : MaskableGraphic
-	{
-		public Texture texture;
 	}
 
 	[Serializable]
 	public struct ColorBlock
 	{
-		public Color normalColor, highlightedColor, pressedColor, disabledColor;
-		public float colorMultiplier, fadeDuration;
+		public Color normalColor, highlightedColor, pressedColor;
 
 		public static ColorBlock defaultColorBlock
 		{
-			get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, disabledColor = Color.gray, colorMultiplier = 1f, fadeDuration = 0.1f }; }
+			get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray }; }
 		}
 	}
 
@@ -182,7 +147,6 @@ namespace UnityEngine.UI
 		[SerializeField] bool m_IsOn;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		public ToggleGroup group;
-		public Graphic graphic;
 
 		public bool isOn
 		{
@@ -235,14 +199,6 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-
-		public float normalizedValue { get { return maxValue > minValue ? (m_Value - minValue) / (maxValue - minValue) : 0f; } set { this.value = Mathf.Lerp(minValue, maxValue, value); } }
-	}
-
-	public class Scrollbar : Selectable
-	{
-		public float value;
-		public float size = 1f;
 	}
 
 	public class ScrollRect : UIBehaviour
@@ -250,44 +206,22 @@ namespace UnityEngine.UI
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		public RectTransform content;
-		public RectTransform viewport;
-		public bool horizontal, vertical = true;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		[SerializeField] Vector2 m_Normalized = new Vector2(0f, 1f);
 
 		public Vector2 normalizedPosition { get { return m_Normalized; } set { m_Normalized = value; onValueChanged.Invoke(value); } }
 		public float verticalNormalizedPosition { get { return m_Normalized.y; } set { normalizedPosition = new Vector2(m_Normalized.x, value); } }
-		public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { normalizedPosition = new Vector2(value, m_Normalized.y); } }
-		public Vector2 velocity { get; set; }
-		public void StopMovement() { velocity = Vector2.zero; }
 	}
 
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		public RectOffset padding = new RectOffset();
 		protected RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
-	public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
-
-	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-	public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize = new Vector2(100f, 100f); public Vector2 spacing; }
-
-	public class LayoutElement : UIBehaviour { public float preferredHeight = -1f, preferredWidth = -1f, minHeight = -1f; }
-
-	public class ContentSizeFitter : UIBehaviour { }
-
-	public class Mask : UIBehaviour { }
-
-	[Serializable]
-	public class RectOffset { public int left, right, top, bottom; }
+	public class VerticalLayoutGroup : LayoutGroup { }
 
 	public static class LayoutRebuilder
 	{
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
 	}
 }
