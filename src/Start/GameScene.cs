@@ -41,7 +41,7 @@ public static class GameScene
 		BuildEffects(services);
 
 		var player = BuildWorld();
-		BuildUI(player);
+		BuildUI();
 		BuildServices(services);
 		BuildWindows();
 
@@ -209,24 +209,25 @@ public static class GameScene
 
 	/// <summary>
 	/// One booster unit and gun per weapon of the config; the config names them and gives their
-	/// levels, the scene their type, gun kind and shoot points.
+	/// levels, the scene their type, gun kind, icon colour and shoot points.
 	/// </summary>
+	static readonly (int id, MITUpgradeType type, MITGunType gun, float r, float g, float b)[] sWeapons =
+	{
+		(0, MITUpgradeType.Primary, MITGunType.Common, 1f, 0.9f, 0.3f),
+		(1, MITUpgradeType.Secondary, MITGunType.Common, 0.5f, 0.8f, 1f),
+		(2, MITUpgradeType.Secondary, MITGunType.Common, 1f, 0.5f, 0.3f),
+		(3, MITUpgradeType.Secondary, MITGunType.Wave, 0.6f, 1f, 0.6f),
+		(26, MITUpgradeType.Super1, MITGunType.Laser, 1f, 0.3f, 0.3f),
+		(27, MITUpgradeType.Super2, MITGunType.Wave, 0.3f, 0.6f, 1f),
+		(28, MITUpgradeType.Super3, MITGunType.Common, 1f, 0.85f, 0.2f),
+		(29, MITUpgradeType.Super4, MITGunType.Common, 0.4f, 1f, 1f),
+		(30, MITUpgradeType.Super5, MITGunType.Common, 1f, 0.4f, 1f),
+		(31, MITUpgradeType.Super6, MITGunType.Common, 1f, 1f, 0.4f),
+	};
+
 	static void BuildWeapons(MITPlayer player)
 	{
-		var weapons = new (int id, MITUpgradeType type, MITGunType gun, float r, float g, float b)[]
-		{
-			(0, MITUpgradeType.Primary, MITGunType.Common, 1f, 0.9f, 0.3f),
-			(1, MITUpgradeType.Secondary, MITGunType.Common, 0.5f, 0.8f, 1f),
-			(2, MITUpgradeType.Secondary, MITGunType.Common, 1f, 0.5f, 0.3f),
-			(3, MITUpgradeType.Secondary, MITGunType.Wave, 0.6f, 1f, 0.6f),
-			(26, MITUpgradeType.Super1, MITGunType.Laser, 1f, 0.3f, 0.3f),
-			(27, MITUpgradeType.Super2, MITGunType.Wave, 0.3f, 0.6f, 1f),
-			(28, MITUpgradeType.Super3, MITGunType.Common, 1f, 0.85f, 0.2f),
-			(29, MITUpgradeType.Super4, MITGunType.Common, 0.4f, 1f, 1f),
-			(30, MITUpgradeType.Super5, MITGunType.Common, 1f, 0.4f, 1f),
-			(31, MITUpgradeType.Super6, MITGunType.Common, 1f, 1f, 0.4f),
-		};
-		foreach (var w in weapons)
+		foreach (var w in sWeapons)
 		{
 			var gunObj = Obj("Weapon_" + w.id, player.airCraftModel);
 			var gun = gunObj.AddComponent<MITGun>();
@@ -284,7 +285,7 @@ public static class GameScene
 
 	#region UI
 
-	static void BuildUI(MITPlayer player)
+	static void BuildUI()
 	{
 		var canvasObj = UIObj("Canvas", null);
 		canvasObj.AddComponent<Canvas>();
@@ -545,10 +546,7 @@ public static class GameScene
 		Loc(window.buttonEnter.transform, "Text", "GOODS_WARP_ENTER");
 		Btn(window.transform, "CloseWarpWindow", window.CloseWindow);
 		window.gameObject.SetActive(false);
-		var warp = ui.buttonWarp.button;
-		warp.onClick.AddListener(ui.HideAndDisableUpgradePanel);
-		warp.onClick.AddListener(ui.HideTopPanel);
-		warp.onClick.AddListener(() => window.gameObject.SetActive(true));
+		var warp = Opens(ui.buttonWarp.button, window.gameObject, ui);
 
 		// Unavailable shows the level note, charging the countdown and the crystal unlock.
 		var unlock = Btn(warp.transform, "BuyWarpUnlock", ui.buttonWarp.BuyWarpUnlock).gameObject;
@@ -568,7 +566,6 @@ public static class GameScene
 		prestige.NotificationDamageText = Label(confirm.transform, "Text");
 		Loc(Btn(confirm.transform, "PrestigeRestart", ui.PrestigeRestart).transform, "Text", "PRESTIGE_CONFIRM_YES");
 		Loc(Btn(confirm.transform, "ClosePrestigeConfirm", () => confirm.SetActive(false)).transform, "Text", "PRESTIGE_CONFIRM_NO");
-
 
 		// Closing first lets the ad start: the open window holds a popup lock.
 		var idle = ui.idleRewardWindow.transform;
@@ -622,9 +619,17 @@ public static class GameScene
 
 	static SkinnedButton SkinButton(GameObject go)
 	{
+		AddSkins(go);
+		return go.AddComponent<SkinnedButton>();
+	}
+
+	/// <summary>
+	/// One blank skin per skin type, so every ApplySkin call finds its skin.
+	/// </summary>
+	static void AddSkins(GameObject go)
+	{
 		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
 			go.AddComponent<BoosterButtonSkin>().type = type;
-		return go.AddComponent<SkinnedButton>();
 	}
 
 	#endregion
@@ -731,9 +736,7 @@ public static class GameScene
 		}
 		Btn(shop.transform, "CloseWindow", iap.CloseWindow);
 		shop.SetActive(false);
-		var open = Btn(ui.topPanel.transform, "ShowIAPWindow", ui.HideAndDisableUpgradePanel);
-		open.onClick.AddListener(ui.HideTopPanel);
-		open.onClick.AddListener(() => shop.SetActive(true));
+		Opener(ui.topPanel.transform, "ShowIAPWindow", shop, ui);
 
 		// Watching closes the offer; closing it rejects the offer.
 		var mob = ui.windowMoneyAd;
@@ -917,7 +920,11 @@ public static class GameScene
 	/// </summary>
 	static Button Opener(Transform parent, string name, GameObject window, MITUI hidePanels = null)
 	{
-		var b = Btn(parent, name, null);
+		return Opens(Btn(parent, name, null), window, hidePanels);
+	}
+
+	static Button Opens(Button b, GameObject window, MITUI hidePanels = null)
+	{
 		if (hidePanels != null)
 		{
 			b.onClick.AddListener(hidePanels.HideAndDisableUpgradePanel);
@@ -1099,8 +1106,7 @@ public static class GameScene
 	{
 		var go = Prefab(path, true);
 		go.AddComponent<Button>();
-		foreach (BoosterButtonSkinType type in Enum.GetValues(typeof(BoosterButtonSkinType)))
-			go.AddComponent<BoosterButtonSkin>().type = type;
+		AddSkins(go);
 		var panel = Add<MITUIBoosterPanel>(go, "myRectTransform", "animator", "booster");
 		foreach (Component c in new Component[] { panel.multiplierButton10, panel.multiplierButton100 })
 			c.transform.SetParent(panel.multiplierButtons, false);
@@ -1133,13 +1139,13 @@ public static class GameScene
 			preview.bodies.Add(Obj("Body_" + (i + 1), bodies.transform));
 			preview.yPosByBody.Add(0f);
 		}
-		foreach (int id in new[] { 0, 1, 2, 3, 26, 27, 28, 29, 30, 31 })
+		foreach (var w in sWeapons)
 		{
-			var gun = Obj("Weapon_" + id, preview.airCraftModel).AddComponent<MITGun>();
-			gun.id = id;
+			var gun = Obj("Weapon_" + w.id, preview.airCraftModel).AddComponent<MITGun>();
+			gun.id = w.id;
 			gun.drawGizmos = false;
 			gun.shootPoints.Add(Obj("ShootPoint_1", gun.transform, 0f, 1.5f).transform);
-			preview.weapons.Add(new MITBoosterUnit { id = id, gun = gun });
+			preview.weapons.Add(new MITBoosterUnit { id = w.id, gun = gun });
 		}
 		Obj("Model", Prefab("Prefabs/SkinsWindowAircraft").transform).AddComponent<MeshRenderer>();
 		foreach (string icon in new[] { "skin_icon_default", "skin_icon_crimson", "skin_icon_stealth" })
