@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Reads one command a line and runs the game at 30 frames a second of game time:
-	/// wait S | tap [X Y] | hold S [X Y] | drag X1 Y1 X2 Y2 | swipe up|down | press NAME | key escape|1|2 | screen | focus off|on | quit
+	/// wait S | tap [X Y] | hold S [X Y] | drag X1 Y1 X2 Y2 | swipe up|down | press NAME | slide NAME VALUE | key escape|1|2 | screen | focus off|on | quit
 	/// </summary>
 	public static class Player
 	{
@@ -53,6 +53,7 @@ namespace UnityEngine
 						else Drag(new Vector2(x, Screen.height * 0.95f), new Vector2(x, Screen.height * 0.5f), 3);
 						break;
 					case "press": Press(string.Join(" ", a.Skip(1))); break;
+					case "slide": Press(a[1], F(a[2])); break;
 					case "key":
 						Input.PressKey(a[1] == "escape" ? KeyCode.Escape : a[1] == "1" ? KeyCode.Alpha1 : a[1] == "2" ? KeyCode.Alpha2 : KeyCode.None);
 						Engine.Frame();
@@ -103,17 +104,18 @@ namespace UnityEngine
 			Engine.Frame();
 		}
 
-		/// <summary>Clicks the active Button, or flips the active Toggle, whose GameObject has this name (or whose path ends with it),
+		/// <summary>Clicks the active Button, or flips the active Toggle (with a value, slides the active Slider), whose GameObject has this name (or whose path ends with it),
 		/// else the one whose label (a Text on it or under it) reads it, as in a list of copied items.</summary>
-		public static bool Press(string name)
+		public static bool Press(string name, float? value = null)
 		{
 			var all = Object.FindObjectsOfType<Selectable>();
 			foreach (Selectable s in all.Where(s => s.gameObject.name == name || PathOf(s.transform).EndsWith("/" + name)).Concat(all.Where(s => s.GetComponentsInChildren<Text>().Any(t => t.text == name))))
 			{
+				if (value != null) { if (s is Slider sl) { sl.Slide(value.Value); Engine.Frame(); return true; } continue; }
 				if (s is Button b) { b.Press(); Engine.Frame(); return true; }
 				if (s is Toggle t) { t.Press(); Engine.Frame(); return true; }
 			}
-			Debug.LogWarning("press: no active button or toggle named '" + name + "'");
+			Debug.LogWarning((value == null ? "press: no active button or toggle" : "slide: no active slider") + " named '" + name + "'");
 			return false;
 		}
 

@@ -199,6 +199,12 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
+
+		/// <summary>A drag of the handle as the player's finger makes it: only an interactable, active slider moves.</summary>
+		public void Slide(float v)
+		{
+			if (IsInteractable() && isActiveAndEnabled) value = v;
+		}
 	}
 
 	public class ScrollRect : UIBehaviour

@@ -157,13 +157,12 @@ public class WindowTests : GameTest
 		Play("press ShowMoneyConverter");
 		var converter = Find<MoneyConverter>();
 		var crystals = Game.moneyCrystal;
-		converter.sliderCrystalToSphere.value = 4;
+		Play("slide sliderCrystalToSphere 4");
 		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), converter.textCrystalToSphereSpheres.text);
 		Play("press buttonCrystalToSphere");
 		Assert.True(Game.moneyCrystal < crystals && Game.moneySphere.Value > 0);
 		var spheres = Game.moneySphere;
-		converter.sliderSphereToGold.value = 1;
-		Play("press buttonSphereToGold");
+		Play("slide sliderSphereToGold 1", "press buttonSphereToGold");
 		Assert.True(Game.moneySphere < spheres && Game.money.Value >= MoneyConverter.GoldFromSpheres(1));
 		Play("press MoneyConverter/CloseWindow");
 		Assert.Equal(1f, Time.timeScale);
