@@ -43,27 +43,30 @@ namespace UnityEngine
 
 	public enum KeyCode { None = 0, Escape = 27, Alpha1 = 49, Alpha2 = 50 }
 
-	/// <summary>Input as the console player injects it: one finger, keys pressed for one frame.</summary>
+	/// <summary>Input as the console player injects it: one finger and a second one's taps, keys pressed for one frame.</summary>
 	public static class Input
 	{
 		static readonly List<Touch> sTouches = new List<Touch>();
 		static readonly HashSet<KeyCode> sKeysDown = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> sNextKeys = new HashSet<KeyCode>();
-		static Vector2? sNextPosition;
-		static bool sNextDown, sHeld;
+		static Vector2? sNextPosition, sSecond;
+		static bool sNextDown, sHeld, sSecondDown;
 		static Vector2 sPosition;
 
 		public static int touchCount { get { return sTouches.Count; } }
 		public static Touch GetTouch(int index) { return sTouches[index]; }
 		public static bool GetKeyDown(KeyCode key) { return sKeysDown.Contains(key); }
 
-		internal static void Reset() { sTouches.Clear(); sKeysDown.Clear(); sNextKeys.Clear(); sNextPosition = null; sNextDown = sHeld = false; }
+		internal static void Reset() { sTouches.Clear(); sKeysDown.Clear(); sNextKeys.Clear(); sNextPosition = sSecond = null; sNextDown = sHeld = sSecondDown = false; }
 
 		/// <summary>The finger is down (or moved to) this point from the next frame on.</summary>
 		public static void SetTouch(Vector2 position) { sNextPosition = position; sNextDown = true; }
 
 		/// <summary>The finger lifts at the next frame.</summary>
 		public static void ReleaseTouch() { sNextDown = false; }
+
+		/// <summary>A second finger (fingerId 1) touches this point at the next frame and lifts at the one after.</summary>
+		public static void TapSecond(Vector2 position) { sSecond = position; }
 
 		public static void PressKey(KeyCode key) { sNextKeys.Add(key); }
 
@@ -86,6 +89,10 @@ namespace UnityEngine
 				sTouches.Add(new Touch { fingerId = 0, position = sPosition, phase = TouchPhase.Ended });
 				sHeld = false;
 			}
+			if (sSecond == null) return;
+			sTouches.Add(new Touch { fingerId = 1, position = sSecond.Value, phase = sSecondDown ? TouchPhase.Ended : TouchPhase.Began });
+			if (sSecondDown) sSecond = null;
+			sSecondDown = !sSecondDown;
 		}
 
 	}

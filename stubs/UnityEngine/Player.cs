@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Reads one command a line and runs the game at 30 frames a second of game time:
-	/// wait S | tap [X Y] | hold S [X Y] | drag X1 Y1 X2 Y2 | swipe up|down | press NAME | slide NAME VALUE | key escape|1|2 | screen | focus off|on | quit
+	/// wait S | tap [X Y] | tap2 [X Y] | hold S [X Y] | drag X1 Y1 X2 Y2 | swipe up|down | press NAME | slide NAME VALUE | key escape|1|2 | screen | focus off|on | quit
 	/// </summary>
 	public static class Player
 	{
@@ -45,6 +45,7 @@ namespace UnityEngine
 				{
 					case "wait": Engine.Run(F(a[1])); break;
 					case "tap": Tap(Point(a, 1)); break;
+					case "tap2": Input.SetTouch(Point(a, 1)); Engine.Frame(); Input.TapSecond(Point(a, 1)); Engine.Frame(); Tap(Point(a, 1)); break;
 					case "hold": Hold(F(a[1]), Point(a, 2)); break;
 					case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), 10); break;
 					case "swipe":

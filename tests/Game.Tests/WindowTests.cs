@@ -59,7 +59,8 @@ public class WindowTests : GameTest
 	{
 		StartGame();
 		Game.ChangeStage(4, true, true);
-		PlayerPrefs.SetInt("com.cyronor.tapodyssey.TapsCount", 2);
+		Play("tap2", "tap2");
+		Assert.Equal(2, AchievementsController.GetAchievement(AchievementTaskType.Tap).value);
 		Play("press ShowOptions", "press OnStatsClick");
 		Assert.Equal("2", Text("StatsWindow/OnTxtTapsCountClick/txtTapsCount"));
 		Assert.Equal("1", Text("StatsWindow/txtUpgradesCount"));
