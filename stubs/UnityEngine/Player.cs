@@ -60,7 +60,7 @@ namespace UnityEngine
 						Engine.Frame();
 						break;
 					case "screen": Console.Out.Write(ScreenText()); break;
-					case "focus": Engine.SendToAll("OnApplicationFocus", a[1] == "on"); Engine.Frame(); break;
+					case "focus": Engine.SendToAll("OnApplicationFocus", a[1] == "on"); Engine.SendToAll("OnApplicationPause", a[1] != "on"); Engine.Frame(); break;
 					case "quit": Engine.Quit(); return false;
 					default: Debug.LogWarning("Unknown command: " + line); break;
 				}
