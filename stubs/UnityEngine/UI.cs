@@ -27,7 +27,8 @@ namespace UnityEngine.Events
 			foreach (Delegate d in mListeners.ToList())
 			{
 				if (d.Target is Object o && !Object.Alive(o)) continue;
-				d.DynamicInvoke(args);
+				try { d.DynamicInvoke(args); }
+				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return; }
 			}
 		}
 
