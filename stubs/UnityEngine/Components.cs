@@ -126,6 +126,7 @@ namespace UnityEngine
 					a.gameObject.SendMessage(p.name, SendMessageOptions.DontRequireReceiver);
 					if (!Object.Alive(a) || !a.isActiveAndEnabled) break;
 				}
+				a.mWasActive = a.isActiveAndEnabled;
 			}
 		}
 	}
