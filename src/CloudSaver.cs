@@ -203,7 +203,7 @@ public class CloudSaver : MonoBehaviour
                     try
                     {
                         // Deserializing replaces the local values before the exit-time check and
-                        // LoadGameState, which both read the restored prefs.
+                        // the reloaded scene, which both read the restored prefs.
                         PlayerPrefsParams.DeserializeFromJSON(System.Text.Encoding.UTF8.GetString(data));
 
                         // сохраняем текущую дату/время выхода для расчета IdleGame
@@ -212,7 +212,7 @@ public class CloudSaver : MonoBehaviour
                             MITGameController.instance.SaveExitTime();
                         }
 
-                        MITGameController.instance.LoadGameState();
+                        Restart.RestartGame();
                         CommonNotify.Hide();
                     }
                     catch (Exception error)

@@ -130,11 +130,15 @@ public class ServiceTests : GameTest
 	{
 		StartGame();
 		Game.ChangeMoney(new MITNumberValue(500), MITGameController.Currency.Gold);
-		Play("press ShowOptions", "press SaveGame", "wait 1");
-		Game.ChangeMoney(new MITNumberValue(-300), MITGameController.Currency.Gold);
-		Play("press LoadGame", "wait 1");
+		Play("press ShowOptions", "press SaveGame", "wait 1", "press CloseWindow", "press ShowHideUpgradePanel", "press MainGun/button");
+		Game.ChangeStage(5, true, true);
+		Play("wait 3", "press ShowOptions", "press LoadGame", "wait 1");
 		Assert.Equal(500d, Game.money.Value);
 		Assert.Equal("500", UI.moneyTopGoldIndicator.text);
+		// Loaded during a boss: the saved stage runs, with its progress bar, and the saved weapon level.
+		Assert.Equal(1, MITPlayer.instance.weapons.Single(w => w.stringID == "WEAPON_MAIN_GUN").unitLevel);
+		Assert.False(MITGameController.CurrentStage.isBoss);
+		Assert.True(UI.commonProgressIndicator.gameObject.activeInHierarchy);
 		// Settings never changed come back as the game's defaults: reminders stay on.
 		AndroidJavaClass.Calls.Clear();
 		Play("focus off");
