@@ -243,10 +243,10 @@ public class PlayerPrefsParams
         FillData(data, LEVEL_KILLS, 0);
 
         FillData(data, TUTORIAL_ACTIVE, 0);
-        FillData(data, TUTORIAL_COMPLETED, 0);
+        FillData(data, TUTORIAL_COMPLETED, "");
         FillData(data, TUTORIAL_CURRENT_STEP_ID, 0);
         FillData(data, TUTORIAL_CURRENT_STEP_INDEX, 0);
-        FillData(data, TUTORIAL_WAITING_STEPS, 0);
+        FillData(data, TUTORIAL_WAITING_STEPS, "");
 
         FillData(data, IDLE_MODE_ENABLED, 0);
         FillData(data, TAPS_COUNT, 0);
@@ -299,8 +299,6 @@ public class PlayerPrefsParams
         ReadDataInt(data, LEVEL_KILLS);
 
         ReadDataInt(data, TUTORIAL_ACTIVE);
-        // These are read as strings although they were exported as ints, so after an import they
-        // are stored as strings and GetInt on them returns 0.
         ReadDataString(data, TUTORIAL_COMPLETED);
         ReadDataInt(data, TUTORIAL_CURRENT_STEP_ID);
         ReadDataInt(data, TUTORIAL_CURRENT_STEP_INDEX);
