@@ -241,7 +241,7 @@ namespace UnityEngine
 			foreach (Timer t in sTimers.ToList())
 			{
 				if ((t.realtime ? Time.realtimeSinceStartup : Time.time) + 1e-5f < t.due) continue;
-				if (t.owner != null)
+				if ((object)t.owner != null)
 				{
 					if (!Object.Alive(t.owner)) { sTimers.Remove(t); continue; }
 					if (t.repeat > 0f) t.due += t.repeat; else sTimers.Remove(t);
