@@ -566,7 +566,7 @@ public class MITGameController : MonoBehaviour
 					{
 						// Only the HTTP Date header is used. An error response from WebException
 						// still carries it.
-						response = WebRequest.Create("http://google.com").GetResponse();
+						response = WebRequest.Create(Environment.GetEnvironmentVariable("GAME_TIME_URL") ?? "http://google.com").GetResponse();
 					}
 					catch (WebException ex)
 					{
@@ -1855,7 +1855,7 @@ public class MITGameController : MonoBehaviour
 			WebResponse response = null;
 			try
 			{
-				response = WebRequest.Create("http://google.com").GetResponse();
+				response = WebRequest.Create(Environment.GetEnvironmentVariable("GAME_TIME_URL") ?? "http://google.com").GetResponse();
 			}
 			catch (WebException ex)
 			{

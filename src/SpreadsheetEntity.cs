@@ -14,7 +14,7 @@ public class SpreadsheetEntity : MonoBehaviour
     public bool isConnected;
     public bool mInitialationFinished;
 
-    public string configURL = "http://cdn.example/test/gameparams.cfg";
+    public string configURL = System.Environment.GetEnvironmentVariable("GAME_CONFIG_URL") ?? "http://cdn.example/test/gameparams.cfg";
 
     /// <summary>
     /// Reads through the static instance, so calling before any Awake throws instead of returning

@@ -22,6 +22,8 @@ public abstract class GameTest : IDisposable
 	protected GameTest()
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		// No test looks up the code's own config host: a closed port here, unless the test serves one.
+		Environment.SetEnvironmentVariable("GAME_CONFIG_URL", "http://127.0.0.1:1/gameparams.cfg");
 		Application.logMessageReceived += OnLog;
 		Engine.Reset();
 		ResetGameStatics();

@@ -54,9 +54,12 @@ public class PlayTests : GameTest
 			catch (HttpListenerException) { }
 		});
 		server.Start();
+		Environment.SetEnvironmentVariable("GAME_CONFIG_URL", "http://127.0.0.1:" + port + "/gameparams.cfg");
+		// The clock request reads the Date header that HttpListener sends with each answer.
+		Environment.SetEnvironmentVariable("GAME_TIME_URL", "http://127.0.0.1:" + port + "/");
 		try
 		{
-			StartGame(beforeFirstFrame: () => SpreadsheetEntity.instance.configURL = "http://127.0.0.1:" + port + "/gameparams.cfg");
+			StartGame();
 		}
 		finally
 		{
@@ -65,6 +68,7 @@ public class PlayTests : GameTest
 		Assert.Equal("5", GameConfigReader.BalanceVersion);
 		Assert.Equal(12f, MITPlayer.instance.moveSpeed);
 		Assert.Equal("5", PlayerPrefs.GetString(GameConfigReader.CONFIG_VERSION_KEY));
+		Assert.True(Logged("Internet UTC:"));
 	}
 
 	[Fact]
