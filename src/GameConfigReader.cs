@@ -100,6 +100,7 @@ public class GameConfigReader : MonoBehaviour
 				// out of step.
 				BalanceVersion = mConfig.GetValue("version", "Common").Trim();
 				PlayerPrefs.SetString(CONFIG_VERSION_KEY, BalanceVersion);
+				File.WriteAllText(GetConfigFilePath(), loader.text);
 			}
 			loader.Dispose();
 

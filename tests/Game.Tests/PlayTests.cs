@@ -69,6 +69,11 @@ public class PlayTests : GameTest
 		Assert.Equal(12f, MITPlayer.instance.moveSpeed);
 		Assert.Equal("5", PlayerPrefs.GetString(GameConfigReader.CONFIG_VERSION_KEY));
 		Assert.True(Logged("Internet UTC:"));
+
+		// The next start, with the server gone, takes the downloaded copy.
+		Restart();
+		Assert.Equal("5", GameConfigReader.BalanceVersion.Trim());
+		Assert.Equal(12f, MITPlayer.instance.moveSpeed);
 	}
 
 	[Fact]
