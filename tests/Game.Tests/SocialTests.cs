@@ -113,6 +113,18 @@ public class SocialTests : GameTest
 	}
 
 	[Fact]
+	public void AfterAPrestigeTheLevelStillReachesTheServerAndTheMapShowsFriends()
+	{
+		StartGame();
+		Game.ChangeStage(11, true, true);
+		SocialLogin();
+		Play("press ShowHideUpgradePanel", "wait 1", "press UnlocksTabButton", "press Prestige", "press PrestigeRestart", "wait 1");
+		Play("hold 20", "press ShowMap", "wait 1");
+		Assert.Contains(ServerLog, l => l.StartsWith("[GameServer] {\"type\":\"kit/attr.set\",\"key\":\"level\",\"val\":2}"));
+		Assert.Equal(2, UnityEngine.Object.FindObjectOfType<MapWindow>().GetComponentsInChildren<MapWindowFriendItem>().Length);
+	}
+
+	[Fact]
 	public void InviteWindowListsInvitableFriendsAndSendsAnInvite()
 	{
 		StartGame();

@@ -147,6 +147,7 @@ namespace CyroNor.Snipe
 			if (mPump == null)
 			{
 				mPump = new GameObject("SnipeClient").AddComponent<SnipeClientPump>();
+				GameObject.DontDestroyOnLoad(mPump.gameObject);
 				mPump.client = this;
 			}
 

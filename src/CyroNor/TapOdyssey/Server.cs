@@ -57,6 +57,7 @@ namespace CyroNor.TapOdyssey
                     if (mInstance == null)
                     {
                         GameObject obj = new GameObject("Server");
+                        DontDestroyOnLoad(obj);
                         mInstance = obj.AddComponent<Server>();
                     }
                 }
