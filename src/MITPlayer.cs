@@ -204,8 +204,8 @@ public class MITPlayer : MITDamagable {
 					item.gun.name = it.Key;
 					item.gun.gunData = MITPlayer.GetWeaponParams(it.Key);
 					item.stringID = item.gun.gunData.GetParametersByLevel(1).stringID;
-					// A gun at level 0 only gets its rate and radius from level 1 and no full
-					// parameter set.
+					// A gun at level 0 gets its rate, radius and charge time from level 1 and no full
+					// parameter set. The charge time goes through ChargeTime, which rebuilds its cache.
 					if(item.gun.Level > 0) {
 						item.gun.parameters = item.gun.gunData.GetParametersByLevel(item.gun.Level);
 						item.gun.Radius = item.gun.gunData.GetParametersByLevel(item.gun.Level).radius;
@@ -213,6 +213,7 @@ public class MITPlayer : MITDamagable {
 						item.gun.Rate = item.gun.gunData.GetParametersByLevel(1).rate;
 						item.gun.Radius = item.gun.gunData.GetParametersByLevel(1).radius;
 					}
+					item.gun.ChargeTime = item.gun.gunData.GetParametersByLevel(Mathf.Max(1, item.gun.Level)).chargeTime;
 					item.gun.Refresh();
 					item.Init();
 					break;

@@ -81,13 +81,17 @@ public class PlayTests : GameTest
 	}
 
 	[Fact]
-	public void HoldingFiresTheMainGunAndTheDpsLabelFollows()
+	public void TapsAndHoldsFireTheMainGunAndTheDpsLabelFollows()
 	{
 		StartGame();
 		Assert.Equal("0", MITUI.instance.damageIndicator.text);
-		Play("hold 2");
+		Play("tap", "wait 0.1");
+		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<MITShell>());
+		Play("wait 1", "hold 2");
 		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<MITShell>());
 		Assert.NotEqual("0", MITUI.instance.damageIndicator.text);
+		Play("hold 2"); // shells live 1 s, so these are the second hold's
+		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<MITShell>());
 	}
 
 	[Fact]

@@ -176,6 +176,21 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
+	public void LaserFiresThenWaitsItsFullCharge()
+	{
+		StartRich(1e6);
+		BuyWeaponsUpTo("Laser");
+		var laser = Weapon("Laser").gun;
+		Play("press ShowHideUpgradePanel", "wait 1", "press UseSuperWeaponLaser");
+		Assert.True(laser.isShooting);
+		Play("wait 7", "press UseSuperWeaponLaser");
+		Assert.False(laser.isShooting);
+		Assert.Equal("19", Label("TopPanel/UseSuperWeaponLaser/buttonText"));
+		Play("wait 19", "press UseSuperWeaponLaser");
+		Assert.True(laser.isShooting);
+	}
+
+	[Fact]
 	public void DamageMultiplierDoublesDamageForItsTime()
 	{
 		StartRich(1e6);
