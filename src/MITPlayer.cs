@@ -230,7 +230,7 @@ public class MITPlayer : MITDamagable {
 				MITGun gun = this.weapons[i].gun;
 				if(!gun.isShooting){
 					result = gun.SetShooting(true);
-					if(gun.gunData.GetParametersByLevel(1).gunType == MITGunParameter.GunType.Super){
+					if(result && gun.gunData.GetParametersByLevel(1).gunType == MITGunParameter.GunType.Super){
 						AchievementsController.AddTaskValue(AchievementTaskType.UseSuperWeapon, 1, true);
 					}
 				}

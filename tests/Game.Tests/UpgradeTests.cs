@@ -176,16 +176,18 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
-	public void LaserFiresThenWaitsItsFullCharge()
+	public void LaserFiresThenWaitsItsFullChargeAndAPressMeanwhileDoesNothing()
 	{
 		StartRich(1e6);
 		BuyWeaponsUpTo("Laser");
 		var laser = Weapon("Laser").gun;
 		Play("press ShowHideUpgradePanel", "wait 1", "press UseSuperWeaponLaser");
 		Assert.True(laser.isShooting);
+		double uses = AchievementsController.GetAchievement(AchievementTaskType.UseSuperWeapon).value;
 		Play("wait 7", "press UseSuperWeaponLaser");
 		Assert.False(laser.isShooting);
 		Assert.Equal("19", Label("TopPanel/UseSuperWeaponLaser/buttonText"));
+		Assert.Equal(uses, AchievementsController.GetAchievement(AchievementTaskType.UseSuperWeapon).value);
 		Play("wait 19", "press UseSuperWeaponLaser");
 		Assert.True(laser.isShooting);
 	}
