@@ -1010,7 +1010,7 @@ public class MITUI : MonoBehaviour
 	public void BuyNextBodyLevel()
 	{
 		// Guard against buying past the last body. bodiesPrices is indexed one level ahead.
-		if (MITPlayer.instance.curBodyLevel >= MITPlayer.instance.bodies.Count)
+		if (MITPlayer.instance.curBodyLevel >= MITPlayer.instance.bodies.Count - 1)
 		{
 			return;
 		}
@@ -1066,8 +1066,7 @@ public class MITUI : MonoBehaviour
 	{
 		if (buttonBodyLevel != null)
 		{
-			// Max level is bodies.Count - 1, which is stricter than the purchase guard in
-			// BuyNextBodyLevel.
+			// Max level is bodies.Count - 1, as in the purchase guard in BuyNextBodyLevel.
 			if (MITPlayer.instance.curBodyLevel >= MITPlayer.instance.bodies.Count - 1)
 			{
 				buttonBodyLevel.ApplySkin(BoosterButtonSkinType.MaxLevel);

@@ -109,7 +109,7 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
-	public void BodyLevelIsBoughtWithSpheres()
+	public void BodyLevelIsBoughtWithSpheresUpToTheLast()
 	{
 		StartGame();
 		Game.moneySphere = new MITNumberValue(1000);
@@ -120,6 +120,9 @@ public class UpgradeTests : GameTest
 		Assert.True(Game.moneySphere.Value < 1000);
 		Assert.Equal(1, PlayerPrefs.GetInt("com.cyronor.tapodyssey.BodyLevel"));
 		Assert.Equal("60", MITUI.instance.labelBodyPrice.text);
+		Play("press BuyNextBodyLevel", "press BuyNextBodyLevel"); // the second is past the last body
+		Assert.Equal(2, MITPlayer.instance.curBodyLevel);
+		Assert.Equal("---", MITUI.instance.labelBodyPrice.text);
 	}
 
 	[Fact]
