@@ -1793,7 +1793,7 @@ public class MITGameController : MonoBehaviour
 		for (int i = 1; i <= mCurrentEnhancementLevel && !PlayerPrefs.HasKey("com.cyronor.tapodyssey.ActiveEnhancementEffect"); i++)
 			if (mShopEnhancements.ContainsKey(i))
 				foreach (var effect in mShopEnhancements[i].effects)
-					ActiveEnhancementEffects.Add(effect);
+					mActiveEnhancementEffects.Add(effect);
 		SaveActiveEnhancementEffects();
 
 	    player.InitWeapons();
@@ -3113,7 +3113,7 @@ public class MITGameController : MonoBehaviour
 		string encoded_data = "";
 
 		bool first = true;
-		foreach (EnhancementEffect effect in ActiveEnhancementEffects)
+		foreach (EnhancementEffect effect in mActiveEnhancementEffects)
 		{
 			if (effect.temp)
 				continue;

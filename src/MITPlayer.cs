@@ -145,6 +145,7 @@ public class MITPlayer : MITDamagable {
 						// The texture is applied before the purchase check, so an unbought skin
 						// still shows but is never saved.
 						PlayerPrefs.SetString ("com.cyronor.tapodyssey.CurrentSkin", item.texture);
+						MITGameController.instance.mActiveSkin = item;
 					} else {
 						return;
 					}

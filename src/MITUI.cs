@@ -663,7 +663,7 @@ public class MITUI : MonoBehaviour
 			// recalculated only after the new effects are active.
 			foreach(var effect in next_enhancement.effects)
 			{
-				MITGameController.instance.ActiveEnhancementEffects.Add(effect);
+				MITGameController.instance.mActiveEnhancementEffects.Add(effect);
 			}
 			MITGameController.instance.SaveActiveEnhancementEffects();
 

@@ -107,6 +107,7 @@ public class SkinsWindow : MonoBehaviour
 		MITUI.UnlockPopups();
 
 		MITPlayer.instance.ChangeSkin(mBoughtSkin);
+		MITUI.instance.RecalculateWeaponsDamage();
 
 		if (mAircraft != null)
 		{

@@ -144,7 +144,7 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
-	public void SkinIsPreviewedBoughtSetAndKeptAfterRestartAndReopeningTheWindow()
+	public void SkinIsPreviewedBoughtSetAndKeptAfterRestartAndReopeningTheWindowAndItsEffectsAct()
 	{
 		StartGame();
 		AchievementsController.SetTaskValue(AchievementTaskType.SpendCrystal, 5, true);
@@ -166,6 +166,17 @@ public class UpgradeTests : GameTest
 		Assert.Equal("Crimson_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
 		Play("press ShowSkins", "press Standard", "press BuySelectedSkin", "press CloseWindow");
 		Assert.Equal("Default_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
+
+		float damage = Weapon("MainGun").gun.DamageMultiplyer;
+		Game.moneySphere = new MITNumberValue(1000);
+		Play("press ShowSkins", "press Stealth", "press BuySelectedSkin", "press CloseWindow");
+		Assert.Equal(damage * 1.1f, Weapon("MainGun").gun.DamageMultiplyer, 3); // the Stealth skin's effect
+		Play("press BuyNextEnhanecement");
+		Restart();
+		Assert.Equal(damage * 1.1f, Weapon("MainGun").gun.DamageMultiplyer, 3);
+		Assert.Equal("IdleGoldMultiplyer;1.5", PlayerPrefs.GetString("com.cyronor.tapodyssey.ActiveEnhancementEffect"));
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press ShowSkins", "press Standard", "press BuySelectedSkin", "press CloseWindow");
+		Assert.Equal(damage, Weapon("MainGun").gun.DamageMultiplyer, 3);
 	}
 
 	/// <summary>Buys the weapons in their order (each card shows once the one before it is bought), up to the given one.</summary>
