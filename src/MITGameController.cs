@@ -667,8 +667,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mSphere;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneySphere"), out mSphere))
 				mSphere = MITNumberValue.Zero;
-			// Added as saved: ChangeMoney would add it tenfold.
-			moneySphere += mSphere;
+			ChangeMoney(mSphere, MoneyBegin.Sphere);
 		}
 		if (PlayerPrefs.HasKey("com.cyronor.tapodyssey.MoneyCrystal"))
 		{
@@ -676,8 +675,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mCrystal;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneyCrystal"), out mCrystal))
 				mCrystal = MITNumberValue.Zero;
-			// Added as saved: ChangeMoney would add it tenfold.
-			moneyCrystal += mCrystal;
+			ChangeMoney(mCrystal, MoneyBegin.Crystal);
 		}
 
 
@@ -2221,12 +2219,11 @@ public class MITGameController : MonoBehaviour
 	/// <param name="currency">Currency</param>
 	public void ChangeMoney(MITNumberValue delta, MoneyBegin currency = MoneyBegin.Unspecified)
 	{
-		// Crystals and spheres add ten times the delta, so 3 adds 30, and a spend takes the price
-		// as shown, which HaveMoneyCrystal and HaveMoneySphere compare. Gold is scaled by
-		// incomeFactor. Balances never go below zero.
+		// Crystals and spheres add the delta as it is. Gold is scaled by incomeFactor. Balances
+		// never go below zero.
 		if (currency == MoneyBegin.Crystal)
 		{
-			moneyCrystal += delta.IsPositive ? delta * 10 : delta;
+			moneyCrystal += delta;
 
 			// check for negative numbers
 			if (moneyCrystal.IsNegative)
@@ -2242,7 +2239,7 @@ public class MITGameController : MonoBehaviour
 		}
 		else if (currency == MoneyBegin.Sphere)
 		{
-			moneySphere += delta.IsPositive ? delta * 10 : delta;
+			moneySphere += delta;
 
 			// check for negative numbers
 			if (moneySphere.IsNegative)

@@ -44,11 +44,11 @@ public class ProgressTests : GameTest
 		Assert.StartsWith("00:04:5", MITUI.instance.buttonWarp.cooldownTimeText.text);
 		Play("press BuyWarpUnlock");
 		Assert.Equal("Not enough crystals", UnityEngine.Object.FindObjectOfType<CommonNotify>().txtHeader.text);
-		Game.ChangeMoney(new MITNumberValue(1), MITGameController.Currency.Crystal);
+		Game.ChangeMoney(new MITNumberValue(5), MITGameController.Currency.Crystal);
 		Play("press BuyWarpUnlock", "wait 2");
 		Assert.Equal(MITBattleStage.BattleStageType.Warp, MITGameController.CurrentStage.stageType);
-		// 5 spent of 10, and 10 back from the achievement for spending 5.
-		Assert.Equal(15.0, Game.moneyCrystal.Value);
+		// 5 spent of 5, and 1 back from the achievement for spending 5.
+		Assert.Equal(1.0, Game.moneyCrystal.Value);
 	}
 
 	[Fact]
@@ -107,17 +107,17 @@ public class ProgressTests : GameTest
 	public void DailyRewardsOfOwnedEnhancementsArePaidOncePerDay()
 	{
 		StartGame();
-		Game.ChangeMoney(new MITNumberValue(9), MITGameController.Currency.Sphere);
+		Game.ChangeMoney(new MITNumberValue(85), MITGameController.Currency.Sphere);
 		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press BuyNextEnhanecement", "press BuyNextEnhanecement", "press BuyNextEnhanecement");
 		Assert.Equal(3, Game.mCurrentEnhancementLevel);
 		double gold = Game.money.Value, spheres = Game.moneySphere.Value;
 		Play("wait 61");
 		Assert.True(Game.money.Value - gold >= 500);
-		Assert.Equal(50.0, Game.moneySphere.Value - spheres);
+		Assert.Equal(5.0, Game.moneySphere.Value - spheres);
 		gold = Game.money.Value;
 		Play("wait 60");
 		Assert.Equal(gold, Game.money.Value);
-		Assert.Equal(50.0, Game.moneySphere.Value - spheres);
+		Assert.Equal(5.0, Game.moneySphere.Value - spheres);
 	}
 
 	[Fact]
@@ -128,7 +128,7 @@ public class ProgressTests : GameTest
 		MITGameController.CurrentStage.ChangeKills();
 		MITGameController.CurrentStage.ChangeKills();
 		Game.ChangeMoney(new MITNumberValue(1234), MITGameController.Currency.Gold);
-		Game.ChangeMoney(new MITNumberValue(10), MITGameController.Currency.Sphere);
+		Game.ChangeMoney(new MITNumberValue(30), MITGameController.Currency.Sphere);
 		Game.ChangeMoney(new MITNumberValue(3), MITGameController.Currency.Crystal);
 		MainGun.MultiUpgrade(4, true);
 		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press BuyNextBodyLevel", "press BuyNextEnhanecement");
@@ -144,7 +144,7 @@ public class ProgressTests : GameTest
 		Assert.Equal("2/7", MITUI.instance.commonProgressIndicator.textKills.text);
 		Assert.Equal(1234.0, Game.money.Value);
 		Assert.Equal(spheres, Game.moneySphere.Value);
-		Assert.Equal(30.0, Game.moneyCrystal.Value);
+		Assert.Equal(3.0, Game.moneyCrystal.Value);
 		Assert.Equal(5, MainGun.unitLevel);
 		Assert.Equal(1, MITPlayer.instance.curBodyLevel);
 		Assert.Equal(1, Game.mCurrentEnhancementLevel);

@@ -48,6 +48,9 @@ public class ServiceTests : GameTest
 		Assert.Contains("LogPurchase(0.99, USD, {\"item_id\":\"sku_money_gold_1\"})", FB.Calls);
 		Play("press IAPCongratulationsWindow/Close", "wait 0.5");
 		Assert.False(UI.IAPCongratWindow.gameObject.activeSelf);
+		UnityPurchasing.TestPay("sku_money_crystal_1"); // pays the count it shows
+		Assert.Equal(IAPController.GetCrystalBuyCount(0).Value, Game.moneyCrystal.Value);
+		Assert.Equal(IAPController.GetCrystalBuyCount(0).ToRoundedString(), UI.IAPCongratWindow.textValue.text);
 	}
 
 	[Fact]

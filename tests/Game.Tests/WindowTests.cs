@@ -158,9 +158,11 @@ public class WindowTests : GameTest
 		var converter = Find<MoneyConverter>();
 		var crystals = Game.moneyCrystal;
 		converter.sliderCrystalToSphere.value = 4;
-		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), converter.textCrystalToSphereSpheres.text);
+		string preview = converter.textCrystalToSphereSpheres.text;
+		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), preview);
 		Play("press buttonCrystalToSphere");
-		Assert.True(Game.moneyCrystal < crystals && Game.moneySphere.Value > 0);
+		Assert.True(Game.moneyCrystal < crystals);
+		Assert.Equal(preview, Game.moneySphere.ToRoundedString()); // pays the preview
 		var spheres = Game.moneySphere;
 		converter.sliderSphereToGold.value = 1;
 		Play("press buttonSphereToGold");
