@@ -450,6 +450,9 @@ public static class GameScene
 	{
 		var b = Btn(parent, "BossButton", null);
 		var boss = Add<MITUIBossButton>(b.gameObject, "button");
+		// The countdown shows inside the cooldown, the boss's health inside the fight background.
+		boss.cooldownText.transform.SetParent(boss.cooldownObject.transform, false);
+		boss.bossHPText.transform.SetParent(boss.mainBackGround.transform, false);
 		b.onClick.AddListener(boss.OnButtonPressed);
 		return boss;
 	}

@@ -152,7 +152,10 @@ public class PlayTests : GameTest
 		Play("press BossButton");
 		Assert.Equal(4, MITGameController.CurrentStage.num);
 		Engine.Run(10f);
+		var button = MITUI.instance.bossButton;
+		Assert.False(button.cooldownText.gameObject.activeInHierarchy || button.bossHPText.gameObject.activeInHierarchy);
 		Play("press BossButton", "wait 3");
 		Assert.Equal(5, MITGameController.CurrentStage.num);
+		Assert.True(button.bossHPText.gameObject.activeInHierarchy);
 	}
 }
