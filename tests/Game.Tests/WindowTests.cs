@@ -158,11 +158,9 @@ public class WindowTests : GameTest
 		var converter = Find<MoneyConverter>();
 		var crystals = Game.moneyCrystal;
 		converter.sliderCrystalToSphere.value = 4;
-		string preview = converter.textCrystalToSphereSpheres.text;
-		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), preview);
+		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), converter.textCrystalToSphereSpheres.text);
 		Play("press buttonCrystalToSphere");
-		Assert.True(Game.moneyCrystal < crystals);
-		Assert.Equal(preview, Game.moneySphere.ToRoundedString()); // pays the preview
+		Assert.True(Game.moneyCrystal < crystals && Game.moneySphere.Value == MoneyConverter.SpheresFromCrystals(4)); // pays the preview
 		var spheres = Game.moneySphere;
 		converter.sliderSphereToGold.value = 1;
 		Play("press buttonSphereToGold");
