@@ -145,6 +145,7 @@ public class MITPlayer : MITDamagable {
 						// The texture is applied before the purchase check, so an unbought skin
 						// still shows but is never saved.
 						PlayerPrefs.SetString ("com.cyronor.tapodyssey.CurrentSkin", item.texture);
+						MITGameController.instance.mActiveSkin = item;
 					} else {
 						return;
 					}
@@ -204,8 +205,8 @@ public class MITPlayer : MITDamagable {
 					item.gun.name = it.Key;
 					item.gun.gunData = MITPlayer.GetWeaponParams(it.Key);
 					item.stringID = item.gun.gunData.GetParametersByLevel(1).stringID;
-					// A gun at level 0 only gets its rate and radius from level 1 and no full
-					// parameter set.
+					// A gun at level 0 gets its rate, radius and charge time from level 1 and no full
+					// parameter set. The charge time goes through ChargeTime, which rebuilds its cache.
 					if(item.gun.Level > 0) {
 						item.gun.parameters = item.gun.gunData.GetParametersByLevel(item.gun.Level);
 						item.gun.Radius = item.gun.gunData.GetParametersByLevel(item.gun.Level).radius;
@@ -213,6 +214,7 @@ public class MITPlayer : MITDamagable {
 						item.gun.Rate = item.gun.gunData.GetParametersByLevel(1).rate;
 						item.gun.Radius = item.gun.gunData.GetParametersByLevel(1).radius;
 					}
+					item.gun.ChargeTime = item.gun.gunData.GetParametersByLevel(Mathf.Max(1, item.gun.Level)).chargeTime;
 					item.gun.Refresh();
 					item.Init();
 					break;
@@ -229,7 +231,7 @@ public class MITPlayer : MITDamagable {
 				MITGun gun = this.weapons[i].gun;
 				if(!gun.isShooting){
 					result = gun.SetShooting(true);
-					if(gun.gunData.GetParametersByLevel(1).gunType == MITGunParameter.GunType.Super){
+					if(result && gun.gunData.GetParametersByLevel(1).gunType == MITGunParameter.GunType.Super){
 						AchievementsController.AddTaskValue(AchievementTaskType.UseSuperWeapon, 1, true);
 					}
 				}

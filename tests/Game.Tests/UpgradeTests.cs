@@ -109,7 +109,7 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
-	public void BodyLevelIsBoughtWithSpheres()
+	public void BodyLevelIsBoughtWithSpheresUpToTheLast()
 	{
 		StartGame();
 		Game.moneySphere = new MITNumberValue(1000);
@@ -120,6 +120,9 @@ public class UpgradeTests : GameTest
 		Assert.True(Game.moneySphere.Value < 1000);
 		Assert.Equal(1, PlayerPrefs.GetInt("com.cyronor.tapodyssey.BodyLevel"));
 		Assert.Equal("60", MITUI.instance.labelBodyPrice.text);
+		Play("press BuyNextBodyLevel", "press BuyNextBodyLevel"); // the second is past the last body
+		Assert.Equal(2, MITPlayer.instance.curBodyLevel);
+		Assert.Equal("---", MITUI.instance.labelBodyPrice.text);
 	}
 
 	[Fact]
@@ -141,7 +144,7 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
-	public void SkinIsPreviewedBoughtSetAndKeptAfterRestartAndReopeningTheWindow()
+	public void SkinIsPreviewedBoughtSetAndKeptAfterRestartAndReopeningTheWindowAndItsEffectsAct()
 	{
 		StartGame();
 		AchievementsController.SetTaskValue(AchievementTaskType.SpendCrystal, 5, true);
@@ -163,6 +166,17 @@ public class UpgradeTests : GameTest
 		Assert.Equal("Crimson_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
 		Play("press ShowSkins", "press Standard", "press BuySelectedSkin", "press CloseWindow");
 		Assert.Equal("Default_Skin", PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin"));
+
+		float damage = Weapon("MainGun").gun.DamageMultiplyer;
+		Game.moneySphere = new MITNumberValue(1000);
+		Play("press ShowSkins", "press Stealth", "press BuySelectedSkin", "press CloseWindow");
+		Assert.Equal(damage * 1.1f, Weapon("MainGun").gun.DamageMultiplyer, 3); // the Stealth skin's effect
+		Play("press BuyNextEnhanecement");
+		Restart();
+		Assert.Equal(damage * 1.1f, Weapon("MainGun").gun.DamageMultiplyer, 3);
+		Assert.Equal("IdleGoldMultiplyer;1.5", PlayerPrefs.GetString("com.cyronor.tapodyssey.ActiveEnhancementEffect"));
+		Play("press ShowHideUpgradePanel", "wait 1", "press HangarTabButton", "press ShowSkins", "press Standard", "press BuySelectedSkin", "press CloseWindow");
+		Assert.Equal(damage, Weapon("MainGun").gun.DamageMultiplyer, 3);
 	}
 
 	/// <summary>Buys the weapons in their order (each card shows once the one before it is bought), up to the given one.</summary>
@@ -173,6 +187,23 @@ public class UpgradeTests : GameTest
 			Play("press " + name + "/button");
 			if (name == last) break;
 		}
+	}
+
+	[Fact]
+	public void LaserFiresThenWaitsItsFullChargeAndAPressMeanwhileDoesNothing()
+	{
+		StartRich(1e6);
+		BuyWeaponsUpTo("Laser");
+		var laser = Weapon("Laser").gun;
+		Play("press ShowHideUpgradePanel", "wait 1", "press UseSuperWeaponLaser");
+		Assert.True(laser.isShooting);
+		double uses = AchievementsController.GetAchievement(AchievementTaskType.UseSuperWeapon).value;
+		Play("wait 7", "press UseSuperWeaponLaser");
+		Assert.False(laser.isShooting);
+		Assert.Equal("19", Label("TopPanel/UseSuperWeaponLaser/buttonText"));
+		Assert.Equal(uses, AchievementsController.GetAchievement(AchievementTaskType.UseSuperWeapon).value);
+		Play("wait 19", "press UseSuperWeaponLaser");
+		Assert.True(laser.isShooting);
 	}
 
 	[Fact]

@@ -161,7 +161,7 @@ public class WindowTests : GameTest
 		Play("slide sliderCrystalToSphere 4");
 		Assert.Equal(MITNumberValue.ToRoundedString(MoneyConverter.SpheresFromCrystals(4)), converter.textCrystalToSphereSpheres.text);
 		Play("press buttonCrystalToSphere");
-		Assert.True(Game.moneyCrystal < crystals && Game.moneySphere.Value > 0);
+		Assert.True(Game.moneyCrystal < crystals && Game.moneySphere.Value == MoneyConverter.SpheresFromCrystals(4)); // pays the preview
 		var spheres = Game.moneySphere;
 		Play("slide sliderSphereToGold 1", "press buttonSphereToGold");
 		Assert.True(Game.moneySphere < spheres && Game.money.Value >= MoneyConverter.GoldFromSpheres(1));
