@@ -401,8 +401,8 @@ public class MITTutorial : MonoBehaviour {
 			StartCoroutine(HideUpgradePanelOnDone());
 		}
 
-		// Kept because curStep is set to null inside the branch below, and the final check still
-		// needs the step that was hidden.
+		// Kept because curStep becomes the next step or null inside the branch below, and the
+		// branch's end and the final check still need the step that was hidden.
 		var curStep_prev = curStep;
 
 		// A step that is still waiting or still counting down its delay keeps its panel up unless
@@ -438,12 +438,13 @@ public class MITTutorial : MonoBehaviour {
 				ShowHint(steps[curStep.nexthintIndex]);
 			}
 
-			if (curStep.nextadditionalIndex > 0) {//additional hint path
-				ShowHint(steps[curStep.nextadditionalIndex]);
+			if (curStep_prev.nextadditionalIndex > 0) {//additional hint path
+				ShowHint(steps[curStep_prev.nextadditionalIndex]);
 			}
 
-			curStep.UnSubscribe();
-			curStep = null;
+			curStep_prev.UnSubscribe();
+			if (curStep == curStep_prev)
+				curStep = null;
 			SaveTutorialState();
 		}
 
@@ -524,11 +525,12 @@ public class MITTutorial : MonoBehaviour {
 	void OnBoosterPanelChange(bool val) {
 		for (int i = 0; i < waitingSteps.Count; i++) {
 			TutorialStep step = waitingSteps[i];
-			// Steps with no panel or stage condition are finished by any panel change; the others
-			// are retried as re-shows.
-			if (!step.waitForBoosterPanel && !step.waitForBoosterPanelClosed && step.waitForStage < 0)
-				HideHint(false);
-			else {
+			// A step with no panel or stage condition is finished by any panel change while it is
+			// the hint up; the others are retried as re-shows.
+			if (!step.waitForBoosterPanel && !step.waitForBoosterPanelClosed && step.waitForStage < 0) {
+				if (step == curStep)
+					HideHint(false);
+			} else {
 				step.isWaiting = false;
 				ShowHint(step, false);
 			}

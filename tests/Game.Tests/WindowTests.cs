@@ -117,6 +117,22 @@ public class WindowTests : GameTest
 	}
 
 	[Fact]
+	public void TutorialUpgradeHintsFollowThePanelAndKillsCountAfterThem()
+	{
+		StartGame(tutorial: true);
+		var tutorial = MITTutorial.instance;
+		Play("wait 2", "tap");
+		for (int i = 0; i < 60 && tutorial.curStep != tutorial.steps[2]; i++) Play("hold 1");
+		Play("press ShowHideUpgradePanel", "wait 0.5");
+		Assert.Same(tutorial.steps[3], tutorial.curStep);
+		Play("press MainGun/button", "press ShowHideUpgradePanel", "wait 1");
+		Assert.True(tutorial.steps[3].completed && !tutorial.messegeIsActive);
+		int score = Game.score;
+		Play("hold 10");
+		Assert.True(Game.score > score);
+	}
+
+	[Fact]
 	public void MapShowsTheAircraftAtTheCurrentLevelAndPausesTheGame()
 	{
 		StartGame();
