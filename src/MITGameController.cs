@@ -1781,8 +1781,11 @@ public class MITGameController : MonoBehaviour
 
 		MITUI.instance.UpdateBodyPrice();
 
-		// Needs enemyParams and SceneLoadedFirstTime. It sets curstage, which LoadGameState
-		// depends on.
+	    player.InitWeapons();
+
+		// Needs enemyParams and SceneLoadedFirstTime, and the weapon cards' panels, which a
+		// resumed tutorial hint opening the upgrade panel reads. It sets curstage, which
+		// LoadGameState depends on.
 		InitStages();
 
 		// Adding all enhancements included in shop
@@ -1795,8 +1798,6 @@ public class MITGameController : MonoBehaviour
 				foreach (var effect in mShopEnhancements[i].effects)
 					ActiveEnhancementEffects.Add(effect);
 		SaveActiveEnhancementEffects();
-
-	    player.InitWeapons();
 
 		// Runs after InitStages and InitWeapons so stage and weapon levels can be restored.
 		BIsStateLoaded = LoadGameState();

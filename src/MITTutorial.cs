@@ -251,6 +251,7 @@ public class MITTutorial : MonoBehaviour {
 					// to; the default -1 means none.
 					if (step.nexthintIndex > 0)
 						ShowHint(steps[step.nexthintIndex]);
+					SaveTutorialState();
 					return;
 				}
 			}

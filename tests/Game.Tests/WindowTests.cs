@@ -117,7 +117,7 @@ public class WindowTests : GameTest
 	}
 
 	[Fact]
-	public void TutorialUpgradeHintsFollowThePanelAndKillsCountAfterThem()
+	public void TutorialUpgradeHintsFollowThePanelKillsCountAfterThemAndARestartResumes()
 	{
 		StartGame(tutorial: true);
 		var tutorial = MITTutorial.instance;
@@ -125,11 +125,21 @@ public class WindowTests : GameTest
 		for (int i = 0; i < 60 && tutorial.curStep != tutorial.steps[2]; i++) Play("hold 1");
 		Play("press ShowHideUpgradePanel", "wait 0.5");
 		Assert.Same(tutorial.steps[3], tutorial.curStep);
-		Play("press MainGun/button", "press ShowHideUpgradePanel", "wait 1");
+		Play("press MainGun/button", "wait 1", "press ShowHideUpgradePanel", "wait 1");
 		Assert.True(tutorial.steps[3].completed && !tutorial.messegeIsActive);
+		string gold = Game.money.ToString();
+		int stage = MITGameController.CurrentStage.num;
+
+		Restart();
+		tutorial = MITTutorial.instance;
+		Assert.Equal(gold, Game.money.ToString());
+		Assert.Equal(stage, MITGameController.CurrentStage.num);
+		Assert.True(tutorial.waitingSteps.Contains(tutorial.steps[4]) && !tutorial.steps[4].completed);
 		int score = Game.score;
-		Play("hold 10");
+		Play("press ShowHideUpgradePanel", "hold 10");
 		Assert.True(Game.score > score);
+		Restart();
+		Assert.True(MITTutorial.instance.steps[4].completed);
 	}
 
 	[Fact]
