@@ -59,6 +59,8 @@ namespace UnityEngine
 	/// <summary>
 	/// Keeps its parameters. A state or parameter may be given a clip (a length and the names of its animation events);
 	/// when that state is played, or that parameter set or triggered, the events are sent to the GameObject after the length.
+	/// Playing a state, or setting or triggering its parameter, ends a clip still pending, clip or not, as leaving a state
+	/// does; entering the default state on activation (seen a frame late) ends none.
 	/// The default clip ("" ) plays each time the Animator becomes active.
 	/// </summary>
 	public class Animator : Behaviour
@@ -82,6 +84,7 @@ namespace UnityEngine
 
 		void Enter(string state)
 		{
+			if (state.Length > 0) mPending.Clear();
 			if (!mClips.TryGetValue(state, out Clip clip)) return;
 			mPending.Clear();
 			foreach (string e in clip.events) mPending.Add((Time.time + clip.length, e));

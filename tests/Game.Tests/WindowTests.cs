@@ -125,6 +125,7 @@ public class WindowTests : GameTest
 		for (int i = 0; i < 60 && tutorial.curStep != tutorial.steps[2]; i++) Play("hold 1");
 		Play("press ShowHideUpgradePanel", "wait 0.5");
 		Assert.Same(tutorial.steps[3], tutorial.curStep);
+		Assert.True(tutorial.tapHintPanel.gameObject.activeSelf);
 		Play("press MainGun/button", "wait 1", "press ShowHideUpgradePanel", "wait 1");
 		Assert.True(tutorial.steps[3].completed && !tutorial.messegeIsActive);
 		string gold = Game.money.ToString();
