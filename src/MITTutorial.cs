@@ -309,7 +309,7 @@ public class MITTutorial : MonoBehaviour {
 
 			curStep = step;
 			if (step.lifeTime > 0f)
-				StartCoroutine(LifeTimeRoutine(step.lifeTime));
+				StartCoroutine(LifeTimeRoutine(step.lifeTime, step));
 
 			switch (step.type) {
 			case TutorialStep.HintType.Common:
@@ -469,7 +469,7 @@ public class MITTutorial : MonoBehaviour {
 		MITGameController.instance.ShowUpgradePanel(false);
 	}
 
-	IEnumerator LifeTimeRoutine(float t) {
+	IEnumerator LifeTimeRoutine(float t, TutorialStep step) {
 	
 		while(t > 0f) {
 			// Dividing by timeScale counts real time, so a Common hint that slowed the game to 0.1
@@ -481,7 +481,10 @@ public class MITTutorial : MonoBehaviour {
 		
 			yield return new WaitForEndOfFrame();
 		}
-		HideHint(false);
+		// A hint dismissed before its lifetime ran out (by its tap, swipe or the panel) leaves the hint
+		// now up to its own end.
+		if (curStep == step)
+			HideHint(false);
 	}
 
 	public void CheckForDone() {

@@ -123,7 +123,7 @@ public class WindowTests : GameTest
 		var tutorial = MITTutorial.instance;
 		Play("wait 2", "tap");
 		for (int i = 0; i < 60 && tutorial.curStep != tutorial.steps[2]; i++) Play("hold 1");
-		Play("press ShowHideUpgradePanel", "wait 0.5");
+		Play("press ShowHideUpgradePanel", "wait 6");
 		Assert.Same(tutorial.steps[3], tutorial.curStep);
 		Assert.True(tutorial.tapHintPanel.gameObject.activeSelf);
 		Play("press MainGun/button", "wait 1", "press ShowHideUpgradePanel", "wait 1");
