@@ -532,7 +532,7 @@ public class MITTutorial : MonoBehaviour {
 			// A step with no panel or stage condition is finished by any panel change while it is
 			// the hint up; the others are retried as re-shows.
 			if (!step.waitForBoosterPanel && !step.waitForBoosterPanelClosed && step.waitForStage < 0) {
-				if (step == curStep)
+				if (step == curStep && step.shown)
 					HideHint(false);
 			} else {
 				step.isWaiting = false;
