@@ -251,6 +251,7 @@ public class MITTutorial : MonoBehaviour {
 					// to; the default -1 means none.
 					if (step.nexthintIndex > 0)
 						ShowHint(steps[step.nexthintIndex]);
+					SaveTutorialState();
 					return;
 				}
 			}
@@ -308,7 +309,7 @@ public class MITTutorial : MonoBehaviour {
 
 			curStep = step;
 			if (step.lifeTime > 0f)
-				StartCoroutine(LifeTimeRoutine(step.lifeTime));
+				StartCoroutine(LifeTimeRoutine(step.lifeTime, step));
 
 			switch (step.type) {
 			case TutorialStep.HintType.Common:
@@ -401,8 +402,8 @@ public class MITTutorial : MonoBehaviour {
 			StartCoroutine(HideUpgradePanelOnDone());
 		}
 
-		// Kept because curStep is set to null inside the branch below, and the final check still
-		// needs the step that was hidden.
+		// Kept because curStep becomes the next step or null inside the branch below, and the
+		// branch's end and the final check still need the step that was hidden.
 		var curStep_prev = curStep;
 
 		// A step that is still waiting or still counting down its delay keeps its panel up unless
@@ -438,12 +439,13 @@ public class MITTutorial : MonoBehaviour {
 				ShowHint(steps[curStep.nexthintIndex]);
 			}
 
-			if (curStep.nextadditionalIndex > 0) {//additional hint path
-				ShowHint(steps[curStep.nextadditionalIndex]);
+			if (curStep_prev.nextadditionalIndex > 0) {//additional hint path
+				ShowHint(steps[curStep_prev.nextadditionalIndex]);
 			}
 
-			curStep.UnSubscribe();
-			curStep = null;
+			curStep_prev.UnSubscribe();
+			if (curStep == curStep_prev)
+				curStep = null;
 			SaveTutorialState();
 		}
 
@@ -467,7 +469,7 @@ public class MITTutorial : MonoBehaviour {
 		MITGameController.instance.ShowUpgradePanel(false);
 	}
 
-	IEnumerator LifeTimeRoutine(float t) {
+	IEnumerator LifeTimeRoutine(float t, TutorialStep step) {
 	
 		while(t > 0f) {
 			// Dividing by timeScale counts real time, so a Common hint that slowed the game to 0.1
@@ -479,7 +481,10 @@ public class MITTutorial : MonoBehaviour {
 		
 			yield return new WaitForEndOfFrame();
 		}
-		HideHint(false);
+		// A hint dismissed before its lifetime ran out (by its tap, swipe or the panel) leaves the hint
+		// now up to its own end.
+		if (curStep == step)
+			HideHint(false);
 	}
 
 	public void CheckForDone() {
@@ -524,11 +529,12 @@ public class MITTutorial : MonoBehaviour {
 	void OnBoosterPanelChange(bool val) {
 		for (int i = 0; i < waitingSteps.Count; i++) {
 			TutorialStep step = waitingSteps[i];
-			// Steps with no panel or stage condition are finished by any panel change; the others
-			// are retried as re-shows.
-			if (!step.waitForBoosterPanel && !step.waitForBoosterPanelClosed && step.waitForStage < 0)
-				HideHint(false);
-			else {
+			// A step with no panel or stage condition is finished by any panel change while it is
+			// the hint up; the others are retried as re-shows.
+			if (!step.waitForBoosterPanel && !step.waitForBoosterPanelClosed && step.waitForStage < 0) {
+				if (step == curStep && step.shown)
+					HideHint(false);
+			} else {
 				step.isWaiting = false;
 				ShowHint(step, false);
 			}
