@@ -1,6 +1,5 @@
 // Stand-in for the video ads service (UnityEngine.Advertisements): always ready, a shown ad finishes on the next frame.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
@@ -13,9 +12,6 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		/// <summary>Every ad shown, by placement (for tests).</summary>
-		public static readonly List<string> Shown = new List<string>();
-
 		public static bool isInitialized { get { return true; } }
 
 		public static bool isShowing { get; private set; }
@@ -25,7 +21,6 @@ namespace UnityEngine.Advertisements
 		public static void Show(string placementId, ShowOptions showOptions)
 		{
 			isShowing = true;
-			Shown.Add(placementId);
 			Debug.Log("[Advertisement] Show " + placementId);
 			Engine.NextFrame(() =>
 			{

@@ -40,7 +40,7 @@ namespace GooglePlayGames
 
 namespace GooglePlayGames.BasicApi
 {
-	public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
+	public enum DataSource { ReadCacheOrNetwork }
 
 	public class PlayGamesClientConfiguration
 	{
@@ -61,7 +61,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 {
 	public enum SavedGameRequestStatus { Success, InternalError, AuthenticationError, BadInputError }
 
-	public enum ConflictResolutionStrategy { UseLongestPlaytime, UseOriginal, UseUnmerged }
+	public enum ConflictResolutionStrategy { UseLongestPlaytime }
 
 	public interface ISavedGameMetadata
 	{

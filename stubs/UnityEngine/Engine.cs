@@ -66,8 +66,6 @@ namespace UnityEngine
 
 		public static string ActiveSceneName { get; private set; } = "";
 
-		public static int FrameCount { get; private set; }
-
 		/// <summary>Registers a scene builder under the name that SceneManager.LoadScene uses.</summary>
 		public static void RegisterScene(string name, Action build) { sScenes[name] = build; }
 
@@ -102,7 +100,7 @@ namespace UnityEngine
 			sObjects.Clear(); sDestroyQueue.Clear(); sStartQueue.Clear(); sTimers.Clear(); sScenes.Clear();
 			Coroutines.Clear();
 			Resources.Clear();
-			sPendingScene = null; sFixedAccumulator = 0f; FrameCount = 0; ActiveSceneName = "";
+			sPendingScene = null; sFixedAccumulator = 0f; ActiveSceneName = "";
 			Time.Reset();
 			Input.Reset();
 			PlayerPrefs.Reload();
@@ -299,7 +297,6 @@ namespace UnityEngine
 		/// <summary>Runs one frame of game time.</summary>
 		public static void Frame()
 		{
-			FrameCount++;
 			Time.BeginFrame(FrameTime);
 			Input.BeginFrame();
 			sFixedAccumulator += FrameTime * Time.timeScale;

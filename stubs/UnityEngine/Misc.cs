@@ -30,12 +30,7 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.Audio
 {
-	public class AudioMixer : Object
-	{
-		readonly Dictionary<string, float> mValues = new Dictionary<string, float>();
-		public bool SetFloat(string name, float value) { mValues[name] = value; return true; }
-		public bool GetFloat(string name, out float value) { return mValues.TryGetValue(name, out value); }
-	}
+	public class AudioMixer : Object { }
 
 }
 
@@ -44,10 +39,6 @@ namespace UnityEngine
 	public sealed class WWWForm
 	{
 		internal readonly MultipartFormDataContent mContent = new MultipartFormDataContent();
-
-		public void AddField(string fieldName, string value) { mContent.Add(new StringContent(value ?? ""), fieldName); }
-
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
 		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
 		{
@@ -143,10 +134,6 @@ namespace UnityEngine
 			Calls.Add(line);
 			Debug.Log("[AndroidJavaClass] " + line);
 		}
-
-		public T CallStatic<T>(string methodName, params object[] args) { CallStatic(methodName, args); return default(T); }
-
-		public T GetStatic<T>(string fieldName) { return default(T); }
 
 		public void Dispose() { }
 	}
