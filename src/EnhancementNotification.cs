@@ -5,13 +5,11 @@ using CyroNor.Utils;
 public class EnhancementNotification : MonoBehaviour
 {
     public Text textEnhancementName;
-    public GameObject objectForActivateWithThis;
 
     public void SetData(Enhancement e)
     {
         textEnhancementName.text = LocaleManager.GetString(e.string_id);
 
         gameObject.SetActive(true);
-        objectForActivateWithThis.SetActive(true);
     }
 }
