@@ -360,14 +360,13 @@ public class MITBoosterUnit
 	}
 
 	/// <summary>
-	/// The DPS gained at the target level, scaled by the same multipliers as the current DPS (as
-	/// the one-level delta is); a gun with no base DPS gains nothing.
+	/// The DPS gained at the target level, worked out as the one-level delta is.
 	/// </summary>
 	public MITNumberValue GetMultiDeltaDamage(int lvlsUp)
 	{
-		int lvl = gun.Level + lvlsUp;
-		MITNumberValue baseDps = gun.parameters.DamagePerSecond;
-		return gun.gunData.GetParametersByLevel(lvl).DamagePerSecond * (baseDps > MITNumberValue.Zero ? (gun.DamagePerSecond / baseDps).Value : 0d) - gun.DamagePerSecond;
+		MITGunParameter lvlParams = gun.gunData.GetParametersByLevel(gun.Level + lvlsUp);
+		double damageMultiplier = gun.parameters.damage <= 0 ? 1 : (double)(gun.Damage / gun.parameters.damage);
+		return lvlParams.CalculateDPS(damageMultiplier * lvlParams.damage) * (double)gun.DamageMultiplyer - gun.DamagePerSecond;
 	}
 
 	private void SetPrice(MITNumberValue prc)

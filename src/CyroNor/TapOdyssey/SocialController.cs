@@ -45,6 +45,7 @@ namespace CyroNor.TapOdyssey
             {
                 Server.Instance.ConnectionSucceeded -= Server_ConnectionSucceeded;
                 Server.Instance.ConnectionSucceeded += Server_ConnectionSucceeded;
+                Server.Instance.ConnectionFailed -= Server_ConnectionFailed;
                 Server.Instance.ConnectionFailed += Server_ConnectionFailed;
                 Server.Instance.Connect();
             }
@@ -59,6 +60,7 @@ namespace CyroNor.TapOdyssey
 
             Server.Instance.LoginSucceeded -= Server_LoginSucceeded;
             Server.Instance.LoginSucceeded += Server_LoginSucceeded;
+            Server.Instance.LoginFailed -= Server_LoginFailed;
             Server.Instance.LoginFailed += Server_LoginFailed;
 
             string name = "$" + SocialNetwork.ViewerProfile.network_type.StringID + "$" + SocialNetwork.ViewerProfile.id;
