@@ -821,7 +821,7 @@ public class MITGameController : MonoBehaviour
 
 	void Update()
 	{
-		if (!Initialized || LoadingGameState)
+		if (!Initialized)
 			return;
 
 		AnimateUpgradePanel();
@@ -1986,10 +1986,7 @@ public class MITGameController : MonoBehaviour
 	private IEnumerator CalculateDamageRoutine()
 	{
 		// Refreshes the DPS text every DPSRefreshInterval seconds. Each pass also advances
-		// shootingState. It starts once the config has set the first stage, which it reads.
-		while (LoadingGameState)
-			yield return null;
-
+		// shootingState.
 		while (true)
 		{
 		    if (MITUI.instance.damageIndicator)
