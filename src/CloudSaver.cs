@@ -64,8 +64,7 @@ public class CloudSaver : MonoBehaviour
             userSignedIn = true;
             // Runs the save or load queued before sign-in, so a request made while signed out
             // continues once sign-in succeeds.
-            if (mCallAfterSignIn != null)
-                mCallAfterSignIn();
+            mCallAfterSignIn();
         }
         else
         {
@@ -228,16 +227,14 @@ public class CloudSaver : MonoBehaviour
             Action<SavedGameRequestStatus, ISavedGameMetadata> readCallback = (status, game) =>
             {
                 Debug.Log("DoLoadGame - readCallback: " + ((status == SavedGameRequestStatus.Success) ? "success" : "fail"));
+                // On a failed open no notice is shown.
                 if (status == SavedGameRequestStatus.Success)
                 {
                     currentGame = game;
                     PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, readBinaryCallback);
                 }
                 else
-                {
                     Processing = false;
-                    CommonNotify.Show(LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_HEADER"), LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_TEXT"), CommonNotify.IconType.Negative);
-                }
             };
 
             ReadSaveGame(FILENAME, readCallback);

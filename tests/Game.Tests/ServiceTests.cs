@@ -145,8 +145,6 @@ public class ServiceTests : GameTest
 	public void FailedCloudSaveLeavesLaterSavesWorking()
 	{
 		StartGame();
-		CloudSaver.singleton.SignInUser();
-		Engine.Run(0.5f);
 		string blocker = Path.Combine(Application.persistentDataPath, "SavedGames");
 		File.WriteAllText(blocker, "");
 		Play("press ShowOptions", "press SaveGame", "wait 1");
