@@ -17,7 +17,6 @@ public abstract class GameTest : IDisposable
 	protected readonly List<string> Log = new List<string>();
 	protected readonly List<string> Exceptions = new List<string>();
 	protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-	protected bool ExpectExceptions;
 
 	protected GameTest()
 	{
@@ -115,6 +114,6 @@ public abstract class GameTest : IDisposable
 		Application.logMessageReceived -= OnLog;
 		Engine.Reset();
 		try { Directory.Delete(DataDir, true); } catch (IOException) { }
-		if (!ExpectExceptions) Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
+		Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
 	}
 }

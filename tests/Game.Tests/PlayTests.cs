@@ -130,7 +130,12 @@ public class PlayTests : GameTest
 	{
 		StartGame();
 		Game.ChangeStage(6, true, true);
+		// An interstitial comes before the new location: the game and its sound pause until it ends.
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(MITSoundDispatcher.soundEnabled);
 		Engine.Run(0.2f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(MITSoundDispatcher.soundEnabled);
 		var transition = UnityEngine.Object.FindObjectsOfType<Lev_Transition>().Single();
 		Assert.Equal("Transition_Loc_2(Clone)", transition.name);
 		Assert.Equal(1, Game.currentLocation);

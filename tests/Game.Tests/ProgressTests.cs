@@ -82,7 +82,7 @@ public class ProgressTests : GameTest
 	}
 
 	[Fact]
-	public void IdleRewardWindowAfterAnHourAwayPaysOnceAndCloses()
+	public void IdleRewardWindowAfterAnHourAwayPaysOnceOrTwiceViaAnAd()
 	{
 		StartGame();
 		Game.ChangeStage(3, true, true);
@@ -101,6 +101,16 @@ public class ProgressTests : GameTest
 		Assert.Equal(reward, Game.money.ToRoundedString());
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(MITUI.popupsAllowed);
+
+		// Away an hour again: the ad pays the reward twice, once.
+		Engine.Quit();
+		PlayerPrefs.SetString(Prefix + "ExitTime", DateTime.UtcNow.AddHours(-1).Ticks.ToString());
+		Restart();
+		reward = MITUI.instance.idleRewardWindowMoney.text;
+		double money = Game.money.Value;
+		Play("press ShowAdForX2Idle", "wait 0.5");
+		Assert.False(MITUI.instance.idleRewardWindow.activeSelf);
+		Assert.Equal(reward, new MITNumberValue((Game.money.Value - money) / 2).ToRoundedString());
 	}
 
 	[Fact]

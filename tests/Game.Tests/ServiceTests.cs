@@ -72,31 +72,6 @@ public class ServiceTests : GameTest
 	}
 
 	[Fact]
-	public void InterstitialPausesGameAndSoundUntilItEnds()
-	{
-		StartGame();
-		Assert.True(AdsController.ShowInterstitial());
-		Assert.Equal(0f, Time.timeScale);
-		Assert.False(MITSoundDispatcher.soundEnabled);
-		Play("wait 0.1");
-		Assert.Equal(1f, Time.timeScale);
-		Assert.True(MITSoundDispatcher.soundEnabled);
-	}
-
-	[Fact]
-	public void IdleX2AdPaysDoubleOnceWhenFinished()
-	{
-		StartGame();
-		double money = Game.money.Value;
-		UI.ShowIdleRewardWindow(10, new MITNumberValue(100), 3600);
-		UI.DestroyIdleRewardWindow();
-		UI.ShowAdForX2Idle();
-		Assert.Equal(money, Game.money.Value);
-		Engine.Run(0.5f);
-		Assert.Equal(money + 200, Game.money.Value);
-	}
-
-	[Fact]
 	public void AnalyticsAttributionAndPushReachTheirStandIns()
 	{
 		Amplitude.Calls.Clear();

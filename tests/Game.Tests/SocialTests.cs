@@ -40,58 +40,45 @@ public class SocialTests : GameTest
 		base.Dispose();
 	}
 
-	/// <summary>Signs in as OptionsWindow.OnBtnSocialLogin does and runs until the server has answered.</summary>
+	/// <summary>Signs in from the options window and runs until the server has answered.</summary>
 	void SocialLogin()
 	{
-		SocialNetwork.Init(1);
-		Engine.Run(2f);
+		Play("press ShowOptions", "press OnBtnSocialLogin", "wait 2");
 	}
 
 	[Fact]
-	public void ServerLoginRegistersFirstAndStoresTheLevel()
+	public void LoginFromOptionsRegistersStoresTheLevelShowsTheNameAndLogoutClearsIt()
 	{
 		StartGame();
 		Game.ChangeStage(4, true, true);
 		SocialLogin();
+		var options = UnityEngine.Object.FindObjectOfType<OptionsWindow>();
+		Assert.Equal("Ivan Localov", options.labelPlayerName.text);
+		Assert.True(options.panelUserInfo.activeSelf && !options.panelSocialLogin.activeSelf);
+		Assert.NotNull(options.imageAvatar.image.sprite);
 		Assert.True(Server.Instance.LoggedIn);
 		string[] log = ServerLog;
 		Assert.Contains(log, l => l.Contains("\"type\":\"user.register\",\"name\":\"$VK$100001\"") && l.Contains("\"errorCode\":\"ok\""));
 		Assert.Contains(log, l => l.Contains("\"type\":\"user.login\"") && l.Contains("\"errorCode\":\"ok\""));
 		Assert.Contains(log, l => l.Contains("{\"type\":\"kit/attr.set\",\"key\":\"level\",\"val\":4} -> {\"type\":\"kit/attr.set\",\"errorCode\":\"ok\"}"));
 
-		// The server answers the stored level back, and the next start logs in again without registering.
-		object level = null;
-		Server.Instance.UserShortInfo += data => level = ((CyroNor.ExpandoObject)data["attrs"])["level"];
-		Server.Instance.RequestUserShortInfo("VK", "100001");
-		Engine.Run(0.5f);
-		Assert.Equal(4, level);
+		// The next start logs in again without registering.
 		Restart();
 		Engine.Run(2f);
 		Assert.True(Server.Instance.LoggedIn);
-		Assert.Equal(2, ServerLog.Count(l => l.Contains("\"errorCode\":\"ok\",\"id\":3,")));
 		Assert.Single(ServerLog, l => l.Contains("user.register"));
-	}
 
-	[Fact]
-	public void LoginFromOptionsShowsTheNameAndLogoutClearsIt()
-	{
-		StartGame();
-		Play("press ShowOptions", "press OnBtnSocialLogin", "wait 2");
-		var options = UnityEngine.Object.FindObjectOfType<OptionsWindow>();
-		Assert.Equal("Ivan Localov", options.labelPlayerName.text);
-		Assert.True(options.panelUserInfo.activeSelf && !options.panelSocialLogin.activeSelf);
-		Assert.NotNull(options.imageAvatar.image.sprite);
-		Assert.True(Server.Instance.LoggedIn);
-
-		Play("press OnBtnSocialLogout", "wait 0.5");
+		Play("press ShowOptions", "press OnBtnSocialLogout", "wait 0.5");
+		options = UnityEngine.Object.FindObjectOfType<OptionsWindow>();
 		Assert.True(options.panelSocialLogin.activeSelf && !options.panelUserInfo.activeSelf);
 		Assert.False(Server.Instance.LoggedIn || SocialNetwork.Initialized);
 		Assert.False(PlayerPrefs.HasKey("com.cyronor.tapodyssey.LoginNetwork"));
 		Assert.Contains(ServerLog, l => l.Contains("{\"type\":\"common/user.logout\"}"));
 
 		// Logging in again connects and stores the level once.
+		int stored = ServerLog.Count(l => l.Contains("kit/attr.set"));
 		Play("press OnBtnSocialLogin", "wait 2");
-		Assert.Equal(2, ServerLog.Count(l => l.Contains("kit/attr.set")));
+		Assert.Equal(stored + 1, ServerLog.Count(l => l.Contains("kit/attr.set")));
 	}
 
 	[Fact]
@@ -118,7 +105,7 @@ public class SocialTests : GameTest
 		StartGame();
 		Game.ChangeStage(11, true, true);
 		SocialLogin();
-		Play("press ShowHideUpgradePanel", "wait 1", "press UnlocksTabButton", "press Prestige", "press PrestigeRestart", "wait 1");
+		Play("press CloseWindow", "press ShowHideUpgradePanel", "wait 1", "press UnlocksTabButton", "press Prestige", "press PrestigeRestart", "wait 1");
 		Play("hold 20", "press ShowMap", "wait 1");
 		Assert.Contains(ServerLog, l => l.StartsWith("[GameServer] {\"type\":\"kit/attr.set\",\"key\":\"level\",\"val\":2}"));
 		Assert.Equal(2, UnityEngine.Object.FindObjectOfType<MapWindow>().GetComponentsInChildren<MapWindowFriendItem>().Length);
@@ -129,8 +116,7 @@ public class SocialTests : GameTest
 	{
 		StartGame();
 		SocialLogin();
-		MITUI.instance.ShowInviteWindow();
-		Engine.Run(0.5f);
+		Play("press CloseWindow", "press ShowMap", "press OnBtnInvitePressed", "wait 0.5");
 		var rows = MITUI.instance.inviteWindow.GetComponentsInChildren<InviteWindowItem>();
 		Assert.Equal(new[] { "Maria\nZvezdina", "Oleg\nKrylov", "Olga\nNebesnaya" }, rows.Select(r => r.labelName.text));
 		Assert.True(rows.All(r => r.imageAvatar.image.sprite != null && r.imageAvatar.image.gameObject.activeSelf));

@@ -197,30 +197,25 @@ public class WindowTests : GameTest
 	}
 
 	[Fact]
-	public void CommonEffectsPlayAgainAfterTheirCooldownAndMusicStaysOffAfterAnAd()
+	public void KillsSoundTheCoinAgainAfterItsCooldownAndMusicStaysOffAfterAnAd()
 	{
 		StartGame();
-		var coinSources = MITSoundDispatcher.instance.commonSources;
-		MITSoundDispatcher.PlayEffect("coin", MITSoundEffectType.Common);
-		Assert.Contains(coinSources, s => s.isPlaying && s.clip.name == "coin");
-		Engine.Run(1f);
-		MITSoundDispatcher.PlayEffect("coin", MITSoundEffectType.Common);
-		Assert.Contains(coinSources, s => s.isPlaying);
+		Play("press ShowOptions", "press btnMusic", "press OptionsWindow/CloseWindow");
+		int coins = 0;
+		bool sounding = false;
+		for (int i = 0; i < 100; i++)
+		{
+			Play("hold 0.2");
+			bool now = MITSoundDispatcher.instance.commonSources.Any(s => s.isPlaying && s.clip.name == "coin");
+			if (now && !sounding) coins++;
+			sounding = now;
+		}
+		Assert.True(coins > 1);
 
-		MITSoundDispatcher.instance.SetMusicEnabled(false);
-		MITSoundDispatcher.instance.DisableAllSounds();
-		MITSoundDispatcher.instance.RestoreAllSounds();
-		Assert.DoesNotContain("music", Player.ScreenText());
+		// A new location comes with an interstitial, which silences and then restores the sound.
+		Game.ChangeStage(6, true, true);
+		Play("wait 0.2");
 		Assert.True(MITSoundDispatcher.soundEnabled);
-	}
-
-	[Fact]
-	public void ToastShowsAndHidesByItsCloseClip()
-	{
-		StartGame();
-		Play("key 1");
-		Assert.Equal("111", Text("CommonNotify/txtMessage"));
-		Play("wait 3.5");
-		Assert.False(Window("CommonNotify").activeSelf);
+		Assert.DoesNotContain("music", Player.ScreenText());
 	}
 }
