@@ -164,12 +164,13 @@ namespace CyroNor.Social
 						return;
 					}
 					
-					// Only error code "15" is raised as ErrorEvent; other errors are dropped and
-					// the completion handler is not called.
+					// Only error code "15" is raised as ErrorEvent; every error goes to the
+					// completion handler, as an answer with "error" and no "response".
 					if(request.error.error_code == "15")
 					{
 						DispatchEvent(SocialNetwork.ErrorEvent, ExpandoObject.FromJSONString(request.error.fullJson));
 					}
+					completion_handler(ExpandoObject.FromJSONString(request.error.fullJson));
 				};
 			}
 			mVK.Call (req);
@@ -449,8 +450,10 @@ namespace CyroNor.Social
 		
 		protected void			ProcessProfilesResponce(ExpandoObject data, SocialNetwork.SocialProfilesEventHandler event_type)
 		{
-			if (data != null && data.HasMember("response")) {
-				object response = data["response"];
+			if (data != null && (data.HasMember("response") || data.HasMember("error"))) {
+				// An error answer is a portion without profiles: it still counts, so the batch
+				// ends and the queued requests go on.
+				object response = data.HasMember("error") ? new ArrayList() : data["response"];
 				IList profiles = null;
 				if (response is IList){
 					profiles = (IList) response;
@@ -478,7 +481,9 @@ namespace CyroNor.Social
 						// cannot leave the counter negative and block the start check in
 						// DoRequestProfiles.
 						mProfilesPortionsCount = 0;
-						DispatchEvent(event_type, mProfiles);
+						// A batch that failed without bringing a profile raises no event.
+						if (mProfiles.Count > 0 || !data.HasMember("error"))
+							DispatchEvent(event_type, mProfiles);
 						if (mRequestProfilesQueue != null && mRequestProfilesQueue.Count > 0)
 						{
 							RequestProfilesQueueItem item = mRequestProfilesQueue.Dequeue();
