@@ -187,8 +187,9 @@ namespace CyroNor.Snipe
 
 		public void Login(ExpandoObject args)
 		{
-			// Cleared only by OnLogin or by a disconnection.
-			if (mLogining)
+			// Cleared only by OnLogin or by a disconnection. While not connected Request sends
+			// nothing, so no login is marked as in progress.
+			if (mLogining || !this.mConnected)
 			{
 				return;
 			}
