@@ -308,8 +308,9 @@ namespace CyroNor.Social
 					}
 					
 					// Paging stops once the collected count reaches the reported total (capped to
-					// 400); a page with fewer items than expected still asks for the next offset.
-					if (mInvitableFriendsProfiles.Count < count)
+					// 400), or at an empty page; a page with fewer items than expected still asks
+					// for the next offset.
+					if (mInvitableFriendsProfiles.Count < count && ids.Count > 0)
 					{
 						ExpandoObject paramsd = new ExpandoObject();
 						paramsd ["extended"] = 1;
