@@ -143,7 +143,7 @@ namespace CyroNor.TapOdyssey
         private void RegisterUserMD5()
         {
             ExpandoObject args = new ExpandoObject();
-            args["name"] = SocialNetwork.ViewerProfile.CombinedUserID;
+            args["name"] = mLoginName;
             args["password"] = mLoginPasswordMD5;
 
             args["register"] = true;
