@@ -227,14 +227,16 @@ public class CloudSaver : MonoBehaviour
             Action<SavedGameRequestStatus, ISavedGameMetadata> readCallback = (status, game) =>
             {
                 Debug.Log("DoLoadGame - readCallback: " + ((status == SavedGameRequestStatus.Success) ? "success" : "fail"));
-                // On a failed open no notice is shown.
                 if (status == SavedGameRequestStatus.Success)
                 {
                     currentGame = game;
                     PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, readBinaryCallback);
                 }
                 else
+                {
                     Processing = false;
+                    CommonNotify.Show(LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_HEADER"), LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_TEXT"), CommonNotify.IconType.Negative);
+                }
             };
 
             ReadSaveGame(FILENAME, readCallback);

@@ -126,13 +126,15 @@ public class ServiceTests : GameTest
 	}
 
 	[Fact]
-	public void FailedCloudSaveLeavesLaterSavesWorking()
+	public void FailedCloudSaveOrLoadShowsItsErrorAndLeavesLaterSavesWorking()
 	{
 		StartGame();
 		string blocker = Path.Combine(Application.persistentDataPath, "SavedGames");
 		File.WriteAllText(blocker, "");
 		Play("press ShowOptions", "press SaveGame", "wait 1");
 		Assert.Equal(LocaleManager.GetString("OPTIONS_SAVER_SAVE_ERROR_HEADER"), Text("CommonNotify/txtHeader"));
+		Play("press LoadGame", "wait 1");
+		Assert.Equal(LocaleManager.GetString("OPTIONS_SAVER_LOAD_ERROR_HEADER"), Text("CommonNotify/txtHeader"));
 		File.Delete(blocker);
 		Play("press SaveGame", "wait 1");
 		Assert.True(Logged("writeCallback: success"));
