@@ -244,8 +244,12 @@ namespace CyroNor.Social
 		{
 			if (data != null && data["response"] != null && data["response"] is ArrayList)
 			{
-				string[] user_ids = (string[])(data["response"] as ArrayList).ToArray(typeof(string));
-				DoRequestProfiles(user_ids, OnOnlineFriendsProfiles);
+				// The ids come as numbers; no one online asks for no profiles, so it is answered here.
+				string[] user_ids = Array.ConvertAll((data["response"] as ArrayList).ToArray(), Convert.ToString);
+				if (user_ids.Length > 0)
+					DoRequestProfiles(user_ids, OnOnlineFriendsProfiles);
+				else
+					DispatchEvent(SocialNetwork.OnlineFriendsEvent, new List<SocialUserProfile>());
 			}
 			else
 			{
