@@ -132,12 +132,12 @@ namespace com.playGenesis.VkUnityPlugin
 			});
 		}
 
-		/// <summary>Works the call out from the data file: "method?key=value&amp;..." as the caller wrote it.</summary>
+		/// <summary>Works the call out from the data file: "method?key=value&amp;..." as the caller wrote it, values URL-decoded as the network does.</summary>
 		JToken Answer(string url)
 		{
 			string[] parts = url.Split(new[] { '?' }, 2);
 			var p = (parts.Length > 1 ? parts[1] : "").Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
-				.Select(kv => kv.Split(new[] { '=' }, 2)).GroupBy(kv => kv[0]).ToDictionary(g => g.Key, g => g.Last().Length > 1 ? g.Last()[1] : "");
+				.Select(kv => kv.Split(new[] { '=' }, 2)).GroupBy(kv => kv[0]).ToDictionary(g => g.Key, g => g.Last().Length > 1 ? System.Net.WebUtility.UrlDecode(g.Last()[1]) : "");
 			Func<string, string> arg = key => p.ContainsKey(key) ? p[key] : null;
 			JObject data = Data();
 			string viewer = CurrentToken.user_id;

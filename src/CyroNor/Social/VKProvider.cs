@@ -89,9 +89,8 @@ namespace CyroNor.Social
 					if (!string.IsNullOrEmpty (str)) {
 						str += "&";
 					}
-					// Values are concatenated without URL escaping, so a value holding '&' or '='
-					// would split into extra parameters.
-					str += key + "=" + methodParams [key];
+					// Values are URL-escaped, so one holding '&', '=' or '#' stays one parameter.
+					str += key + "=" + WWW.EscapeURL(Convert.ToString(methodParams [key]));
 				}
 			}
 			return str;
