@@ -775,6 +775,8 @@ namespace CyroNor.Social
 					ExpandoObject serv_data = new ExpandoObject();
 					serv_data["owner_id"] = mViewerID;
 					serv_data["message"] = mAppAlbumPostData["text"];
+					// Taken once, so a later plain upload posts nothing.
+					mAppAlbumPostData = null;
 					
 					string attachments = "";
 					// Despite its name, this flag is true after the first photo is added, and puts
