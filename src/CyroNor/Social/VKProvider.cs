@@ -221,6 +221,16 @@ namespace CyroNor.Social
 		
 		protected override void		DoRequestFriends()
 		{
+			// friends.get is answered as a batch of one portion: it waits, queued without ids,
+			// for a batch still counting down, and starts a list of its own.
+			if (mProfilesPortionsCount > 0)
+			{
+				mRequestProfilesQueue.Enqueue(new RequestProfilesQueueItem());
+				return;
+			}
+			mProfilesPortionsCount = 1;
+			mProfiles = new List<SocialUserProfile>();
+			
 			ExpandoObject paramsd = new ExpandoObject();
 			paramsd ["fields"] = PROFILE_FIELDS;
 			Request("friends.get", paramsd, OnFriendsProfiles);
@@ -466,8 +476,6 @@ namespace CyroNor.Social
 				}
 				if (profiles != null)
 				{
-					// Friends and app-friends requests reach here without DoRequestProfiles
-					// resetting the list, so it is created on demand.
 					if (mProfiles == null){
 						mProfiles = new List<SocialUserProfile>();
 					}
@@ -491,7 +499,10 @@ namespace CyroNor.Social
 						if (mRequestProfilesQueue != null && mRequestProfilesQueue.Count > 0)
 						{
 							RequestProfilesQueueItem item = mRequestProfilesQueue.Dequeue();
-							DoRequestProfiles(item.userids, item.callback);
+							if (item.userids == null)
+								DoRequestFriends();
+							else
+								DoRequestProfiles(item.userids, item.callback);
 						}
 					}
 				}
