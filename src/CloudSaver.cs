@@ -62,9 +62,10 @@ public class CloudSaver : MonoBehaviour
         if (success)
         {
             userSignedIn = true;
-            // Runs the save or load queued before sign-in, so a request made while signed out
-            // continues once sign-in succeeds.
-            mCallAfterSignIn();
+            // Runs the save or load queued before sign-in, if any, so a request made while
+            // signed out continues once sign-in succeeds.
+            if (mCallAfterSignIn != null)
+                mCallAfterSignIn();
         }
         else
         {
