@@ -145,6 +145,7 @@ public class MapWindowSocialController : MonoBehaviour
 	{
 		Debug.Log("[MapWindowSocialController] OnSocNetInitialized");
 		UnsubscribeSocNetInit();
+		buttonLogin.interactable = true;
 	}
 
 	private void OnPlayerProfile(List<SocialUserProfile> profiles)
