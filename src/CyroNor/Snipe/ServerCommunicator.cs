@@ -358,18 +358,17 @@ namespace CyroNor.Snipe
 			{
 				var is_connected = (mClient != null) && mClient.Connected && this.mConnected;
 
-				// When the local flag says connected but the client no longer does, the reset and
-				// the ConnectionFailed event run on a thread-pool timer about 1 ms later, not
-				// inside this getter. Each read made before that callback runs schedules another
-				// one-shot timer. The timer variable is captured so the callback can dispose of
-				// its own timer.
+				// When the local flag says connected but the client no longer does, the flags are
+				// reset here, so only this read schedules the ConnectionFailed event; it runs on a
+				// thread-pool timer about 1 ms later, not inside this getter. The timer variable
+				// is captured so the callback can dispose of its own timer.
 				if (this.mConnected && !is_connected)
 				{
+					this.HandleDisconnection();
 					System.Threading.Timer timer = null;
 					timer = new System.Threading.Timer((obj) =>
 					{
 						UnityEngine.Debug.Log("<b>[ServerCommunicator] DISCONNECT detected</b>");
-						this.HandleDisconnection();
 						if (this.ConnectionFailed != null)
 						{
 							this.ConnectionFailed.Invoke(this, null);
@@ -386,8 +385,8 @@ namespace CyroNor.Snipe
 		{
 			get
 			{
-				// Reads Connected, so checking LoggedIn can also trigger the delayed disconnect
-				// handling above.
+				// Reads Connected, so checking LoggedIn can also trigger the disconnect handling
+				// above.
 				return this.mLoggedIn && this.Connected;
 			}
 		}
