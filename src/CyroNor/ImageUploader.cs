@@ -8,8 +8,9 @@ namespace CyroNor
 	{
 
 		/// <summary>
-		/// Posts encoded textures as multipart form uploads. A hidden helper GameObject is created
-		/// on first use because static methods cannot start coroutines themselves.
+		/// Posts encoded textures as multipart form uploads. A hidden helper GameObject, kept across
+		/// scene loads, is created on first use because static methods cannot start coroutines
+		/// themselves.
 		/// </summary>
 		public class ImageUploader : MonoBehaviour
 		{
@@ -24,6 +25,7 @@ namespace CyroNor
 					if ( mInstance == null )
 					{
 						var go = new GameObject( "__image_uploader_helper__" );
+						DontDestroyOnLoad( go );
 						mInstance = go.AddComponent<ImageUploader>();
 					}
 					return mInstance;
