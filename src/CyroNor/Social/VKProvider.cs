@@ -398,8 +398,9 @@ namespace CyroNor.Social
 		
 		public void		SendUserRequest(string[] user_ids, string title, string text, ExpandoObject extra_data = null)
 		{
-			// Only the first id in the array receives the request.
-			SendUserRequest(user_ids[0], title, text, extra_data != null ? extra_data.ToJSONString() : "");
+			// apps.sendRequest takes one user, so each id in the array gets its own request.
+			foreach (string user_id in user_ids)
+				SendUserRequest(user_id, title, text, extra_data != null ? extra_data.ToJSONString() : "");
 		}
 		
 		public string	GetPersonalRequestKey()
