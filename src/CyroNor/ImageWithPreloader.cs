@@ -31,6 +31,10 @@ namespace CyroNor
 				preloader.gameObject.SetActive( true );
 				image.canvasRenderer.SetAlpha( 0 );
 				preloader.canvasRenderer.SetAlpha( 1 );
+				// The fade-out and deactivation an earlier texture left running are stopped, so they
+				// cannot hide the preloader while this image loads.
+				preloader.CrossFadeAlpha( 1.0f, 0.0f, true );
+				if ( mDisablePreloaderRoutine != null ) StopCoroutine( mDisablePreloaderRoutine );
 
 				// Start loading
 				if ( mLoadRoutine != null ) SimpleImageLoader.StopLoading( mLoadRoutine );
