@@ -89,9 +89,8 @@ namespace CyroNor.Social
 					if (!string.IsNullOrEmpty (str)) {
 						str += "&";
 					}
-					// Values are concatenated without URL escaping, so a value holding '&' or '='
-					// would split into extra parameters.
-					str += key + "=" + methodParams [key];
+					// Values are URL-escaped, so one holding '&', '=' or '#' stays one parameter.
+					str += key + "=" + WWW.EscapeURL(Convert.ToString(methodParams [key]));
 				}
 			}
 			return str;
@@ -164,12 +163,13 @@ namespace CyroNor.Social
 						return;
 					}
 					
-					// Only error code "15" is raised as ErrorEvent; other errors are dropped and
-					// the completion handler is not called.
+					// Only error code "15" is raised as ErrorEvent; every error goes to the
+					// completion handler, as an answer with "error" and no "response".
 					if(request.error.error_code == "15")
 					{
 						DispatchEvent(SocialNetwork.ErrorEvent, ExpandoObject.FromJSONString(request.error.fullJson));
 					}
+					completion_handler(ExpandoObject.FromJSONString(request.error.fullJson));
 				};
 			}
 			mVK.Call (req);
@@ -221,6 +221,16 @@ namespace CyroNor.Social
 		
 		protected override void		DoRequestFriends()
 		{
+			// friends.get is answered as a batch of one portion: it waits, queued without ids,
+			// for a batch still counting down, and starts a list of its own.
+			if (mProfilesPortionsCount > 0)
+			{
+				mRequestProfilesQueue.Enqueue(new RequestProfilesQueueItem());
+				return;
+			}
+			mProfilesPortionsCount = 1;
+			mProfiles = new List<SocialUserProfile>();
+			
 			ExpandoObject paramsd = new ExpandoObject();
 			paramsd ["fields"] = PROFILE_FIELDS;
 			Request("friends.get", paramsd, OnFriendsProfiles);
@@ -243,8 +253,12 @@ namespace CyroNor.Social
 		{
 			if (data != null && data["response"] != null && data["response"] is ArrayList)
 			{
-				string[] user_ids = (string[])(data["response"] as ArrayList).ToArray(typeof(string));
-				DoRequestProfiles(user_ids, OnOnlineFriendsProfiles);
+				// The ids come as numbers; no one online asks for no profiles, so it is answered here.
+				string[] user_ids = Array.ConvertAll((data["response"] as ArrayList).ToArray(), Convert.ToString);
+				if (user_ids.Length > 0)
+					DoRequestProfiles(user_ids, OnOnlineFriendsProfiles);
+				else
+					DispatchEvent(SocialNetwork.OnlineFriendsEvent, new List<SocialUserProfile>());
 			}
 			else
 			{
@@ -307,8 +321,9 @@ namespace CyroNor.Social
 					}
 					
 					// Paging stops once the collected count reaches the reported total (capped to
-					// 400); a page with fewer items than expected still asks for the next offset.
-					if (mInvitableFriendsProfiles.Count < count)
+					// 400), or at an empty page; a page with fewer items than expected still asks
+					// for the next offset.
+					if (mInvitableFriendsProfiles.Count < count && ids.Count > 0)
 					{
 						ExpandoObject paramsd = new ExpandoObject();
 						paramsd ["extended"] = 1;
@@ -383,8 +398,9 @@ namespace CyroNor.Social
 		
 		public void		SendUserRequest(string[] user_ids, string title, string text, ExpandoObject extra_data = null)
 		{
-			// Only the first id in the array receives the request.
-			SendUserRequest(user_ids[0], title, text, extra_data != null ? extra_data.ToJSONString() : "");
+			// apps.sendRequest takes one user, so each id in the array gets its own request.
+			foreach (string user_id in user_ids)
+				SendUserRequest(user_id, title, text, extra_data != null ? extra_data.ToJSONString() : "");
 		}
 		
 		public string	GetPersonalRequestKey()
@@ -449,8 +465,10 @@ namespace CyroNor.Social
 		
 		protected void			ProcessProfilesResponce(ExpandoObject data, SocialNetwork.SocialProfilesEventHandler event_type)
 		{
-			if (data != null && data.HasMember("response")) {
-				object response = data["response"];
+			if (data != null && (data.HasMember("response") || data.HasMember("error"))) {
+				// An error answer is a portion without profiles: it still counts, so the batch
+				// ends and the queued requests go on.
+				object response = data.HasMember("error") ? new ArrayList() : data["response"];
 				IList profiles = null;
 				if (response is IList){
 					profiles = (IList) response;
@@ -459,8 +477,6 @@ namespace CyroNor.Social
 				}
 				if (profiles != null)
 				{
-					// Friends and app-friends requests reach here without DoRequestProfiles
-					// resetting the list, so it is created on demand.
 					if (mProfiles == null){
 						mProfiles = new List<SocialUserProfile>();
 					}
@@ -478,11 +494,16 @@ namespace CyroNor.Social
 						// cannot leave the counter negative and block the start check in
 						// DoRequestProfiles.
 						mProfilesPortionsCount = 0;
-						DispatchEvent(event_type, mProfiles);
+						// A batch that failed without bringing a profile raises no event.
+						if (mProfiles.Count > 0 || !data.HasMember("error"))
+							DispatchEvent(event_type, mProfiles);
 						if (mRequestProfilesQueue != null && mRequestProfilesQueue.Count > 0)
 						{
 							RequestProfilesQueueItem item = mRequestProfilesQueue.Dequeue();
-							DoRequestProfiles(item.userids, item.callback);
+							if (item.userids == null)
+								DoRequestFriends();
+							else
+								DoRequestProfiles(item.userids, item.callback);
 						}
 					}
 				}
@@ -766,6 +787,8 @@ namespace CyroNor.Social
 					ExpandoObject serv_data = new ExpandoObject();
 					serv_data["owner_id"] = mViewerID;
 					serv_data["message"] = mAppAlbumPostData["text"];
+					// Taken once, so a later plain upload posts nothing.
+					mAppAlbumPostData = null;
 					
 					string attachments = "";
 					// Despite its name, this flag is true after the first photo is added, and puts
