@@ -193,7 +193,7 @@ public class MITUI : MonoBehaviour
 		weaponBoostersGrid = boosterTabs[0].Find("Grid");
 		aircraftBoostersGrid = boosterTabs[1].Find("Grid");
 		unlockBoostersGrid = boosterTabs[2].Find("Grid");
-		// Removed in OnDestroy. The MITGameController events below are never removed here.
+		// Removed in OnDestroy, as are the MITGameController events below.
 		EasyTouch.On_SwipeEnd += OnSwipeEnd;
 
 		if (buttonLeaveWarp != null)
@@ -255,6 +255,11 @@ public class MITUI : MonoBehaviour
 	void OnDestroy()
 	{
 		EasyTouch.On_SwipeEnd -= OnSwipeEnd;
+		MITGameController.PlayUpgradeAvailableAnimationEvent -= OnPlayUpgradeAvailableAnim;
+		MITGameController.PlayUpgradePanelAnimationEvent -= OnPlayUpgradesPanelAnimation;
+		MITGameController.ChangeStageEvent -= OnChangeStage;
+		MITGameController.MoneyChangeEvent -= OnMoneyChange;
+		MITGameController.UprgadeEvent -= OnUpgrade;
 	}
 
 	public static void Event(MITUIWidjet widjet, MITWidjetType widjetType, MITWidjetState state)

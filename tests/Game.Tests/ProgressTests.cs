@@ -185,10 +185,12 @@ public class ProgressTests : GameTest
 		Game.ChangeStage(4, true, true);
 		Game.ChangeMoney(new MITNumberValue(500), MITGameController.Currency.Gold);
 		MainGun.MultiUpgrade(2, true);
+		var ui = MITUI.instance;
 		MITUI.instance.cheatPanel.SetActive(true);
 		Play("press ResetSavedState");
 		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
 			Engine.Frame();
+		Assert.DoesNotContain(MITGameController.PlayUpgradePanelAnimationEvent.GetInvocationList(), d => d.Target == (object)ui); // the old scene's UI hears no more
 		Assert.Equal(1, MITGameController.CurrentStage.num);
 		Assert.Equal(0.0, Game.money.Value);
 		Assert.Equal(1, MainGun.unitLevel);
