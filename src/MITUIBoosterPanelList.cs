@@ -98,7 +98,7 @@ public class MITUIBoosterPanelList : MonoBehaviour
 
 			}else
 			{
-                b.gameObject.SetActive(prev != null && (prev.booster.type == MITUpgradeType.Primary || prev.booster.gun.installed) && b.booster.sortIndex == prev.booster.sortIndex+1);
+                b.gameObject.SetActive(prev != null && (prev.booster.type == MITUpgradeType.Primary || (prev.booster.gun != null && prev.booster.gun.installed)) && b.booster.sortIndex == prev.booster.sortIndex+1);
                 minLevel = 0;
             }
 
