@@ -7,7 +7,7 @@ public class AchievementBadge : MonoBehaviour
     public bool notifier;
 
     private AchievementSkin[] mSkins;
-    private int mCurrentSkin;
+    private int mCurrentSkin = -1;
     private AchievementBackSkin[] mBackSkins;
 
     void Start()

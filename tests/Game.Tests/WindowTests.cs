@@ -86,7 +86,9 @@ public class WindowTests : GameTest
 		Engine.Run(3f);
 		Assert.False(Window("AchievementNotification").activeSelf);
 
-		Play("press UnlocksTabButton", "press ShowAchievements", "wait 0.1", "press Badge_6_1");
+		Play("press UnlocksTabButton", "press ShowAchievements", "wait 0.1");
+		Assert.True(Window("AchievementsWindow/Badges/Badge_1_1").GetComponent<AchievementSkin>().items[0].Applied); // unreached: its level 0 skin
+		Play("press Badge_6_1");
 		Assert.Equal("Explorer\nReward: 2 spheres", Text("AchievementsWindow/name"));
 		Assert.False(unlocks.AttentionObjectOn.activeSelf || unlocks.AttentionObjectOff.activeSelf);
 		Play("press AchievementsWindow/CloseWindow");
