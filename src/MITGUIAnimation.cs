@@ -96,7 +96,7 @@ public class MITGUIAnimation
         // Adds unscaled time until the clock reaches duration.
         if (!this.IsDone)
         {
-            this.time.current += Time.deltaTime / Time.timeScale;
+            this.time.current += Time.unscaledDeltaTime;
         }
     }
 

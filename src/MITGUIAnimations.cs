@@ -69,9 +69,8 @@ public class MITGUIAnimations
             activeAnimations[i].Play();
         }
 
-        // Dividing by timeScale gives unscaled time, so slow motion does not slow the UI. A
-        // timeScale of 0 divides by zero.
-        this.playingTime += Time.deltaTime / Time.timeScale;
+        // Unscaled time, so slow motion and a pause do not slow or stop the UI.
+        this.playingTime += Time.unscaledDeltaTime;
     }
 
     public void Start()
