@@ -56,9 +56,9 @@ public class MITGUIAnimations
             }
         }
 
-        // When no clip is active and disableWidjetOnEnd is set, deactivates the widget, which in
-        // turn triggers Stop.
-        if (activeAnimations.Count == 0 && this.disableWidjetOnEnd)
+        // When every clip has finished and disableWidjetOnEnd is set, deactivates the widget, which
+        // in turn triggers Stop.
+        if (activeAnimations.Count == 0 && this.disableWidjetOnEnd && this.clips.TrueForAll(clip => clip.IsDone))
         {
             this.widjet.gameObject.SetActive(false);
             return;
