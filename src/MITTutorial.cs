@@ -118,13 +118,13 @@ public class MITTutorial : MonoBehaviour {
 				ShowHint(tmp_tutorial_step);
 			}
 
-			// The loop puts every unfinished step's objects back in their state before the
-			// tutorial: objects it will turn off are on, and objects it will turn on are off.
+			// The loop puts the objects of every unfinished step not yet shown back in their state
+			// before the tutorial: objects it will turn off are on, and objects it will turn on are off.
 			Subscribe();
 			int i = 0;
 			for (i = 0; i < steps.Count; i++) {
 				TutorialStep step = steps[i];
-				if (!step.completed) {
+				if (!step.completed && !step.shown) {
 					for (int j = 0; j < step.deactivateObjects.Count; j++)
 						if( step.deactivateObjects[j] != null )
 							step.deactivateObjects[j].SetActive(true);
