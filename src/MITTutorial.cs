@@ -107,6 +107,12 @@ public class MITTutorial : MonoBehaviour {
 			blocker.SetActive(false);
 	}
 
+	void OnDestroy() {
+		UnSubscribe();
+		foreach (TutorialStep step in steps)
+			step.UnSubscribe();
+	}
+
 	public void Activate() {
 		if (!tutorIsActive && MITGameController.instance.tutorial) {
 			tutorIsActive = true;

@@ -147,6 +147,24 @@ public class WindowTests : GameTest
 	}
 
 	[Fact]
+	public void TutorialStartsOverAfterAResetWithNoHintLeftFromTheOldGame()
+	{
+		StartGame(tutorial: true);
+		var tutorial = MITTutorial.instance;
+		Play("wait 2", "tap");
+		for (int i = 0; i < 60 && !tutorial.waitingSteps.Contains(tutorial.steps[2]); i++) Play("hold 1");
+		MITUI.instance.cheatPanel.SetActive(true);
+		Play("press ResetSavedState");
+		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
+			Engine.Frame();
+		tutorial = MITTutorial.instance;
+		Play("wait 2.2", "press TapToGoOn", "hold 5");
+		Assert.False(tutorial.tapHintPanel.gameObject.activeSelf); // the old game's upgrade hint, waiting for gold, stays gone
+		Restart();
+		Assert.True(MITTutorial.instance.tutorIsActive && MITTutorial.instance.steps[0].completed);
+	}
+
+	[Fact]
 	public void MapShowsTheAircraftAtTheCurrentLevelAndPausesTheGame()
 	{
 		StartGame();
