@@ -46,6 +46,11 @@ public class WarpButton : MonoBehaviour
 	}
 	
 	protected void UpdateSkin() {
+		if (notAllowedByLevelField != null)
+		{
+			notAllowedByLevelField.SetActive(false);
+		}
+
 		if (mButtonState == WarpButtonState.Ready)
 		{
 			ApplySkin(BoosterButtonSkinType.BuyAvailable);

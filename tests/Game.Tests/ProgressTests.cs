@@ -21,8 +21,10 @@ public class ProgressTests : GameTest
 		StartGame();
 		OpenUnlocks();
 		Assert.Equal(WarpButton.WarpButtonState.Unavailable, MITUI.instance.buttonWarp.ButtonState);
+		Assert.True(MITUI.instance.buttonWarp.notAllowedByLevelField.activeSelf);
 		Game.ChangeStage(6, true, true);
 		Assert.Equal(WarpButton.WarpButtonState.Ready, MITUI.instance.buttonWarp.ButtonState);
+		Assert.False(MITUI.instance.buttonWarp.notAllowedByLevelField.activeSelf); // the level note goes with the level reached
 		Play("press Warp");
 		var window = UnityEngine.Object.FindObjectOfType<WarpWindow>();
 		Assert.False(window.buttonEnter.interactable);
