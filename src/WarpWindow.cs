@@ -15,6 +15,7 @@ public class WarpWindow : MonoBehaviour {
 
 
 	public bool CheckEnterWarpAllowed() {
+		mWeapon = null;
 		if (MITBattleStage.warpEnterWeaponCondition == null) {
 			return false;
 		}
