@@ -120,7 +120,7 @@ public class WeaponInfoWindow : MonoBehaviour
 			else
 			{
 				var param = mGun.gunData.GetParametersByLevel(1);
-				labelDamageValue.text = (param.DamagePerSecond * mGun.DamageMultiplyer).ToRoundedString();
+				labelDamageValue.text = ((param.DamagePerSecond > MITNumberValue.Zero ? param.DamagePerSecond : param.damage) * mGun.DamageMultiplyer).ToRoundedString();
 			}
 		}
 
