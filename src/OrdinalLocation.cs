@@ -8,13 +8,19 @@ public class OrdinalLocation : MonoBehaviour
     void OnEnable()
     {
         mTransform = transform;
-        mOriginalParent = mTransform.parent;
+        if (mTransform.parent != null)
+        {
+            mOriginalParent = mTransform.parent;
+        }
 
         mTransform.parent = null;
     }
 
     public void Reset()
     {
-        mTransform.parent = mOriginalParent;
+        if (mTransform != null)
+        {
+            mTransform.parent = mOriginalParent;
+        }
     }
 }
