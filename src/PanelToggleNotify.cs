@@ -271,8 +271,8 @@ public class PanelToggleNotify : MonoBehaviour
     {
         Unlocks.WarpActivationReady = false;
         QuestItemWarpAttentionObject.SetActive(false);
-        // Unlocked badges are not checked here, unlike in RemoveViewedAchievement.
-        if (!Unlocks.HasUnclickedQuests && !Unlocks.HasPrestigeNotify)
+        // Unviewed badges keep the Unlocks tab marked, as in RemoveViewedAchievement.
+        if (!Unlocks.HasUnclickedQuests && !Unlocks.HasPrestigeNotify && !HasUnclickedBades())
         {
             DeactivateNotify(BottomButtonType.Unlocks);
         }
@@ -310,7 +310,7 @@ public class PanelToggleNotify : MonoBehaviour
         Unlocks.HasPrestigeNotify = false;
         QuestItemPrestigeAttentionObject.SetActive(false);
 
-        if (!Unlocks.HasUnclickedQuests && !Unlocks.WarpActivationReady)
+        if (!Unlocks.HasUnclickedQuests && !Unlocks.WarpActivationReady && !HasUnclickedBades())
         {
             DeactivateNotify(BottomButtonType.Unlocks);
         }
