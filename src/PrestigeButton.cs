@@ -65,8 +65,7 @@ public class PrestigeButton : MonoBehaviour
 
 	protected void UpdateSkin()
 	{
-		// These branches only turn texts on and never off, so texts shown in an earlier state stay
-		// visible.
+		// The Ready branch only turns texts on; Unavailable hides the future DPS text first.
 		if (mButtonState == PrestigeButtonState.Ready)
 		{
 			ApplySkin(BoosterButtonSkinType.BuyAvailable);
@@ -81,6 +80,7 @@ public class PrestigeButton : MonoBehaviour
 		}
 		else
 		{
+			FutureDPSText.gameObject.SetActive(false);
 			if (!MITGameController.SceneLoadedFirstTime)
 			{
 				ApplySkin(BoosterButtonSkinType.UpgradeInavailable);
