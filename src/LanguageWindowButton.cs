@@ -34,8 +34,8 @@ public class LanguageWindowButton : MonoBehaviour
 
 	void OnButtonPressed()
 	{
-		// Disables every Button in the scene except this one, so the chosen language cannot be
-		// pressed again.
+		// Disables this Button and enables every other one in the scene, so the chosen language
+		// cannot be pressed again and the others can.
 		foreach (Button button in GameObject.FindObjectsOfType<Button>())
 		{
 			button.interactable = (button != mButton);
