@@ -56,9 +56,9 @@ public class MITGUIAnimations
             }
         }
 
-        // When no clip is active and disableWidjetOnEnd is set, deactivates the widget, which in
-        // turn triggers Stop.
-        if (activeAnimations.Count == 0 && this.disableWidjetOnEnd)
+        // When every clip has finished and disableWidjetOnEnd is set, deactivates the widget, which
+        // in turn triggers Stop.
+        if (activeAnimations.Count == 0 && this.disableWidjetOnEnd && this.clips.TrueForAll(clip => clip.IsDone))
         {
             this.widjet.gameObject.SetActive(false);
             return;
@@ -69,9 +69,8 @@ public class MITGUIAnimations
             activeAnimations[i].Play();
         }
 
-        // Dividing by timeScale gives unscaled time, so slow motion does not slow the UI. A
-        // timeScale of 0 divides by zero.
-        this.playingTime += Time.deltaTime / Time.timeScale;
+        // Unscaled time, so slow motion and a pause do not slow or stop the UI.
+        this.playingTime += Time.unscaledDeltaTime;
     }
 
     public void Start()

@@ -107,6 +107,12 @@ public class MITTutorial : MonoBehaviour {
 			blocker.SetActive(false);
 	}
 
+	void OnDestroy() {
+		UnSubscribe();
+		foreach (TutorialStep step in steps)
+			step.UnSubscribe();
+	}
+
 	public void Activate() {
 		if (!tutorIsActive && MITGameController.instance.tutorial) {
 			tutorIsActive = true;
@@ -118,13 +124,13 @@ public class MITTutorial : MonoBehaviour {
 				ShowHint(tmp_tutorial_step);
 			}
 
-			// The loop puts every unfinished step's objects back in their state before the
-			// tutorial: objects it will turn off are on, and objects it will turn on are off.
+			// The loop puts the objects of every unfinished step not yet shown back in their state
+			// before the tutorial: objects it will turn off are on, and objects it will turn on are off.
 			Subscribe();
 			int i = 0;
 			for (i = 0; i < steps.Count; i++) {
 				TutorialStep step = steps[i];
-				if (!step.completed) {
+				if (!step.completed && !step.shown) {
 					for (int j = 0; j < step.deactivateObjects.Count; j++)
 						if( step.deactivateObjects[j] != null )
 							step.deactivateObjects[j].SetActive(true);

@@ -21,8 +21,10 @@ public class ProgressTests : GameTest
 		StartGame();
 		OpenUnlocks();
 		Assert.Equal(WarpButton.WarpButtonState.Unavailable, MITUI.instance.buttonWarp.ButtonState);
+		Assert.True(MITUI.instance.buttonWarp.notAllowedByLevelField.activeSelf);
 		Game.ChangeStage(6, true, true);
 		Assert.Equal(WarpButton.WarpButtonState.Ready, MITUI.instance.buttonWarp.ButtonState);
+		Assert.False(MITUI.instance.buttonWarp.notAllowedByLevelField.activeSelf); // the level note goes with the level reached
 		Play("press Warp");
 		var window = UnityEngine.Object.FindObjectOfType<WarpWindow>();
 		Assert.False(window.buttonEnter.interactable);
@@ -185,10 +187,12 @@ public class ProgressTests : GameTest
 		Game.ChangeStage(4, true, true);
 		Game.ChangeMoney(new MITNumberValue(500), MITGameController.Currency.Gold);
 		MainGun.MultiUpgrade(2, true);
+		var ui = MITUI.instance;
 		MITUI.instance.cheatPanel.SetActive(true);
 		Play("press ResetSavedState");
 		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
 			Engine.Frame();
+		Assert.DoesNotContain(MITGameController.PlayUpgradePanelAnimationEvent.GetInvocationList(), d => d.Target == (object)ui); // the old scene's UI hears no more
 		Assert.Equal(1, MITGameController.CurrentStage.num);
 		Assert.Equal(0.0, Game.money.Value);
 		Assert.Equal(1, MainGun.unitLevel);

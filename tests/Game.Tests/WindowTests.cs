@@ -86,7 +86,9 @@ public class WindowTests : GameTest
 		Engine.Run(3f);
 		Assert.False(Window("AchievementNotification").activeSelf);
 
-		Play("press UnlocksTabButton", "press ShowAchievements", "wait 0.1", "press Badge_6_1");
+		Play("press UnlocksTabButton", "press ShowAchievements", "wait 0.1");
+		Assert.True(Window("AchievementsWindow/Badges/Badge_1_1").GetComponent<AchievementSkin>().items[0].Applied); // unreached: its level 0 skin
+		Play("press Badge_6_1");
 		Assert.Equal("Explorer\nReward: 2 spheres", Text("AchievementsWindow/name"));
 		Assert.False(unlocks.AttentionObjectOn.activeSelf || unlocks.AttentionObjectOff.activeSelf);
 		Play("press AchievementsWindow/CloseWindow");
@@ -142,6 +144,24 @@ public class WindowTests : GameTest
 		Assert.True(Game.score > score);
 		Restart();
 		Assert.True(MITTutorial.instance.steps[4].completed);
+	}
+
+	[Fact]
+	public void TutorialStartsOverAfterAResetWithNoHintLeftFromTheOldGame()
+	{
+		StartGame(tutorial: true);
+		var tutorial = MITTutorial.instance;
+		Play("wait 2", "tap");
+		for (int i = 0; i < 60 && !tutorial.waitingSteps.Contains(tutorial.steps[2]); i++) Play("hold 1");
+		MITUI.instance.cheatPanel.SetActive(true);
+		Play("press ResetSavedState");
+		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
+			Engine.Frame();
+		tutorial = MITTutorial.instance;
+		Play("wait 2.2", "press TapToGoOn", "hold 5");
+		Assert.False(tutorial.tapHintPanel.gameObject.activeSelf); // the old game's upgrade hint, waiting for gold, stays gone
+		Restart();
+		Assert.True(MITTutorial.instance.tutorIsActive && MITTutorial.instance.steps[0].completed);
 	}
 
 	[Fact]
