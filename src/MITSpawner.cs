@@ -110,6 +110,8 @@ public class MITSpawner : MonoBehaviour
 					continue;
 				}
 			}
+			// A frame between rounds, so a spawner without waves does not spin forever.
+			yield return null;
 		}
 	}
 
