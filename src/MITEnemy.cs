@@ -786,7 +786,7 @@ public class MITEnemy : MITDamagable, MITIPoolable
             return;
 
         // A super boss with an Animator plays its death animation first; ProcessDeath runs later
-        // from OnDeathAnimationFinished. Without an Animator, nothing further happens.
+        // from OnDeathAnimationFinished. Without an Animator, it dies at once.
         if (isBoss && MITGameController.CurrentStage.isSuperBoss)
         {
             mProcessingDeath = true;
@@ -798,6 +798,7 @@ public class MITEnemy : MITDamagable, MITIPoolable
                 animator.SetTrigger("Die");
                 return;
             }
+            ProcessDeath();
         }
         else
         {
