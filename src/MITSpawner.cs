@@ -61,40 +61,44 @@ public class MITSpawner : MonoBehaviour
 			for (int i = 0; i < this.waves.Count; i++)
 			{
 				MITSpawnWave curWave = this.waves[i];
-				// In boss mode the cap only blocks while a boss is alive, so the first boss is
-				// never held back.
-				while (MITGameController.MaxEnemies && (!boss_mode || MITGameController.instance.boss != null))
+				// A wave spawns spawnCount elements, timeBetweenSpawns apart, and then waits
+				// timeBetweenWaves.
+				for (int k = 0; k < curWave.spawnCount; k++)
 				{
-					yield return null;
-				}
-				this.lastPoint = this.spawnPoints[UnityEngine.Random.Range(0, this.spawnPoints.Count)];
-				// Boss stages always spawn the first element of each wave and ignore the chances.
-				if (boss_mode || curWave.elements.Count == 1)
-				{
-					curWave.elements[0].Spawn(this.lastPoint);
-				}
-				else
-				{
-					// Uses the wave's cached sumChance, so RecalculateSumChance must run after
-					// chances change or later elements may never be picked.
-					float randomNum = UnityEngine.Random.Range(float.Epsilon, curWave.sumChance);
-					float accum = 0f;
-					for (int j = 0; j < curWave.elements.Count; j++)
+					// In boss mode the cap only blocks while a boss is alive, so the first boss is
+					// never held back.
+					while (MITGameController.MaxEnemies && (!boss_mode || MITGameController.instance.boss != null))
 					{
-						float chance = curWave.elements[j].chance;
-						if (randomNum <= chance + accum)
-						{
-							curWave.elements[j].Spawn(this.lastPoint);
-							break;
-						}
-						accum += chance;
+						yield return null;
 					}
-				}
-				// Both waits count frame time, so the real delay is the sum of the two and rounds
-				// up to a whole frame.
-				for (float elementWaiter = 0f; elementWaiter < this.timeBetweenSpawns * this.spawnTimeFactor; elementWaiter += Time.deltaTime)
-				{
-					yield return null;
+					this.lastPoint = this.spawnPoints[UnityEngine.Random.Range(0, this.spawnPoints.Count)];
+					// Boss stages always spawn the first element of each wave and ignore the chances.
+					if (boss_mode || curWave.elements.Count == 1)
+					{
+						curWave.elements[0].Spawn(this.lastPoint);
+					}
+					else
+					{
+						// Uses the wave's cached sumChance, so RecalculateSumChance must run after
+						// chances change or later elements may never be picked.
+						float randomNum = UnityEngine.Random.Range(float.Epsilon, curWave.sumChance);
+						float accum = 0f;
+						for (int j = 0; j < curWave.elements.Count; j++)
+						{
+							float chance = curWave.elements[j].chance;
+							if (randomNum <= chance + accum)
+							{
+								curWave.elements[j].Spawn(this.lastPoint);
+								break;
+							}
+							accum += chance;
+						}
+					}
+					// Waits count frame time, so each delay rounds up to a whole frame.
+					for (float elementWaiter = 0f; elementWaiter < this.timeBetweenSpawns * this.spawnTimeFactor; elementWaiter += Time.deltaTime)
+					{
+						yield return null;
+					}
 				}
 				for (float waveWaiter = 0f; waveWaiter < this.timeBetweenWaves; waveWaiter += Time.deltaTime)
 				{

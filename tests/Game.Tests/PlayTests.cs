@@ -21,7 +21,8 @@ public class PlayTests : GameTest
 	[Fact]
 	public void StartLoadsBundledConfigAndStringsAndEnemiesFly()
 	{
-		StartGame();
+		var spawns = new System.Collections.Generic.List<float>();
+		StartGame(beforeFirstFrame: () => MITGameController.EnemySpawnEvent += e => spawns.Add(Time.time));
 		Assert.Equal("1", GameConfigReader.BalanceVersion.Trim());
 		Assert.Equal("en", LocaleManager.GetString("STRINGS_LOADED_LOCALE"));
 		Assert.Equal(1, MITGameController.CurrentStage.num);
@@ -30,6 +31,13 @@ public class PlayTests : GameTest
 		float y = enemy.transform.position.y - MITPlayer.instance.transform.position.y;
 		Engine.Run(1f);
 		Assert.True(enemy.transform.position.y - MITPlayer.instance.transform.position.y < y);
+
+		// A wave sends its spawn count of enemies one spawn interval apart.
+		Engine.Run(2f);
+		var spawner = MITSpawner.instance;
+		Assert.True(spawns.Count >= spawner.waves[0].spawnCount);
+		for (int i = 1; i < spawner.waves[0].spawnCount; i++)
+			Assert.InRange(spawns[i] - spawns[i - 1], spawner.timeBetweenSpawns - 0.1f, spawner.timeBetweenSpawns + 0.1f);
 	}
 
 	[Fact]
