@@ -22,7 +22,8 @@ public class MITSpawner : MonoBehaviour
 		this.mMoneyMobSpawnElement.objectType = MITPool.ObjectType.Enemy;
 		this.mMoneyMobSpawnElement.path = "Prefabs/Enemies/Level_1/1_money_enemy";
 		this.mMoneyMobSpawnElement.isMoneyMob = true;
-		this.mStartSpawnCoroutine = base.StartCoroutine(this.StartSpawn());
+		// Through Reset, which stops the run a stage change may have started before Start.
+		this.Reset();
 		this.mMoneyStormCoroutine = base.StartCoroutine(this.MoneyStormCoroutine());
 	}
 

@@ -131,6 +131,15 @@ public class PlayTests : GameTest
 		Assert.True(Game.score > 0);
 		Assert.True(MITGameController.CurrentStage.num >= 2);
 		Assert.Equal(MITGameController.CurrentStage.num.ToString(), MITUI.instance.commonProgressIndicator.textCurrentLevel.text);
+
+		// The stage restored at the next start spawns from one loop, one spawn interval apart.
+		Restart();
+		var spawns = new System.Collections.Generic.List<float>();
+		MITGameController.EnemySpawnEvent += e => spawns.Add(Time.time);
+		Engine.Run(4f);
+		Assert.True(spawns.Count >= 3);
+		for (int i = 1; i < spawns.Count; i++)
+			Assert.InRange(spawns[i] - spawns[i - 1], MITSpawner.instance.timeBetweenSpawns - 0.1f, MITSpawner.instance.timeBetweenSpawns + 0.1f);
 	}
 
 	[Fact]
