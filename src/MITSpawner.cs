@@ -143,6 +143,17 @@ public class MITSpawner : MonoBehaviour
 		this.mMoneyMobAvailable = true;
 	}
 
+	private void OnEnable()
+	{
+		// Once Start has run, a spawner enabled again takes up the waves and the money storm that
+		// OnDisable stopped.
+		if (this.mMoneyMobSpawnElement != null)
+		{
+			this.Reset();
+			this.mMoneyStormCoroutine = base.StartCoroutine(this.MoneyStormCoroutine());
+		}
+	}
+
 	private void OnDisable()
 	{
 		if (this.mStartSpawnCoroutine != null)
