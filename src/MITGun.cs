@@ -1214,7 +1214,7 @@ public class MITGunLevelParameters {
 
         // price_grade only applies on levels that IsSuperLevel reports as rank-up levels.
         par.price.Value = (
-            price_k * (System.Math.Pow(price_pow, (double)level) - 100.0) * (MITGun.IsSuperLevel(level) ? price_grade : 1.0)
+            price_k * (System.Math.Pow(price_pow, (double)level) - 1.0) * (MITGun.IsSuperLevel(level) ? price_grade : 1.0)
         ) / pow;
 
         return par;

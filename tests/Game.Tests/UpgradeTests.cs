@@ -60,6 +60,20 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
+	public void LevelsPastThePresetOnesCostAndHitAsTheirGrowthSays()
+	{
+		StartRich(1e30);
+		var gun = Weapon("MainGun");
+		var data = gun.gun.gunData;
+		Play("press MainGun/button", "press MainGun/multiplierButtons/multiplierButton10", "press MainGun/multiplierButtons/multiplierButton10");
+		Play("press MainGun/button", "press MainGun/button", "press MainGun/button", "press MainGun/button");
+		Assert.Equal(25, gun.unitLevel); // the last preset level of the config
+		double price = gun.GetPrice().Value;
+		Play("press MainGun/button");
+		Assert.Equal(data.price_pow * price + data.price_k, gun.GetPrice().Value, 3);
+	}
+
+	[Fact]
 	public void TooLittleGoldBuysNothingAndEnoughForOneLevelSkipsTheBulkOffer()
 	{
 		StartGame();
