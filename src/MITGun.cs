@@ -1084,7 +1084,7 @@ public class MITGun : MonoBehaviour
 
     /// <summary>
     /// Counts how many rank-up levels the level has reached: levels up to 4 give 0, 7 gives 1, 60
-    /// and 99 give 4.
+    /// and 99 give 4, 100 gives 5.
     /// </summary>
     internal static int GetGradeNumber(int level)
     {
@@ -1104,10 +1104,11 @@ public class MITGun : MonoBehaviour
             }
         }
 
+        // Past the last rank-up level a grade is added every 25 levels: 125 gives 6, 150 gives 7.
         int additional = 0;
-        while (level >= nextGrade)
+        while (level >= nextGrade + 25)
         {
-            nextGrade += additional * 25;
+            nextGrade += 25;
             additional ++;
         }
 

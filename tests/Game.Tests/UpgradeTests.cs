@@ -71,6 +71,14 @@ public class UpgradeTests : GameTest
 		double price = gun.GetPrice().Value;
 		Play("press MainGun/button");
 		Assert.Equal(data.price_pow * price + data.price_k, gun.GetPrice().Value, 3);
+
+		// Grades rise one at a time: level 100 doubles the damage once more.
+		Play("press MainGun/multiplierButtons/multiplierButton100", "press MainGun/multiplierButtons/multiplierButton100");
+		Play("press MainGun/multiplierButtons/multiplierButton10", "press MainGun/multiplierButtons/multiplierButton10", "press MainGun/button", "press MainGun/button", "press MainGun/button");
+		Assert.Equal(99, gun.unitLevel);
+		MITNumberValue dps = gun.gun.DamagePerSecond;
+		Play("press MainGun/button");
+		Assert.Equal(MITGunLevelParameters.dmg_grade * data.dmg_pow, (gun.gun.DamagePerSecond / dps).Value, 2);
 	}
 
 	[Fact]
