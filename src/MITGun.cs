@@ -1076,7 +1076,7 @@ public class MITGun : MonoBehaviour
             int next = (level / 25);
             prev_super_level = next * 25;
             next_super_level = (next + 1) * 25;
-            return (next_super_level == level);
+            return (prev_super_level == level);
         }
 
         return false;

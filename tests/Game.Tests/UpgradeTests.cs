@@ -79,6 +79,13 @@ public class UpgradeTests : GameTest
 		MITNumberValue dps = gun.gun.DamagePerSecond;
 		Play("press MainGun/button");
 		Assert.Equal(MITGunLevelParameters.dmg_grade * data.dmg_pow, (gun.gun.DamagePerSecond / dps).Value, 2);
+
+		// Every 25th level past the last rank-up level is a super level and costs the grade more.
+		Play("press MainGun/multiplierButtons/multiplierButton10", "press MainGun/multiplierButtons/multiplierButton10", "press MainGun/button", "press MainGun/button", "press MainGun/button");
+		Assert.Equal(123, gun.unitLevel);
+		price = gun.GetPrice().Value;
+		Play("press MainGun/button");
+		Assert.Equal(MITGunLevelParameters.price_grade, gun.GetPrice().Value / (data.price_pow * price + data.price_k), 6);
 	}
 
 	[Fact]
