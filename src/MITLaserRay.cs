@@ -18,6 +18,7 @@ public class MITLaserRay : MITShell
 	protected MITClampedValue disableTimer = new MITClampedValue(1f);
 
 	Coroutine mHitCoroutine;
+	float mLastHitTime;
 
 	protected override void Awake()
 	{
@@ -76,8 +77,10 @@ public class MITLaserRay : MITShell
 		Vector3 shooterPosition = new Vector3(transf.position.x, transf.position.y, 0);
 		Vector2 shooterScreenPosition = MITGameController.mainCamera.WorldToScreenPoint(shooterPosition);
 		
-		// Damage scales with frame time, so total damage is damage per second times beam duration.
-		var temp = gun.DamagePerSecond * Time.deltaTime;
+		// Damage covers the time since the last check, so total damage is damage per second times
+		// beam duration, however often FixedUpdate and the hit routine check.
+		var temp = gun.DamagePerSecond * (Time.time - mLastHitTime);
+		mLastHitTime = Time.time;
 		for(int i = 0; i<MITGameController.instance.enemies.Count; i++)
 		{
 			var e = MITGameController.instance.enemies[i];
@@ -181,7 +184,7 @@ public class MITLaserRay : MITShell
 	IEnumerator HitRoutine()
 	{
 		// Same routine repeats CheckHit at the gun's fire-rate interval, on top of the FixedUpdate
-		// calls.
+		// calls; CheckHit deals only the damage of the time since the last check.
 		var waiter = new WaitForSeconds(gun.rateTimer.max);
 		while (true)
 		{
@@ -197,6 +200,7 @@ public class MITLaserRay : MITShell
 
 		// A clone keeps the countdown from changing the gun's own ShootTime.
 		disableTimer = gun.ShootTime.Clone();
+		mLastHitTime = Time.time;
 
 		if (lineRenderer != null)
 		{

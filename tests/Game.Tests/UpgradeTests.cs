@@ -236,6 +236,23 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
+	public void LaserDealsItsDamagePerSecondForItsShotAndNoMore()
+	{
+		StartRich(1e6);
+		BuyWeaponsUpTo("Laser");
+		foreach (string name in new[] { "AutoCannon", "Missiles", "ImpulseGun" })
+			Weapon(name).gun.gameObject.SetActive(false); // the laser alone hits the boss
+		Game.ChangeStage(5, true, true);
+		Engine.Run(4f);
+		var health = Game.boss.health[0];
+		health.current = health.max = new MITNumberValue(1e9); // a boss that outlives the shot
+		var laser = Weapon("Laser").gun;
+		Play("press ShowHideUpgradePanel", "wait 1", "press UseSuperWeaponLaser", "wait 6");
+		double seconds = (1e9 - health.current.Value) / laser.DamagePerSecond.Value;
+		Assert.InRange(seconds, laser.ShootTime.max, laser.ShootTime.max + 0.1f); // to the frame
+	}
+
+	[Fact]
 	public void DamageMultiplierDoublesDamageForItsTime()
 	{
 		StartRich(1e6);
