@@ -23,11 +23,11 @@ public class MITWaveShell : MITShell
 			if(e == null || !e.gameObject.activeSelf || e.IsDead || damagedEnemies.Contains(e))
 				continue;
 			
-			// With several shell regions, a match breaks only the inner loop, so later shell
-			// regions may hit again before the outer hit check.
+			// With several shell regions, the first match ends the search, so the enemy is hit
+			// once.
 			if (regions.Count > 0)
 			{
-                for (int j = 0; j < regions.Count; j++)
+                for (int j = 0; j < regions.Count && !hit; j++)
 				{
 					MITDamagableRegion sr = regions[j];
 
