@@ -143,9 +143,8 @@ public class MITPool : MonoBehaviour
 	{
 		if (instance == null)
 			return null;
-		// Calls TakeCoin(false), which selects the gold list and prototype, and then only flags
-		// the coin as a sphere.
-		MITCoin coin = instance.TakeCoin(false);
+		// Takes from the sphere list and prototype, and flags the coin as a sphere.
+		MITCoin coin = instance.TakeCoin(true);
 		// A null coin would throw here, for example when Instantiate fails.
 		coin.isSphere = true;
 		return coin;
