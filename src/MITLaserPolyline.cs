@@ -50,13 +50,13 @@ public class MITLaserPolyline : MITLaserRay
 		base.OnDisable();
 	}
 
-	protected void SetStartPosition(Vector3 pos)
+	protected override void SetStartPosition(Vector3 pos)
 	{
 		base.SetStartPosition(pos);
 		mStartPosition = pos;
 	}
 
-	protected void SetEndPosition(Vector3 pos)
+	protected override void SetEndPosition(Vector3 pos)
 	{
 		endPoint.localPosition = pos;
 

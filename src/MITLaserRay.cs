@@ -154,7 +154,7 @@ public class MITLaserRay : MITShell
 		}
 	}
 
-	protected void SetEndPosition(Vector3 pos)
+	protected virtual void SetEndPosition(Vector3 pos)
 	{
 		if (lineRenderer != null)
 		{
@@ -173,7 +173,7 @@ public class MITLaserRay : MITShell
 		}
 	}
 
-	protected void SetStartPosition(Vector3 pos)
+	protected virtual void SetStartPosition(Vector3 pos)
 	{
 		if (lineRenderer != null)
 		{
