@@ -32,15 +32,14 @@ public class MITMover : MonoBehaviour, MITIPoolable
 	void Awake()
 	{
 		transform = GetComponent<Transform>();//Кешируем трансформ
-		// Keeps its own position copy, so moves made by other code get overwritten on the next
-		// Update.
 		position = transform.position;//Текущее состояние
 	}
 
 	void Update()
 	{
-		// Scaled by deltaTime, so directSpeed is in units per second.
-		position += directSpeed * Time.deltaTime;//Меняем позицию
+		// Scaled by deltaTime, so directSpeed is in units per second. Starts from the transform, so
+		// a move made by other code (a pooled effect placed anew) is kept.
+		position = transform.position + directSpeed * Time.deltaTime;//Меняем позицию
 		transform.position = position;//Устанавливаем ее
 	}
 }
