@@ -135,12 +135,12 @@ public class SpreadsheetEntity : MonoBehaviour
                         MITEnemyParams par2 = MITGameController.GetEnemyParams(str);
                         if (par2 != null)
                         {
-                            // Unlike the comma branch, enemyHealth is not set for the final name.
                             result.Add(new MITSpawnElement
                             {
                                 name = str,
                                 path = str,
                                 chance = par2.spawnChance,
+                                enemyHealth = par2.health
                             });
                         }
                         str = "";

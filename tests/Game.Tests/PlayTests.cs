@@ -26,6 +26,7 @@ public class PlayTests : GameTest
 		Assert.Equal("1", GameConfigReader.BalanceVersion.Trim());
 		Assert.Equal("en", LocaleManager.GetString("STRINGS_LOADED_LOCALE"));
 		Assert.Equal(1, MITGameController.CurrentStage.num);
+		Assert.All(MITGameController.CurrentStage.enemies, e => Assert.NotEmpty(e.enemyHealth)); // the last mob too
 		Engine.Run(4f);
 		var enemy = Game.enemies.First();
 		float y = enemy.transform.position.y - MITPlayer.instance.transform.position.y;
