@@ -46,9 +46,7 @@ public class MITCoin : MonoBehaviour, MITIPoolable
         {
             direction += Vector3.down * fallingSpeed;
 
-            // Multiplying by timeScale on top of deltaTime makes the timer slow down quadratically
-            // under slow motion.
-            delayTimer.current -= Time.deltaTime * Time.timeScale;
+            delayTimer.current -= Time.deltaTime;
             // The lerp factor grows as the timer runs down, and the extra down offset is added
             // every frame on top of the lerp.
             transform.localPosition = Vector3.Lerp(transform.localPosition, direction, (1f - delayTimer.percent)) + Vector3.down * fallingSpeed;
@@ -64,7 +62,7 @@ public class MITCoin : MonoBehaviour, MITIPoolable
     {
         if (harvestingTime.minimum == false)
         {
-            harvestingTime.current -= Time.deltaTime * Time.timeScale;
+            harvestingTime.current -= Time.deltaTime;
             if (moneyMobCoin)
             {
                 transform.position = Vector3.Lerp(transform.position, MITGameController.instance.coinsHarvestingPointMoneyMob.position, flyAnimation.Evaluate(1 - harvestingTime.percent));
