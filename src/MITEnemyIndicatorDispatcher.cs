@@ -68,9 +68,9 @@ public class MITEnemyIndicatorDispatcher : MonoBehaviour
 			var ind = obj.GetComponent<MITUIEnemyIndicator> ();
 			if (ind != null) {
 				ind.myRectTransform.anchoredPosition = new Vector2 (0f, 0f);
-				// The anchored position is set before reparenting, so the instance starts at the
-				// parent's local origin.
-				ind.transform.SetParent (parent);
+				// The anchored position set before reparenting is kept as a local one, so the
+				// instance starts at the parent's local origin.
+				ind.transform.SetParent (parent, false);
 				ind.myRectTransform.localScale = new Vector3 (0.5f, 0.5f, 0.5f);
 				indicators.Add (ind);
 				return ind;
