@@ -18,9 +18,11 @@ public class TileMove : MonoBehaviour
     {
         var renderer = GetComponent<Renderer>();
 
-        // Reading .material makes a per-renderer instance, which is needed when Uniqueparam is on.
-        mMaterial = renderer.material;
+        // Reading .material makes a per-renderer instance, which is needed when Uniqueparam is on
+        // and would take the shared material's place otherwise.
         mSharedMaterial = renderer.sharedMaterial;
+        if (Uniqueparam)
+            mMaterial = renderer.material;
     }
 
     // Update is called once per frame
