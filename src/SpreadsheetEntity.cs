@@ -105,6 +105,8 @@ public class SpreadsheetEntity : MonoBehaviour
     {
         List<MITSpawnElement> result = new List<MITSpawnElement>();
         string str = "";
+        // Trailing spaces are dropped, so the last name still ends the string and is flushed.
+        names = names.TrimEnd(' ');
         for (int i = 0; i < names.Length; i++)
         {
             switch (names[i])
