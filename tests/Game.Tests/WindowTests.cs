@@ -120,6 +120,9 @@ public class WindowTests : GameTest
 	[Fact]
 	public void TutorialUpgradeHintsFollowThePanelKillsCountAfterThemAndARestartResumes()
 	{
+		// Ten kills in ten seconds come within the first waves; earned before, their reward does
+		// not pay for the auto cannon, whose hint would come up at once after the restart.
+		PlayerPrefs.SetFloat("com.cyronor.tapodyssey.AchievementValue_ACHIEVEMENT_KILL_MOBS_10_SEC", 10f);
 		StartGame(tutorial: true);
 		var tutorial = MITTutorial.instance;
 		Play("wait 2", "tap");
