@@ -105,6 +105,8 @@ public class SpreadsheetEntity : MonoBehaviour
     {
         List<MITSpawnElement> result = new List<MITSpawnElement>();
         string str = "";
+        // Trailing spaces are dropped, so the last name still ends the string and is flushed.
+        names = names.TrimEnd(' ');
         for (int i = 0; i < names.Length; i++)
         {
             switch (names[i])
@@ -135,12 +137,12 @@ public class SpreadsheetEntity : MonoBehaviour
                         MITEnemyParams par2 = MITGameController.GetEnemyParams(str);
                         if (par2 != null)
                         {
-                            // Unlike the comma branch, enemyHealth is not set for the final name.
                             result.Add(new MITSpawnElement
                             {
                                 name = str,
                                 path = str,
                                 chance = par2.spawnChance,
+                                enemyHealth = par2.health
                             });
                         }
                         str = "";

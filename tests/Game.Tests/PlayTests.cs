@@ -21,15 +21,24 @@ public class PlayTests : GameTest
 	[Fact]
 	public void StartLoadsBundledConfigAndStringsAndEnemiesFly()
 	{
-		StartGame();
+		var spawns = new System.Collections.Generic.List<float>();
+		StartGame(beforeFirstFrame: () => MITGameController.EnemySpawnEvent += e => spawns.Add(Time.time));
 		Assert.Equal("1", GameConfigReader.BalanceVersion.Trim());
 		Assert.Equal("en", LocaleManager.GetString("STRINGS_LOADED_LOCALE"));
 		Assert.Equal(1, MITGameController.CurrentStage.num);
+		Assert.All(MITGameController.CurrentStage.enemies, e => Assert.NotEmpty(e.enemyHealth)); // the last mob too
 		Engine.Run(4f);
 		var enemy = Game.enemies.First();
 		float y = enemy.transform.position.y - MITPlayer.instance.transform.position.y;
 		Engine.Run(1f);
 		Assert.True(enemy.transform.position.y - MITPlayer.instance.transform.position.y < y);
+
+		// A wave sends its spawn count of enemies one spawn interval apart.
+		Engine.Run(2f);
+		var spawner = MITSpawner.instance;
+		Assert.True(spawns.Count >= spawner.waves[0].spawnCount);
+		for (int i = 1; i < spawner.waves[0].spawnCount; i++)
+			Assert.InRange(spawns[i] - spawns[i - 1], spawner.timeBetweenSpawns - 0.1f, spawner.timeBetweenSpawns + 0.1f);
 	}
 
 	[Fact]
@@ -123,6 +132,15 @@ public class PlayTests : GameTest
 		Assert.True(Game.score > 0);
 		Assert.True(MITGameController.CurrentStage.num >= 2);
 		Assert.Equal(MITGameController.CurrentStage.num.ToString(), MITUI.instance.commonProgressIndicator.textCurrentLevel.text);
+
+		// The stage restored at the next start spawns from one loop, one spawn interval apart.
+		Restart();
+		var spawns = new System.Collections.Generic.List<float>();
+		MITGameController.EnemySpawnEvent += e => spawns.Add(Time.time);
+		Engine.Run(4f);
+		Assert.True(spawns.Count >= 3);
+		for (int i = 1; i < spawns.Count; i++)
+			Assert.InRange(spawns[i] - spawns[i - 1], MITSpawner.instance.timeBetweenSpawns - 0.1f, MITSpawner.instance.timeBetweenSpawns + 0.1f);
 	}
 
 	[Fact]

@@ -60,6 +60,35 @@ public class UpgradeTests : GameTest
 	}
 
 	[Fact]
+	public void LevelsPastThePresetOnesCostAndHitAsTheirGrowthSays()
+	{
+		StartRich(1e30);
+		var gun = Weapon("MainGun");
+		var data = gun.gun.gunData;
+		Play("press MainGun/button", "press MainGun/multiplierButtons/multiplierButton10", "press MainGun/multiplierButtons/multiplierButton10");
+		Play("press MainGun/button", "press MainGun/button", "press MainGun/button", "press MainGun/button");
+		Assert.Equal(25, gun.unitLevel); // the last preset level of the config
+		double price = gun.GetPrice().Value;
+		Play("press MainGun/button");
+		Assert.Equal(data.price_pow * price + data.price_k, gun.GetPrice().Value, 3);
+
+		// Grades rise one at a time: level 100 doubles the damage once more.
+		Play("press MainGun/multiplierButtons/multiplierButton100", "press MainGun/multiplierButtons/multiplierButton100");
+		Play("press MainGun/multiplierButtons/multiplierButton10", "press MainGun/multiplierButtons/multiplierButton10", "press MainGun/button", "press MainGun/button", "press MainGun/button");
+		Assert.Equal(99, gun.unitLevel);
+		MITNumberValue dps = gun.gun.DamagePerSecond;
+		Play("press MainGun/button");
+		Assert.Equal(MITGunLevelParameters.dmg_grade * data.dmg_pow, (gun.gun.DamagePerSecond / dps).Value, 2);
+
+		// Every 25th level past the last rank-up level is a super level and costs the grade more.
+		Play("press MainGun/multiplierButtons/multiplierButton10", "press MainGun/multiplierButtons/multiplierButton10", "press MainGun/button", "press MainGun/button", "press MainGun/button");
+		Assert.Equal(123, gun.unitLevel);
+		price = gun.GetPrice().Value;
+		Play("press MainGun/button");
+		Assert.Equal(MITGunLevelParameters.price_grade, gun.GetPrice().Value / (data.price_pow * price + data.price_k), 6);
+	}
+
+	[Fact]
 	public void TooLittleGoldBuysNothingAndEnoughForOneLevelSkipsTheBulkOffer()
 	{
 		StartGame();
@@ -204,6 +233,23 @@ public class UpgradeTests : GameTest
 		Assert.Equal(uses, AchievementsController.GetAchievement(AchievementTaskType.UseSuperWeapon).value);
 		Play("wait 19", "press UseSuperWeaponLaser");
 		Assert.True(laser.isShooting);
+	}
+
+	[Fact]
+	public void LaserDealsItsDamagePerSecondForItsShotAndNoMore()
+	{
+		StartRich(1e6);
+		BuyWeaponsUpTo("Laser");
+		foreach (string name in new[] { "AutoCannon", "Missiles", "ImpulseGun" })
+			Weapon(name).gun.gameObject.SetActive(false); // the laser alone hits the boss
+		Game.ChangeStage(5, true, true);
+		Engine.Run(4f);
+		var health = Game.boss.health[0];
+		health.current = health.max = new MITNumberValue(1e9); // a boss that outlives the shot
+		var laser = Weapon("Laser").gun;
+		Play("press ShowHideUpgradePanel", "wait 1", "press UseSuperWeaponLaser", "wait 6");
+		double seconds = (1e9 - health.current.Value) / laser.DamagePerSecond.Value;
+		Assert.InRange(seconds, laser.ShootTime.max, laser.ShootTime.max + 0.1f); // to the frame
 	}
 
 	[Fact]
