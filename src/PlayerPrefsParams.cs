@@ -316,9 +316,7 @@ public class PlayerPrefsParams
         ReadDataString(data, CURRENT_SKIN);
         ReadDataString(data, ACTIVE_ENHANCEMENT_EFFECTS);
 
-        // BOSS_IS_WAITING is exported as an int but written back as a string, so later GetInt
-        // calls on it return 0.
-        ReadDataString(data, BOSS_IS_WAITING);
+        ReadDataInt(data, BOSS_IS_WAITING);
 
         ReadDataInt(data, NOTIFICATIONS_ENABLED);
         ReadDataString(data, LOGIN_NETWORK);

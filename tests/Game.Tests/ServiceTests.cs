@@ -109,6 +109,7 @@ public class ServiceTests : GameTest
 		StartGame();
 		Game.ChangeMoney(new MITNumberValue(500), MITGameController.Currency.Gold);
 		PlayerPrefs.SetString(PlayerPrefsParams.TUTORIAL_COMPLETED, "0;1;2;3");
+		PlayerPrefs.SetInt(PlayerPrefsParams.BOSS_IS_WAITING, 1);
 		Play("press ShowOptions", "press SaveGame", "wait 1", "press CloseWindow", "press ShowHideUpgradePanel", "press MainGun/button");
 		Game.ChangeStage(5, true, true);
 		Play("wait 3", "press ShowOptions", "press LoadGame", "wait 1");
@@ -119,6 +120,7 @@ public class ServiceTests : GameTest
 		Assert.False(MITGameController.CurrentStage.isBoss);
 		Assert.True(UI.commonProgressIndicator.gameObject.activeInHierarchy);
 		Assert.Equal("0;1;2;3", PlayerPrefs.GetString(PlayerPrefsParams.TUTORIAL_COMPLETED));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsParams.BOSS_IS_WAITING));
 		// Settings never changed come back as the game's defaults: reminders stay on.
 		AndroidJavaClass.Calls.Clear();
 		Play("focus off");
