@@ -2646,7 +2646,7 @@ public class MITGameController : MonoBehaviour
 	{
 		if (Camera.main == null)
 			return;
-		if (Physics.Raycast(Camera.main.ScreenPointToRay(touch.position), out dragPositionHit, movingMask))
+		if (Physics.Raycast(Camera.main.ScreenPointToRay(touch.position), out dragPositionHit, float.PositiveInfinity, movingMask))
 		{
 			if (dragPositionHit.collider.gameObject.layer == 8)
 			{
@@ -2675,7 +2675,7 @@ public class MITGameController : MonoBehaviour
 
 	public void GetDragPosition(Touch touch)
 	{
-		if (Physics.Raycast(mainCamera.ScreenPointToRay(touch.position), out dragPositionHit, movingMask))
+		if (Physics.Raycast(mainCamera.ScreenPointToRay(touch.position), out dragPositionHit, float.PositiveInfinity, movingMask))
 		{
 			if (dragPositionHit.collider.gameObject.layer == 8)
 			{

@@ -308,8 +308,8 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		/// <summary>The nearest enabled collider on an active object in the mask that the ray meets.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hit, int layerMask)
+		/// <summary>The nearest enabled collider on an active object in the mask that the ray meets within maxDistance.</summary>
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
 		{
 			hit = default(RaycastHit);
 			float best = float.PositiveInfinity;
@@ -317,7 +317,7 @@ namespace UnityEngine
 			foreach (Collider c in Object.FindObjectsOfType<Collider>())
 			{
 				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-				if (c.Intersect(ray, out float d) && d <= best)
+				if (c.Intersect(ray, out float d) && d <= best && d <= maxDistance)
 				{
 					best = d; found = true;
 					hit = new RaycastHit { point = ray.GetPoint(d), collider = c };

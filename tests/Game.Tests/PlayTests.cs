@@ -112,6 +112,14 @@ public class PlayTests : GameTest
 		Assert.True(MITPlayer.instance.model.position.x > x + 1f);
 		Play("drag 540 900 100 900", "wait 1");
 		Assert.True(MITPlayer.instance.model.position.x < x - 1f);
+
+		// Another collider in front of the drag plane does not stop the steering.
+		var front = new GameObject("Front");
+		front.transform.position = MITPlayer.instance.transform.position + new Vector3(0f, 12f, -5f);
+		front.AddComponent<BoxCollider>().size = new Vector3(200f, 200f, 0.1f);
+		x = MITPlayer.instance.model.position.x;
+		Play("drag 900 900 540 900", "wait 1");
+		Assert.True(MITPlayer.instance.model.position.x < x - 1f);
 	}
 
 	[Fact]
