@@ -421,8 +421,8 @@ public class MITNumberValue
         }
 
         double temp;
-        // Uses the current culture, unlike the invariant formatting above.
-        if (double.TryParse(str, out temp))
+        // Uses the invariant culture, as the formatting above does.
+        if (double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp))
         {
             return new MITNumberValue(temp);
         }
@@ -441,7 +441,7 @@ public class MITNumberValue
 
             try
             {
-                temp = double.Parse(aaaaaah);
+                temp = double.Parse(aaaaaah, CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(seff))
                 {
                     // An unknown suffix throws and is caught below, which yields zero.

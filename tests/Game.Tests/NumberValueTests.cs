@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 /// <summary>The big-number rules that money, prices and damage rest on, and the saved money's encryption.</summary>
@@ -23,6 +24,19 @@ public class NumberValueTests
 		Assert.Equal("5M", MITNumberValue.ToRoundedString(5e6));
 		Assert.Equal("1.5aa", MITNumberValue.ToRoundedString(1.5e15));
 		Assert.Equal(12500, MITNumberValue.ParseFromStringNumber("12.5K").Value);
+
+		// Read back the same where numbers are written with a decimal comma.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal(12500, MITNumberValue.ParseFromStringNumber("12.5K").Value);
+			Assert.Equal(0.5, MITNumberValue.ParseFromStringNumber(MITNumberValue.ToRoundedString(0.5)).Value);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
