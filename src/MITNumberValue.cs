@@ -149,6 +149,8 @@ public class MITNumberValue
             if (!mPrecalculated)
             {
                 mPrecalculatedValue = Big + Small;
+                if (mSecure)
+                    mPrecalculatedSecureValue = mPrecalculatedValue;
                 mPrecalculated = true;
             }
             return mPrecalculatedValue;
@@ -177,9 +179,10 @@ public class MITNumberValue
             {
                 if (!mPrecalculated)
                 {
-                    // Caches a separate encrypted sum, and it shares the mPrecalculated flag with
-                    // Value.
+                    // Caches the encrypted sum and the plain one together: the mPrecalculated flag
+                    // is shared with Value.
                     mPrecalculatedSecureValue = mSecureBig + mSecureSmall;
+                    mPrecalculatedValue = mPrecalculatedSecureValue;
                     mPrecalculated = true;
                 }
                 return mPrecalculatedSecureValue;
