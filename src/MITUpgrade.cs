@@ -59,7 +59,8 @@ public class MITUpgrade
 
                 break;
 
-            // Player upgrades fall through this switch and change nothing.
+            // A player upgrade raises the income as a money one does.
+            case UpgradeType.Player:
             case UpgradeType.Money:
                 MITGameController.instance.incomeFactor += income;
                 break;
