@@ -1257,9 +1257,12 @@ public class MITGameController : MonoBehaviour
 	{
 		if (instance != null)
 		{
-			// The routine is stopped but its entry stays in the map.
+			// The routine is stopped and its entry removed, so the index can be added again.
 			if (instance.routines.ContainsKey(obj))
+			{
 				instance.StopCoroutine(instance.routines[obj][ndx]);
+				instance.routines[obj].Remove(ndx);
+			}
 		}
 	}
 
