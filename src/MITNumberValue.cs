@@ -435,7 +435,7 @@ public class MITNumberValue
         if (mNonDigits.Matches(str).Count > 0)
         {
             MITNumberValue val;
-            string aaaaaah = new Regex("[0-9.,]*", RegexOptions.IgnoreCase).Match(str).Value;
+            string aaaaaah = new Regex("-?[0-9.,]*", RegexOptions.IgnoreCase).Match(str).Value;
             if (string.IsNullOrEmpty(aaaaaah))
             {
                 return Zero;
