@@ -1257,9 +1257,12 @@ public class MITGameController : MonoBehaviour
 	{
 		if (instance != null)
 		{
-			// The routine is stopped but its entry stays in the map.
+			// The routine is stopped and its entry removed, so the index can be added again.
 			if (instance.routines.ContainsKey(obj))
+			{
 				instance.StopCoroutine(instance.routines[obj][ndx]);
+				instance.routines[obj].Remove(ndx);
+			}
 		}
 	}
 
@@ -2646,7 +2649,7 @@ public class MITGameController : MonoBehaviour
 	{
 		if (Camera.main == null)
 			return;
-		if (Physics.Raycast(Camera.main.ScreenPointToRay(touch.position), out dragPositionHit, movingMask))
+		if (Physics.Raycast(Camera.main.ScreenPointToRay(touch.position), out dragPositionHit, float.PositiveInfinity, movingMask))
 		{
 			if (dragPositionHit.collider.gameObject.layer == 8)
 			{
@@ -2675,7 +2678,7 @@ public class MITGameController : MonoBehaviour
 
 	public void GetDragPosition(Touch touch)
 	{
-		if (Physics.Raycast(mainCamera.ScreenPointToRay(touch.position), out dragPositionHit, movingMask))
+		if (Physics.Raycast(mainCamera.ScreenPointToRay(touch.position), out dragPositionHit, float.PositiveInfinity, movingMask))
 		{
 			if (dragPositionHit.collider.gameObject.layer == 8)
 			{

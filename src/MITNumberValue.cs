@@ -149,6 +149,8 @@ public class MITNumberValue
             if (!mPrecalculated)
             {
                 mPrecalculatedValue = Big + Small;
+                if (mSecure)
+                    mPrecalculatedSecureValue = mPrecalculatedValue;
                 mPrecalculated = true;
             }
             return mPrecalculatedValue;
@@ -177,9 +179,10 @@ public class MITNumberValue
             {
                 if (!mPrecalculated)
                 {
-                    // Caches a separate encrypted sum, and it shares the mPrecalculated flag with
-                    // Value.
+                    // Caches the encrypted sum and the plain one together: the mPrecalculated flag
+                    // is shared with Value.
                     mPrecalculatedSecureValue = mSecureBig + mSecureSmall;
+                    mPrecalculatedValue = mPrecalculatedSecureValue;
                     mPrecalculated = true;
                 }
                 return mPrecalculatedSecureValue;
@@ -421,8 +424,8 @@ public class MITNumberValue
         }
 
         double temp;
-        // Uses the current culture, unlike the invariant formatting above.
-        if (double.TryParse(str, out temp))
+        // Uses the invariant culture, as the formatting above does.
+        if (double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp))
         {
             return new MITNumberValue(temp);
         }
@@ -432,7 +435,7 @@ public class MITNumberValue
         if (mNonDigits.Matches(str).Count > 0)
         {
             MITNumberValue val;
-            string aaaaaah = new Regex("[0-9.,]*", RegexOptions.IgnoreCase).Match(str).Value;
+            string aaaaaah = new Regex("-?[0-9.,]*", RegexOptions.IgnoreCase).Match(str).Value;
             if (string.IsNullOrEmpty(aaaaaah))
             {
                 return Zero;
@@ -441,7 +444,7 @@ public class MITNumberValue
 
             try
             {
-                temp = double.Parse(aaaaaah);
+                temp = double.Parse(aaaaaah, CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(seff))
                 {
                     // An unknown suffix throws and is caught below, which yields zero.
