@@ -102,6 +102,15 @@ public abstract class GameTest : IDisposable
 		StartGame(true);
 	}
 
+	/// <summary>Wipes the progress through the cheats panel's reset and runs until the restarted game has loaded.</summary>
+	protected void ResetSavedState()
+	{
+		MITUI.instance.cheatPanel.SetActive(true);
+		Play("press ResetSavedState");
+		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
+			Engine.Frame();
+	}
+
 	protected void Play(params string[] commands)
 	{
 		foreach (string c in commands) Player.Execute(c);

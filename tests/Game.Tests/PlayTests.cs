@@ -18,6 +18,14 @@ public class PlayTests : GameTest
 		return Bundled.Replace("version = 1\n", "version = " + version + "\n").Replace("moveSpeed = 10\n", "moveSpeed = " + moveSpeed + "\n");
 	}
 
+	/// <summary>At least the first count spawns came, each one spawn interval after the one before.</summary>
+	static void AssertSpawnedOneIntervalApart(System.Collections.Generic.List<float> spawns, int count)
+	{
+		Assert.True(spawns.Count >= count);
+		for (int i = 1; i < count; i++)
+			Assert.InRange(spawns[i] - spawns[i - 1], MITSpawner.instance.timeBetweenSpawns - 0.1f, MITSpawner.instance.timeBetweenSpawns + 0.1f);
+	}
+
 	[Fact]
 	public void StartLoadsBundledConfigAndStringsAndEnemiesFly()
 	{
@@ -35,10 +43,7 @@ public class PlayTests : GameTest
 
 		// A wave sends its spawn count of enemies one spawn interval apart.
 		Engine.Run(2f);
-		var spawner = MITSpawner.instance;
-		Assert.True(spawns.Count >= spawner.waves[0].spawnCount);
-		for (int i = 1; i < spawner.waves[0].spawnCount; i++)
-			Assert.InRange(spawns[i] - spawns[i - 1], spawner.timeBetweenSpawns - 0.1f, spawner.timeBetweenSpawns + 0.1f);
+		AssertSpawnedOneIntervalApart(spawns, MITSpawner.instance.waves[0].spawnCount);
 	}
 
 	[Fact]
@@ -147,8 +152,7 @@ public class PlayTests : GameTest
 		MITGameController.EnemySpawnEvent += e => spawns.Add(Time.time);
 		Engine.Run(4f);
 		Assert.True(spawns.Count >= 3);
-		for (int i = 1; i < spawns.Count; i++)
-			Assert.InRange(spawns[i] - spawns[i - 1], MITSpawner.instance.timeBetweenSpawns - 0.1f, MITSpawner.instance.timeBetweenSpawns + 0.1f);
+		AssertSpawnedOneIntervalApart(spawns, spawns.Count);
 	}
 
 	[Fact]

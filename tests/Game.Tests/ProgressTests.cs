@@ -188,10 +188,7 @@ public class ProgressTests : GameTest
 		Game.ChangeMoney(new MITNumberValue(500), MITGameController.Currency.Gold);
 		MainGun.MultiUpgrade(2, true);
 		var ui = MITUI.instance;
-		MITUI.instance.cheatPanel.SetActive(true);
-		Play("press ResetSavedState");
-		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
-			Engine.Frame();
+		ResetSavedState();
 		Assert.DoesNotContain(MITGameController.PlayUpgradePanelAnimationEvent.GetInvocationList(), d => d.Target == (object)ui); // the old scene's UI hears no more
 		Assert.Equal(1, MITGameController.CurrentStage.num);
 		Assert.Equal(0.0, Game.money.Value);
