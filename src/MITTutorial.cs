@@ -174,6 +174,11 @@ public class MITTutorial : MonoBehaviour {
 			MITGameController.instance.enemySpawner.EnableMoneyMobGeneration();
 			
 			messegeIsActive = false;
+			// A Common hint still up gives back its slow motion and move lock, as HideHint does.
+			if (moveLock) {
+				Time.timeScale = 1f;
+				moveLock = false;
+			}
 			int i = 0;
 			// The reverse of the loop in Activate, so unfinished steps do not leave interface
 			// parts hidden or disabled.

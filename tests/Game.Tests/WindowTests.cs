@@ -120,6 +120,18 @@ public class WindowTests : GameTest
 	}
 
 	[Fact]
+	public void SkippingTheTutorialDuringAHintPlaysOnAtFullSpeed()
+	{
+		StartGame(tutorial: true);
+		Play("wait 2.2", "press TapToGoOn");
+		Game.ChangeStage(5, true, true);
+		Play("wait 0.5", "press SkipTutorial");
+		Assert.False(MITTutorial.instance.tutorIsActive || MITTutorial.instance.hintPanel.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale); // the boss hint's slow motion ends with it
+		Assert.False(MITTutorial.instance.moveLock);
+	}
+
+	[Fact]
 	public void TutorialUpgradeHintsFollowThePanelKillsCountAfterThemAndARestartResumes()
 	{
 		// Ten kills in ten seconds come within the first waves; earned before, their reward does
@@ -156,10 +168,7 @@ public class WindowTests : GameTest
 		var tutorial = MITTutorial.instance;
 		Play("wait 2", "tap");
 		for (int i = 0; i < 60 && !tutorial.waitingSteps.Contains(tutorial.steps[2]); i++) Play("hold 1");
-		MITUI.instance.cheatPanel.SetActive(true);
-		Play("press ResetSavedState");
-		for (int i = 0; i < 300 && (Engine.ActiveSceneName != "Restart" || Game.LoadingGameState); i++)
-			Engine.Frame();
+		ResetSavedState();
 		tutorial = MITTutorial.instance;
 		Play("wait 2.2", "press TapToGoOn", "hold 5");
 		Assert.False(tutorial.tapHintPanel.gameObject.activeSelf); // the old game's upgrade hint, waiting for gold, stays gone
