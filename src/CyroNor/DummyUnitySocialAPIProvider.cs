@@ -35,7 +35,7 @@ namespace CyroNor
                 }
             }
 
-            public DummyUnitySocialAPIProvider() : base(100)
+            public DummyUnitySocialAPIProvider() : base(SocialNetworkType.UNITY_SOCIAL_API)
             {
                 sInstance = this;
             }

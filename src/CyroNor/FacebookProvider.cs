@@ -7,7 +7,7 @@ namespace CyroNor
 			/// <summary>
 			/// Network type 4, which SocialNetwork.Init maps to this provider.
 			/// </summary>
-			public FacebookProvider() : base( 4 )
+			public FacebookProvider() : base( SocialNetworkType.FACEBOOK )
 			{
 			}
 

@@ -7,7 +7,7 @@ namespace CyroNor
 			/// <summary>
 			/// Network type 3, which SocialNetwork.Init maps to this provider.
 			/// </summary>
-			public OdnoklassnikiProvider() : base( 3 )
+			public OdnoklassnikiProvider() : base( SocialNetworkType.ODNOKLASSNIKI )
 			{
 			}
 

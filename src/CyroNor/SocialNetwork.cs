@@ -18,7 +18,7 @@ namespace CyroNor
 			/// </summary>
 			public static class ESocialNetwork
 			{
-				public const int VK = SocialNetworkType.VK;
+				public const int VK = SocialNetworkType.VKONTAKTE;
 			}
 
 			public delegate void SocNetEventHandler( DataEventArgs e );
@@ -67,27 +67,27 @@ namespace CyroNor
 				}
 
 				// VK
-				if ( networktype == 1 )
+				if ( networktype == SocialNetworkType.VKONTAKTE )
 				{
 					mProvider = new VKProvider();
 				}
 				// OK
-				else if ( networktype == 3 )
+				else if ( networktype == SocialNetworkType.ODNOKLASSNIKI )
 				{
 					mProvider = new OdnoklassnikiProvider();
 				}
 				// FB
-				else if ( networktype == 4 )
+				else if ( networktype == SocialNetworkType.FACEBOOK )
 				{
 					mProvider = new FacebookProvider();
 				}
 				// Unity Mock API
-				else if ( networktype == 100 )
+				else if ( networktype == SocialNetworkType.UNITY_SOCIAL_API )
 				{
 					mProvider = new DummyUnitySocialAPIProvider();
 				}
 				// Dummy
-				else if ( networktype == 101 )
+				else if ( networktype == SocialNetworkType.DUMMY_UNITY_SOCIAL_API )
 				{
 					mProvider = new DummyUnitySocialAPIProvider();
 				}
@@ -108,12 +108,12 @@ namespace CyroNor
 			public static string GetUserPage( int networktype, string userid )
 			{
 				// VK
-				if ( networktype == 1 )
+				if ( networktype == SocialNetworkType.VKONTAKTE )
 				{
 					return "https://vk.com/id" + userid;
 				}
 				// FB
-				else if ( networktype == 4 )
+				else if ( networktype == SocialNetworkType.FACEBOOK )
 				{
 					return "https://www.facebook.com/profile.php?id=" + userid;
 				}
@@ -145,7 +145,7 @@ namespace CyroNor
 					if ( mProvider == null )
 					{
 						// Type 0 stands for no provider.
-						return new SocialNetworkType( 0 );
+						return new SocialNetworkType( SocialNetworkType.NONE );
 					}
 					return mProvider.NetworkType;
 				}

@@ -9,7 +9,6 @@ namespace CyroNor.Social
 	{
 		public const int NONE				= 0;
 		public const int VKONTAKTE			= 1;
-		public const int VK					= VKONTAKTE;
 		public const int MAILRU				= 2;
 		public const int ODNOKLASSNIKI		= 3;
 		public const int FACEBOOK			= 4;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CyroNor.Snipe;
 using UnityEngine;
-using NetworkType = CyroNor.Social.SocialNetworkType;
 
 namespace CyroNor.Social
 {
@@ -43,7 +42,7 @@ namespace CyroNor.Social
 
 		
 		
-		public		VKProvider() : base((int)NetworkType.VK)
+		public		VKProvider() : base(SocialNetworkType.VKONTAKTE)
 		{
 		}
 		
