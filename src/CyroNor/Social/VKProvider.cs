@@ -197,7 +197,7 @@ namespace CyroNor.Social
 			// Profiles are fetched in portions of at most 100 ids; e.g. 250 ids give
 			// Ceiling(250/100) = 3 users.get calls, and the last portion's handler fires the event
 			// once the counter reaches zero.
-			mProfilesPortionsCount = (int)System.Math.Ceiling(userids.Length / (double)100);
+			mProfilesPortionsCount = (int)System.Math.Ceiling(userids.Length / (double)REQUEST_INVITABLE_FRIENDS_COUNT);
 			mProfiles = new List<SocialUserProfile>();
 			
 			for (int portion = 0; portion < mProfilesPortionsCount; portion++)
@@ -790,21 +790,21 @@ namespace CyroNor.Social
 					mAppAlbumPostData = null;
 					
 					string attachments = "";
-					// Despite its name, this flag is true after the first photo is added, and puts
-					// a comma before every later one; e.g. two photos give "photo1_2,photo1_3".
-					bool first = false;
+					// True once a photo is added, so a comma goes before every later one; e.g. two
+					// photos give "photo1_2,photo1_3".
+					bool hasAttachments = false;
 					foreach(var item in response)
 					{
 						if (item is ExpandoObject)
 						{
 							ExpandoObject item_data = item as ExpandoObject;
 							
-							if (first)
+							if (hasAttachments)
 							{
 								attachments += ",";
 							}
 							attachments += "photo" + Convert.ToString(item_data["owner_id"]) + "_" + Convert.ToString(item_data["id"]);
-							first = true;
+							hasAttachments = true;
 						}
 					}
 
