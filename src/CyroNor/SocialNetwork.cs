@@ -351,10 +351,9 @@ namespace CyroNor
 			/// </summary>
 			public static void DispatchEvent( Delegate handler, List<SocialUserProfile> profiles )
 			{
-				var d = handler;
-				if ( d != null )
+				if ( handler != null )
 				{
-					foreach ( Delegate del in d.GetInvocationList() )
+					foreach ( Delegate del in handler.GetInvocationList() )
 					{
 						del.DynamicInvoke( profiles );
 					}

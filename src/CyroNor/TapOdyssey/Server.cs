@@ -238,10 +238,6 @@ namespace CyroNor.TapOdyssey
         {
             Debug.Log("Connected successfully");
 
-            ExpandoObject args = new ExpandoObject();
-            args["name"] = "testname";
-            args["password"] = "";
-
             DispatchEvent(ConnectionSucceeded, null);
         }
 
@@ -374,12 +370,11 @@ namespace CyroNor.TapOdyssey
 
         private void DoDispatchEvent(Delegate handler, ExpandoObject data)
         {
-            Delegate listeners = handler;
-            if (listeners != null)
+            if (handler != null)
             {
                 try
                 {
-                    listeners.DynamicInvoke(data);
+                    handler.DynamicInvoke(data);
                 }
                 catch (Exception e)
                 {
