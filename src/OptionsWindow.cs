@@ -187,7 +187,7 @@ public class OptionsWindow : MonoBehaviour
 	{
 		// This only starts sign-in. The panels update later through InitializedEvent and
 		// ProfilesEvent.
-		CyroNor.Social.SocialNetwork.Init(1, null, null);
+		CyroNor.Social.SocialNetwork.Init(CyroNor.Social.SocialNetworkType.VKONTAKTE, null, null);
 	}
 
 	public void OnBtnSocialLogout()
@@ -231,12 +231,12 @@ public class OptionsWindow : MonoBehaviour
 
 	public void OnVersionClick()
 	{
-		CheatsPanel.CheckSequenceStep(2);
+		CheatsPanel.CheckSequenceStep(CheatsPanel.SEQUENCE_BTN_VERSION);
 	}
 
 	public void OnStatsClick()
 	{
-		CheatsPanel.CheckSequenceStep(1);
+		CheatsPanel.CheckSequenceStep(CheatsPanel.SEQUENCE_BTN_STATS);
 	}
 
 	public void CloseWindow()

@@ -79,7 +79,7 @@ public class StatsWindow : MonoBehaviour
 	
 	public void OnTxtTapsCountClick()
 	{
-		CheatsPanel.CheckSequenceStep(3);
+		CheatsPanel.CheckSequenceStep(CheatsPanel.SEQUENCE_TXT_STATS_CLICK);
 	}
 
 	public void CloseWindow()
