@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CyroNor.Utils;
-using TutorialType = TutorialStep.HintType;
 
 /// <summary>
 /// Tutorial hint; for Panel steps the background follows the step's target every frame.
@@ -25,7 +24,7 @@ public class MITUITutorWindow : MITUIWidjet
 
 		this.step = step;
 		
-		if( step.type != TutorialType.Panel )
+		if( step.type != TutorialStep.HintType.Panel )
 			return;
 		
 		if( step.targetPoint != null )
@@ -59,7 +58,7 @@ public class MITUITutorWindow : MITUIWidjet
 	
 	void BGControl()
 	{
-		if(step.type != TutorialType.Panel)
+		if(step.type != TutorialStep.HintType.Panel)
 			return;
 
 		if( step.targetPoint != null )
