@@ -24,7 +24,7 @@ public class AchievementNotification : MonoBehaviour
 
             if(prefab != null)
             {
-                AchievementBadge obj = Instantiate(prefab) as AchievementBadge;
+                AchievementBadge obj = Instantiate(prefab);
 
                 obj.badge_id = a.badge_id;
                 obj.badge_level = a.badge_level;

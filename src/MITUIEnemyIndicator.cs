@@ -99,7 +99,7 @@ public class MITUIEnemyIndicator : MITUIWidjet
 			{
 				// Frame follows distance, e.g. 1000 units with 8 frames gives index 3; distances
 				// under 250 would give -1, but the earlier 200 return covers most of them.
-				this.image.sprite = this.frames[(int)(Mathf.Clamp(num, 1f, 2000f) / 2000f * (float)this.frames.Length - 1f)];
+				this.image.sprite = this.frames[(int)(Mathf.Clamp(num, 1f, 2000f) / 2000f * this.frames.Length - 1f)];
 			}
 		}
 	}

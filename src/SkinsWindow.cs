@@ -47,7 +47,7 @@ public class SkinsWindow : MonoBehaviour
 					skin.bought = true;
 			}
 			
-			SkinsWindowItem item = Instantiate(protoItem) as SkinsWindowItem;
+			SkinsWindowItem item = Instantiate(protoItem);
 			if (item != null)
 			{
 				item.SetData(skin);

@@ -139,7 +139,7 @@ public class WarpButton : MonoBehaviour
 	}
 
 	public void BuyWarpUnlock() {
-		MITNumberValue cost = new MITNumberValue((double)MITGameController.WarpUnlockPrice);
+		MITNumberValue cost = new MITNumberValue(MITGameController.WarpUnlockPrice);
 		// On too few crystals a notice is shown and nothing is spent.
 		if  (!MITGameController.HaveMoneyCrystal(cost)) {
 			CommonNotify.Show(LocaleManager.GetString("WARP_NOT_ENOUGHT_MONEY_TO_UNLOCK_HEADER"), LocaleManager.GetString("WARP_NOT_ENOUGHT_MONEY_TO_UNLOCK_TEXT"), CommonNotify.IconType.Negative);
