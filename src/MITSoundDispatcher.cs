@@ -203,7 +203,7 @@ public class MITSoundDispatcher : MonoBehaviour
 	/// </summary>
 	public static MITSoundEffect GetEffect(string eff, MITSoundEffectType type)
 	{
-		MITSoundEffect mitsoundEffect = null;
+		MITSoundEffect effect = null;
 		List<MITSoundEffect> list = null;
 		switch (type)
 		{
@@ -231,11 +231,11 @@ public class MITSoundDispatcher : MonoBehaviour
 		{
 			if (list[i].name == eff)
 			{
-				mitsoundEffect = list[i];
+				effect = list[i];
 				break;
 			}
 		}
-		return mitsoundEffect;
+		return effect;
 	}
 
 	/// <summary>
@@ -244,30 +244,30 @@ public class MITSoundDispatcher : MonoBehaviour
 	/// </summary>
 	public static MITSoundEffect GetEffect(string eff)
 	{
-		MITSoundEffect mitsoundEffect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.common);
-		if (mitsoundEffect != null)
+		MITSoundEffect effect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.common);
+		if (effect != null)
 		{
-			return mitsoundEffect;
+			return effect;
 		}
-		mitsoundEffect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.shots);
-		if (mitsoundEffect != null)
+		effect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.shots);
+		if (effect != null)
 		{
-			return mitsoundEffect;
+			return effect;
 		}
-		mitsoundEffect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.hits);
-		if (mitsoundEffect != null)
+		effect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.hits);
+		if (effect != null)
 		{
-			return mitsoundEffect;
+			return effect;
 		}
-		mitsoundEffect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.explosions);
-		if (mitsoundEffect != null)
+		effect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.explosions);
+		if (effect != null)
 		{
-			return mitsoundEffect;
+			return effect;
 		}
-		mitsoundEffect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.engines);
-		if (mitsoundEffect != null)
+		effect = MITSoundDispatcher.FindEffect(eff, MITSoundDispatcher.instance.engines);
+		if (effect != null)
 		{
-			return mitsoundEffect;
+			return effect;
 		}
 		return null;
 	}

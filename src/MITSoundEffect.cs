@@ -17,14 +17,14 @@ public class MITSoundEffect
 	{
 		if (this.sequenceType == MITSoundEffect.SequenceType.Random)
 		{
-			float num = 0f;
-			foreach (MITSoundEffectParameter mitsoundEffectParameter in this.audioClips)
+			float total = 0f;
+			foreach (MITSoundEffectParameter parameter in this.audioClips)
 			{
-				num += mitsoundEffectParameter.probability;
+				total += parameter.probability;
 			}
-			foreach (MITSoundEffectParameter mitsoundEffectParameter2 in this.audioClips)
+			foreach (MITSoundEffectParameter parameter in this.audioClips)
 			{
-				mitsoundEffectParameter2.probability /= num;
+				parameter.probability /= total;
 			}
 		}
 	}
@@ -67,15 +67,15 @@ public class MITSoundEffect
 		{
 			// Walks the cumulative weights; e.g. 0.6 against 0.25 and 0.75 gives 0.35 left, which
 			// picks the second clip.
-			float num = UnityEngine.Random.Range(0f, 1f);
+			float roll = UnityEngine.Random.Range(0f, 1f);
 			for (int i = 0; i < this.audioClips.Count; i++)
 			{
-				if (num < this.audioClips[i].probability)
+				if (roll < this.audioClips[i].probability)
 				{
 					result = this.audioClips[i];
 					break;
 				}
-				num -= this.audioClips[i].probability;
+				roll -= this.audioClips[i].probability;
 			}
 		}
 		return result;

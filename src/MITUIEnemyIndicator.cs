@@ -64,30 +64,30 @@ public class MITUIEnemyIndicator : MITUIWidjet
 		}
 		if (this.target != null)
 		{
-			Vector2 vector = MITUI.WorldToCanvasPosition(this.target.transform.position);
+			Vector2 canvasPosition = MITUI.WorldToCanvasPosition(this.target.transform.position);
 			// Targets far below the canvas have left the play area, so their indicator is
 			// released.
-			if (vector.y < -300f)
+			if (canvasPosition.y < -300f)
 			{
 				MITEnemyIndicatorDispatcher.DeactivateIndicator(this);
 				return;
 			}
-			Vector2 anchoredPosition = vector;
+			Vector2 anchoredPosition = canvasPosition;
 			// Keeps the arrow inside the canvas with uneven margins: 100 left, 150 right, 150
 			// bottom and 200 top.
-			anchoredPosition.x = Mathf.Clamp(vector.x, -MITUI.MainCanvasRect.sizeDelta.x * 0.5f + 100f, MITUI.MainCanvasRect.sizeDelta.x * 0.5f - 150f);
-			anchoredPosition.y = Mathf.Clamp(vector.y, -MITUI.MainCanvasRect.sizeDelta.y * 0.5f + 150f, MITUI.MainCanvasRect.sizeDelta.y * 0.5f - 200f);
+			anchoredPosition.x = Mathf.Clamp(canvasPosition.x, -MITUI.MainCanvasRect.sizeDelta.x * 0.5f + 100f, MITUI.MainCanvasRect.sizeDelta.x * 0.5f - 150f);
+			anchoredPosition.y = Mathf.Clamp(canvasPosition.y, -MITUI.MainCanvasRect.sizeDelta.y * 0.5f + 150f, MITUI.MainCanvasRect.sizeDelta.y * 0.5f - 200f);
 			this.myRectTransform.anchoredPosition = anchoredPosition;
-			Vector3 normalized = vector - this.myRectTransform.anchoredPosition;
+			Vector3 normalized = canvasPosition - this.myRectTransform.anchoredPosition;
 			normalized.Normalize();
-			float f = Mathf.Atan2(normalized.y, normalized.x);
+			float angle = Mathf.Atan2(normalized.y, normalized.x);
 			// 57.29578 converts radians to degrees; minus 90 because the sprite points up at zero
 			// rotation.
-			this.myRectTransform.rotation = Quaternion.Euler(0f, 0f, f * 57.29578f - 90f);
-			float num = Vector2.Distance(vector, anchoredPosition);
+			this.myRectTransform.rotation = Quaternion.Euler(0f, 0f, angle * 57.29578f - 90f);
+			float distance = Vector2.Distance(canvasPosition, anchoredPosition);
 			// Within 200 units of its clamped spot the enemy is treated as on screen, so no arrow
 			// is needed.
-			if (num < 200f)
+			if (distance < 200f)
 			{
 				if (this.isDisplaying)
 				{
@@ -99,7 +99,7 @@ public class MITUIEnemyIndicator : MITUIWidjet
 			{
 				// Frame follows distance, e.g. 1000 units with 8 frames gives index 3; distances
 				// under 250 would give -1, but the earlier 200 return covers most of them.
-				this.image.sprite = this.frames[(int)(Mathf.Clamp(num, 1f, 2000f) / 2000f * this.frames.Length - 1f)];
+				this.image.sprite = this.frames[(int)(Mathf.Clamp(distance, 1f, 2000f) / 2000f * this.frames.Length - 1f)];
 			}
 		}
 	}
