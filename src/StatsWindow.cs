@@ -68,13 +68,13 @@ public class StatsWindow : MonoBehaviour
 	
 	public static int CalculateUpgradesCount()
 	{
-		int temp = 0;
+		int count = 0;
 		foreach (var booster_panel in MITUIBoosterPanelList.instance.boosters)
 		{
 			if (booster_panel.booster.gun != null && booster_panel.booster.gun.installed)
-				temp += booster_panel.booster.unitLevel;
+				count += booster_panel.booster.unitLevel;
 		}
-		return temp;
+		return count;
 	}
 	
 	public void OnTxtTapsCountClick()
