@@ -76,7 +76,7 @@ public class MITUIBoosterPanelList : MonoBehaviour
 	{
 	    boosters.Sort( BoostersCompare );
         int minLevel = 1000;
-        bool isAllWeaponsOriginal = true;
+        bool isAllSuperWeaponsInstalled = true;
 	    MITUIBoosterPanel prev = null;
 		foreach( MITUIBoosterPanel b in boosters )
 		{
@@ -105,16 +105,16 @@ public class MITUIBoosterPanelList : MonoBehaviour
 		    prev = b;
 
 
-            if (isAllWeaponsOriginal && b.booster.type != MITUpgradeType.Primary && b.booster.type != MITUpgradeType.Secondary)
+            if (isAllSuperWeaponsInstalled && b.booster.type != MITUpgradeType.Primary && b.booster.type != MITUpgradeType.Secondary)
             {
                 if (b.booster.gun == null || !b.booster.gun.installed )
                 {
-                    isAllWeaponsOriginal = false;
+                    isAllSuperWeaponsInstalled = false;
                 }
             }
         }
 
-        if (isAllWeaponsOriginal)
+        if (isAllSuperWeaponsInstalled)
         {
             AchievementsController.AddTaskValue(AchievementTaskType.BuyAllSuperWeapons, 1d, true);
         }
