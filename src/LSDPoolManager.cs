@@ -112,10 +112,10 @@ public class LSDPoolManager : MonoBehaviour
 		};
 		_coinGoldPooler = new ObjectPooler<MITCoin>(poolParamsGold);
 
-		var Cash = Resources.Load<MITCoin>("Prefabs/Spheres/Sphere");
+		var Sphere = Resources.Load<MITCoin>("Prefabs/Spheres/Sphere");
 		var poolParamsSphere = new PoolParams<MITCoin>
 		{
-			ElementForPooling = Cash,
+			ElementForPooling = Sphere,
 			ImmidiatelyExtendPercentOfStep = CommonSphereCoinsParams.ImmidiatelyExtendPercentOfStep,
 			PoolBaseCapacity = CommonSphereCoinsParams.PoolBaseCapacity,
 			PoolExtendStep = CommonSphereCoinsParams.PoolExtendStep

@@ -334,9 +334,9 @@ public class MITEnemy : MITDamagable, MITIPoolable
             else
             {
                 health = new List<MITClampedNumber>(pars.health.Count);
-                foreach (MITNumberValue num in pars.health)
+                foreach (MITNumberValue hp in pars.health)
                 {
-                    health.Add(new MITClampedNumber(0d, num.Value, num.Value));
+                    health.Add(new MITClampedNumber(0d, hp.Value, hp.Value));
                 }                
             }
             // Cloned so that later reward multipliers do not change the shared params.
@@ -965,9 +965,9 @@ public class MITEnemy : MITDamagable, MITIPoolable
 
         //init Z
         mStageType = MITGameController.CurrentStage.stageType;
-        Vector3 region = transform.position;
-        region.z = mSpawnZ++;
-        transform.position = region;
+        Vector3 position = transform.position;
+        position.z = mSpawnZ++;
+        transform.position = position;
         if (mSpawnZ > 20)
         {
             mSpawnZ = 0;

@@ -79,7 +79,7 @@ public class MITLaserRay : MITShell
 		
 		// Damage covers the time since the last check, so total damage is damage per second times
 		// beam duration, however often FixedUpdate and the hit routine check.
-		var temp = gun.DamagePerSecond * (Time.time - mLastHitTime);
+		var damage = gun.DamagePerSecond * (Time.time - mLastHitTime);
 		mLastHitTime = Time.time;
 		for(int i = 0; i<MITGameController.instance.enemies.Count; i++)
 		{
@@ -113,7 +113,7 @@ public class MITLaserRay : MITShell
 					    region.screenPosition.x - region.screenRadius > Screen.width || region.screenPosition.x + region.screenRadius < 0)
 						continue;
 					
-					e.ChangeHealth(temp, region.group);
+					e.ChangeHealth(damage, region.group);
 					
 					float horizontalDistance = Mathf.Abs(regionPosition.x - shooterPosition.x);
 					

@@ -30,17 +30,17 @@ public class MITSpawnElement
 	{
 		GameObject gameObject = null;
 		this.Init();
-		MITEnemy mitenemy = null;
+		MITEnemy enemy = null;
 		switch (this.objectType)
 		{
 		case MITPool.ObjectType.Enemy:
 			// Only Enemy objects are spawned; other types return null before any placement.
-			mitenemy = LSDPoolManager.SharedInstance.GetEnemyFromPool(this.path);
-			mitenemy.Respawn();
-			mitenemy.path = this.path;
-			mitenemy.ActivateHPText(MITGameController.instance.hpText);
-			mitenemy.leaving = false;
-			gameObject = mitenemy.gameObject;
+			enemy = LSDPoolManager.SharedInstance.GetEnemyFromPool(this.path);
+			enemy.Respawn();
+			enemy.path = this.path;
+			enemy.ActivateHPText(MITGameController.instance.hpText);
+			enemy.leaving = false;
+			gameObject = enemy.gameObject;
 			break;
 		}
 		if (gameObject == null)
@@ -49,20 +49,20 @@ public class MITSpawnElement
 		}
 		Vector3 position = gameObject.transform.position;
 		Quaternion rotation = gameObject.transform.rotation;
-		if (mitenemy != null)
+		if (enemy != null)
 		{
 			// Money enemies never set isBoss here, so it keeps whatever the pooled instance had
 			// before.
 			if (this.isMoneyMob)
 			{
-				mitenemy.isMoney = true;
-				mitenemy.isMoneyStormItem = MITGameController.instance.moneyStormMode;
+				enemy.isMoney = true;
+				enemy.isMoneyStormItem = MITGameController.instance.moneyStormMode;
 			}
 			else
 			{
-				mitenemy.isBoss = MITGameController.CurrentStage.isBoss;
+				enemy.isBoss = MITGameController.CurrentStage.isBoss;
 			}
-			if (mitenemy.isBoss)
+			if (enemy.isBoss)
 			{
 				position = MITGameController.instance.enemySpawner.bossPoint.position;
 				rotation = MITGameController.instance.enemySpawner.bossPoint.rotation;
@@ -71,8 +71,8 @@ public class MITSpawnElement
 			{
 				// Spreads enemies up to 1.25 units left or right of the point so ones from the
 				// same point do not overlap.
-				float num = UnityEngine.Random.Range(-1.25f, 1.25f);
-				position = new Vector3(point.position.x + num, point.position.y, point.position.z);
+				float offsetX = UnityEngine.Random.Range(-1.25f, 1.25f);
+				position = new Vector3(point.position.x + offsetX, point.position.y, point.position.z);
 				rotation = point.rotation;
 			}
 		}
@@ -88,10 +88,10 @@ public class MITSpawnElement
 		// Activated only after position and rotation are set, so OnEnable logic sees the final
 		// placement.
 		gameObject.SetActive(true);
-		MITGameController.OnEnemySpawn(mitenemy);
-		if (mitenemy != null)
+		MITGameController.OnEnemySpawn(enemy);
+		if (enemy != null)
 		{
-			mitenemy.OnSpawn();
+			enemy.OnSpawn();
 		}
 		return gameObject.transform;
 	}
