@@ -39,7 +39,6 @@ public class MITEffect : MonoBehaviour, MITIPoolable
 
     void Init()
     {
-        var arr = gameObject.GetComponents(typeof(Component));
         particles = gameObject.GetComponent<ParticleSystem>();
         // Keeps the inspector value of infinity, because Activate(false) clears it and StartEffect
         // restores it.

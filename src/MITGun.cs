@@ -204,11 +204,9 @@ public class MITGun : MonoBehaviour
             // factor that Damage applies.
             if (mBooster != null && mBooster.type == MITUpgradeType.Secondary)
             {
-                MITNumberValue val = parameters.DamagePerSecond * DamageMultiplyer;
-                return val;
+                return parameters.DamagePerSecond * DamageMultiplyer;
             }
-            MITNumberValue dps = parameters.CalculateDPS(Damage) * DamageMultiplyer;
-            return dps;
+            return parameters.CalculateDPS(Damage) * DamageMultiplyer;
         }
     }
 

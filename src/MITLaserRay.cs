@@ -75,7 +75,6 @@ public class MITLaserRay : MITShell
 	protected override void CheckHit()
 	{
 		Vector3 shooterPosition = new Vector3(transf.position.x, transf.position.y, 0);
-		Vector2 shooterScreenPosition = MITGameController.mainCamera.WorldToScreenPoint(shooterPosition);
 		
 		// Damage covers the time since the last check, so total damage is damage per second times
 		// beam duration, however often FixedUpdate and the hit routine check.
