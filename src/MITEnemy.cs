@@ -833,19 +833,19 @@ public class MITEnemy : MITDamagable, MITIPoolable
             switch (effectData.type)
             {
                 case EnhancementType.AllMoneyMultiplyer:
-                    reward *= (double)effectData.value;
+                    reward *= effectData.value;
                     break;
                 case EnhancementType.ActiveGoldMultiplyer:
                     if (mStageType != MITBattleStage.BattleStageType.Warp && rewardCurrency == MITGameController.Currency.Gold)
-                        reward *= (double)effectData.value;
+                        reward *= effectData.value;
                     break;
                 case EnhancementType.WarpModeSphereMultiplyer:
                     if (mStageType == MITBattleStage.BattleStageType.Warp)
-                        reward *= (double)effectData.value;
+                        reward *= effectData.value;
                     break;
                 case EnhancementType.MoneyStormRewardMultiplyer:
                     if (isMoneyStormItem)
-                        reward *= (double)effectData.value;
+                        reward *= effectData.value;
                     break;
             }
         }

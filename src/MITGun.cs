@@ -1204,8 +1204,8 @@ public class MITGunLevelParameters {
         // dmg_grade raised to the grade number and then to dmg_grow. Example: dmg_k 2, dmg_pow
         // 1.5, level 3 (grade 0, factor 1) gives 2 * (3.375 - 1) / 0.5 = 9.5.
         par.damage.Value = (
-            dmg_k * (System.Math.Pow(dmg_pow, (double)level) - 1.0) *
-            System.Math.Pow(System.Math.Pow(dmg_grade, (double)MITGun.GetGradeNumber(level)), dmg_grow)
+            dmg_k * (System.Math.Pow(dmg_pow, level) - 1.0) *
+            System.Math.Pow(System.Math.Pow(dmg_grade, MITGun.GetGradeNumber(level)), dmg_grow)
         ) / pow;
         pow = price_pow - 1;
         if (pow == 0)
@@ -1213,7 +1213,7 @@ public class MITGunLevelParameters {
 
         // price_grade only applies on levels that IsSuperLevel reports as rank-up levels.
         par.price.Value = (
-            price_k * (System.Math.Pow(price_pow, (double)level) - 1.0) * (MITGun.IsSuperLevel(level) ? price_grade : 1.0)
+            price_k * (System.Math.Pow(price_pow, level) - 1.0) * (MITGun.IsSuperLevel(level) ? price_grade : 1.0)
         ) / pow;
 
         return par;

@@ -89,13 +89,13 @@ public class MITPool : MonoBehaviour
 			}
 		}
 		// Falls through to here when the pool has no usable item or when newObject is true.
-		Object prototype = Resources.Load(key, typeof(MITIPoolable)) as Object;
+		Object prototype = Resources.Load(key, typeof(MITIPoolable));
 		if (prototype == null && key.Contains("Prefabs/Shells/"))
 		{
 			// A missing shell prefab falls back to gun_1, and the shell's path records the key
 			// actually loaded.
 			key = "Prefabs/Shells/gun_1";
-			prototype = Resources.Load(key, typeof(MITIPoolable)) as Object;
+			prototype = Resources.Load(key, typeof(MITIPoolable));
 		}
 		var newItem = Instantiate(prototype) as MITIPoolable;
 		if (key.Contains("Prefabs/Shells/"))

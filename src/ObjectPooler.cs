@@ -20,7 +20,7 @@ public class ObjectPooler<T> where T : MonoBehaviour
 		this.BasePoolCapacity = poolInfo.PoolBaseCapacity;
 		this.PoolExtendStep = poolInfo.PoolExtendStep;
 		// Size of an emergency refill when the pool is empty, e.g. a step of 10 at 0.5 gives 5.
-		this.ImmidiatelyPoolExtendCount = (int)((float)this.PoolExtendStep * poolInfo.ImmidiatelyExtendPercentOfStep);
+		this.ImmidiatelyPoolExtendCount = (int)(this.PoolExtendStep * poolInfo.ImmidiatelyExtendPercentOfStep);
 		this.Init();
 	}
 
