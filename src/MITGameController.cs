@@ -9,7 +9,6 @@ using CyroNor.Utils;
 
 using BattleStage = MITBattleStage;
 using SpawnElement = MITSpawnElement;
-using MoneyBegin = MITGameController.Currency;
 
 using CyroNor.TapOdyssey;
 
@@ -600,8 +599,6 @@ public class MITGameController : MonoBehaviour
 				float passedSeconds = (float)((dt.Ticks - fromTicks) / 1e7);
 				Debug.Log("Passed seconds: " + passedSeconds.ToString());
 
-				float idleTime = PlayerPrefs.GetFloat("com.cyronor.tapodyssey.TotalIdleTime", 0);
-
 				// curstage here is still the first stage set by InitStages, so the warp flag
 				// follows that stage.
 				BattleStage loadStage = GetStage(currentLevelIndex, (curstage.stageType == BattleStage.BattleStageType.Warp));
@@ -659,7 +656,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mGold;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneyGold"), out mGold))
 				mGold = MITNumberValue.Zero;
-			ChangeMoney(mGold, MoneyBegin.Gold);
+			ChangeMoney(mGold, Currency.Gold);
 		}
 		if (PlayerPrefs.HasKey("com.cyronor.tapodyssey.MoneySphere"))
 		{
@@ -667,7 +664,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mSphere;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneySphere"), out mSphere))
 				mSphere = MITNumberValue.Zero;
-			ChangeMoney(mSphere, MoneyBegin.Sphere);
+			ChangeMoney(mSphere, Currency.Sphere);
 		}
 		if (PlayerPrefs.HasKey("com.cyronor.tapodyssey.MoneyCrystal"))
 		{
@@ -675,7 +672,7 @@ public class MITGameController : MonoBehaviour
 			MITNumberValue mCrystal;
 			if (!MITNumberValue.TryDecryptFromBase64String(PlayerPrefs.GetString("com.cyronor.tapodyssey.MoneyCrystal"), out mCrystal))
 				mCrystal = MITNumberValue.Zero;
-			ChangeMoney(mCrystal, MoneyBegin.Crystal);
+			ChangeMoney(mCrystal, Currency.Crystal);
 		}
 
 
@@ -799,7 +796,7 @@ public class MITGameController : MonoBehaviour
 				{
 					// Only gold-paying enemies count. Sphere and crystal mobs are left out of the
 					// idle average.
-					if (enemyPar.rewardCurrency == MITGameController.Currency.Gold || (int)enemyPar.rewardCurrency == default(int))
+					if (enemyPar.rewardCurrency == MITGameController.Currency.Gold || enemyPar.rewardCurrency == MITGameController.Currency.Unspecified)
 					{
 						for (int k = 0; k < enemyPar.health.Count; k++)
 							enemy_health += enemyPar.health [k].Value;
@@ -1061,17 +1058,17 @@ public class MITGameController : MonoBehaviour
                 {
                     MITUI.LockPopups();
 
-                    Lev_Transition transitionSсript = anim.GetComponentInChildren<Lev_Transition>();
+                    Lev_Transition transitionScript = anim.GetComponentInChildren<Lev_Transition>();
 
                     anim.transform.parent = MITUI.instance.transform;
                     anim.transform.localScale = Vector3.one;
                     anim.transform.localPosition = Vector3.zero;
                     anim.SetActive(true);
 
-                    transitionSсript.isReady = false;
+                    transitionScript.isReady = false;
                     // Waits until the transition script signals it is ready. Popups stay locked
                     // until then.
-                    while (!transitionSсript.isReady)
+                    while (!transitionScript.isReady)
                     {
                         yield return new WaitForEndOfFrame();
                     }
@@ -1770,9 +1767,9 @@ public class MITGameController : MonoBehaviour
 		// Restores saved effects without recalculating weapons, which are not set up yet.
 		LoadActiveEnhancementEffects(false);
 
-		string novaSkinName = PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin", "");
-		if (!string.IsNullOrEmpty(novaSkinName))
-			player.ChangeSkin(novaSkinName);
+		string currentSkinName = PlayerPrefs.GetString("com.cyronor.tapodyssey.CurrentSkin", "");
+		if (!string.IsNullOrEmpty(currentSkinName))
+			player.ChangeSkin(currentSkinName);
 
 		if (AchievementsController.IsAvailable(AchievementTaskType.KillMobsIn10Seconds))
 			MITEnemy.EnableKillsAchievementObservation();
@@ -2218,11 +2215,11 @@ public class MITGameController : MonoBehaviour
 	/// </summary>
 	/// <param name="delta">Amount of money</param>
 	/// <param name="currency">Currency</param>
-	public void ChangeMoney(MITNumberValue delta, MoneyBegin currency = MoneyBegin.Unspecified)
+	public void ChangeMoney(MITNumberValue delta, Currency currency = Currency.Unspecified)
 	{
 		// Crystals and spheres add the delta as it is. Gold is scaled by incomeFactor. Balances
 		// never go below zero.
-		if (currency == MoneyBegin.Crystal)
+		if (currency == Currency.Crystal)
 		{
 			moneyCrystal += delta;
 
@@ -2238,7 +2235,7 @@ public class MITGameController : MonoBehaviour
 				AchievementsController.AddTaskValue(AchievementTaskType.SpendCrystal, Math.Abs(delta.Value), true);
 			}
 		}
-		else if (currency == MoneyBegin.Sphere)
+		else if (currency == Currency.Sphere)
 		{
 			moneySphere += delta;
 
@@ -2279,14 +2276,14 @@ public class MITGameController : MonoBehaviour
 		// save money
 		if (delta != MITNumberValue.Zero)
 		{
-			if (currency == MoneyBegin.Crystal)
+			if (currency == Currency.Crystal)
 			{
 				string encodedMoneyCrystal = moneyCrystal.EncryptToBase64String();
 				PlayerPrefs.SetString("com.cyronor.tapodyssey.MoneyCrystal", encodedMoneyCrystal);
 
 				Statistics.SetUserProperty("Money Crystal", moneyCrystal.Value);
 			}
-			else if (currency == MoneyBegin.Sphere)
+			else if (currency == Currency.Sphere)
 			{
 				string encodedMoneySphere = moneySphere.EncryptToBase64String();
 				PlayerPrefs.SetString("com.cyronor.tapodyssey.MoneySphere", encodedMoneySphere);
@@ -2683,7 +2680,6 @@ public class MITGameController : MonoBehaviour
 			if (dragPositionHit.collider.gameObject.layer == 8)
 			{
 				Vector3 startDrag = mainCamera.ScreenToWorldPoint(mStartDragPosition);
-				Vector3 curDrag = dragPositionHit.point;
 				// The aircraft target is its model position plus the world-space drag distance
 				// times controlSensitivity.
 				float tmpPos = (dragPositionHit.point.x - startDrag.x) * controlSensitivity;
