@@ -198,13 +198,13 @@ public class MITNumberValue
             mSecure = true;
             if (Math.Abs(value.Value) < SMALL_PART_LIMIT)
             {
-                mSecureBig = (SecureDouble)0;
+                mSecureBig = 0;
                 mSecureSmall = value;
             }
             else
             {
                 mSecureBig = value;
-                mSecureSmall = (SecureDouble)0;
+                mSecureSmall = 0;
             }
 
             mPrecalculated = false;
@@ -311,8 +311,7 @@ public class MITNumberValue
     /// <returns>Копия модели</returns>
     public MITNumberValue Clone()
     {
-        var dupStars = new MITNumberValue(this);
-        return dupStars;
+        return new MITNumberValue(this);
     }
 
     /// <summary>
@@ -435,20 +434,20 @@ public class MITNumberValue
         if (mNonDigits.Matches(str).Count > 0)
         {
             MITNumberValue val;
-            string aaaaaah = new Regex("-?[0-9.,]*", RegexOptions.IgnoreCase).Match(str).Value;
-            if (string.IsNullOrEmpty(aaaaaah))
+            string numberPart = new Regex("-?[0-9.,]*", RegexOptions.IgnoreCase).Match(str).Value;
+            if (string.IsNullOrEmpty(numberPart))
             {
                 return Zero;
             }
-            string seff = str.Replace(aaaaaah, "");
+            string suffix = str.Replace(numberPart, "");
 
             try
             {
-                temp = double.Parse(aaaaaah, CultureInfo.InvariantCulture);
-                if (!string.IsNullOrEmpty(seff))
+                temp = double.Parse(numberPart, CultureInfo.InvariantCulture);
+                if (!string.IsNullOrEmpty(suffix))
                 {
                     // An unknown suffix throws and is caught below, which yields zero.
-                    int type = ((int)Enum.Parse(typeof(Abbreviation), seff, true));
+                    int type = ((int)Enum.Parse(typeof(Abbreviation), suffix, true));
                     if (type > 0)
                     {
                         temp *= Math.Pow(10, type * 3);
@@ -536,10 +535,10 @@ public class MITNumberValue
 
         try
         {
-            SecureDouble bellCumulativeCommissionSum = new SecureDouble();
-            bellCumulativeCommissionSum.DecryptFromBase64String(base64);
+            SecureDouble decrypted = new SecureDouble();
+            decrypted.DecryptFromBase64String(base64);
             // A successful decrypt always produces a secure value.
-            value.SecureValue = bellCumulativeCommissionSum;
+            value.SecureValue = decrypted;
 
             result = true;
         }
