@@ -15,11 +15,11 @@ public class LocalNotificationFromPlugin {
 	{
 		// Auto IDs continue above the highest ID ever sent. Delays are cut to whole seconds, so
 		// 1.9 s becomes 1000 ms.
-		return SendNotification(++mPrevID, (long)((int)delay.TotalSeconds * 1000), title, message, bgColor, sound, vibrate, lights, bigIcon);
+		return SendNotification(++mPrevID, (int)delay.TotalSeconds * 1000, title, message, bgColor, sound, vibrate, lights, bigIcon);
 	}
 	public static int SendNotification(int id, TimeSpan delay, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true,string bigIcon = "")
 	{
-		return SendNotification(id, (long)((int)delay.TotalSeconds * 1000), title, message, bgColor, sound, vibrate, lights, bigIcon);
+		return SendNotification(id, (int)delay.TotalSeconds * 1000, title, message, bgColor, sound, vibrate, lights, bigIcon);
 	}
 	public static int SendNotification(int id, long delayMs, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true,string bigIcon = "")
 	{

@@ -224,7 +224,7 @@ public class MITBattleStage
 			}
 		}
 
-		return reward * enemyRewardMultiplier * (double)needkill;
+		return reward * enemyRewardMultiplier * needkill;
 	}
 
 	public void EnemyObjectsInit()

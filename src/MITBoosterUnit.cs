@@ -148,7 +148,7 @@ public class MITBoosterUnit
 		{
 			// The next level's DPS is scaled by the current damage multiplier so the delta
 			// compares like with like.
-			MITNumberValue delta = nextLvlParams.DamagePerSecond * (double)gun.DamageMultiplyer - gun.DamagePerSecond;
+			MITNumberValue delta = nextLvlParams.DamagePerSecond * gun.DamageMultiplyer - gun.DamagePerSecond;
 			panel.levelUpDeltaText.text = "+" + delta.ToRoundedString();
 			if (panel.levelUpDescriptionText != null && gun.DamagePerSecond != MITNumberValue.ZERO)
 			{
@@ -161,7 +161,7 @@ public class MITBoosterUnit
 			// The ratio of current to base damage carries the active bonuses over to the next
 			// level; if base damage is 0 or less, a ratio of 1 is used to avoid dividing by zero.
 			double damageMultiplier = gun.parameters.damage <= 0 ? 1 : (double)(gun.Damage / gun.parameters.damage);
-			double nextDPS = (double)(nextLvlParams.CalculateDPS(damageMultiplier * nextLvlParams.damage) * (double)gun.DamageMultiplyer);
+			double nextDPS = nextLvlParams.CalculateDPS(damageMultiplier * nextLvlParams.damage) * gun.DamageMultiplyer;
 			
 			// считаем, что название текста и его цвет обеспечивают интуитивное понимание того,
 			// что показывается прирост именно урона
@@ -366,7 +366,7 @@ public class MITBoosterUnit
 	{
 		MITGunParameter lvlParams = gun.gunData.GetParametersByLevel(gun.Level + lvlsUp);
 		double damageMultiplier = gun.parameters.damage <= 0 ? 1 : (double)(gun.Damage / gun.parameters.damage);
-		return lvlParams.CalculateDPS(damageMultiplier * lvlParams.damage) * (double)gun.DamageMultiplyer - gun.DamagePerSecond;
+		return lvlParams.CalculateDPS(damageMultiplier * lvlParams.damage) * gun.DamageMultiplyer - gun.DamagePerSecond;
 	}
 
 	private void SetPrice(MITNumberValue prc)

@@ -212,7 +212,7 @@ public class SystemNotificationsManager : MonoBehaviour
         {
           // Hour 22 still counts as day. At 05:30:00 the shift is 5*3600 + 30*60 = 19800 s,
           // landing at 11:00. At 23:00 it is 13 h, landing at noon.
-          int ticksSumm = (int) (Math.Abs(nightMinTime.Hours - time.Hours) * 60 * 60 + time.Minutes * 60 + time.Seconds);
+          int ticksSumm = Math.Abs(nightMinTime.Hours - time.Hours) * 60 * 60 + time.Minutes * 60 + time.Seconds;
 
           noti.timeout += ticksSumm;
 
