@@ -157,25 +157,25 @@ public class MITPlayer : MITDamagable {
 
 	void Roll()
 	{
-		float newZ;
+		float newY;
 		// The roll follows side speed. For example, speed 0.6 with factor 100 gives -50 degrees,
 		// and the result is capped at ±90.
-		newZ = -this.currentSideSpeed * rollFactor/1.2f;
-		if (Mathf.Abs (newZ) > 90f) {
-			newZ = newZ < 0f ? -90 : 90;
+		newY = -this.currentSideSpeed * rollFactor/1.2f;
+		if (Mathf.Abs (newY) > 90f) {
+			newY = newY < 0f ? -90 : 90;
 		}
-		float curZ = airCraftModel.transform.eulerAngles.y;
+		float curY = airCraftModel.transform.eulerAngles.y;
 		// Euler angles come back in the range 0 to 360, so values above 180 are mapped to negative
 		// numbers to compare against the target.
-		if(curZ > 180f){
-			curZ = curZ - 360f;	
+		if(curY > 180f){
+			curY = curY - 360f;	
 		}
-		var min = newZ - curZ;
+		var delta = newY - curY;
 		// Limits the turn to rollSpeedLimit degrees per frame, so the roll eases in.
-		if (Mathf.Abs (min) > rollSpeedLimit) {
-			min = min < 0 ? -rollSpeedLimit : rollSpeedLimit;
+		if (Mathf.Abs (delta) > rollSpeedLimit) {
+			delta = delta < 0 ? -rollSpeedLimit : rollSpeedLimit;
 		}
-		newEulerAngle.y = curZ + min;
+		newEulerAngle.y = curY + delta;
 		airCraftModel.transform.eulerAngles = newEulerAngle;
 		this.oldPosition = this.modelPos;
 	}
