@@ -59,8 +59,6 @@ namespace UnityEngine
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
 
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
 		/// <summary>Every asset of the type in the folder and its subfolders.</summary>
 		public static Object[] LoadAll(string path, Type type)
 		{
@@ -84,10 +82,8 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		readonly string mText;
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { mText = text; }
 		public string text { get { return mText; } }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(mText); } }
 	}
 
 	public class Texture : Object
@@ -105,7 +101,6 @@ namespace UnityEngine
 		public Texture2D(int width, int height) { mWidth = width; mHeight = height; }
 
 		public bool LoadImage(byte[] data) { mData = data ?? new byte[0]; return data != null && data.Length > 0; }
-		public void Apply() { }
 		public byte[] EncodeToPNG() { return mData.Length > 0 ? mData : new byte[] { 0x89, 0x50, 0x4E, 0x47 }; }
 		public byte[] EncodeToJPG() { return mData.Length > 0 ? mData : new byte[] { 0xFF, 0xD8, 0xFF }; }
 		public byte[] EncodeToJPG(int quality) { return EncodeToJPG(); }
@@ -116,8 +111,6 @@ namespace UnityEngine
 	{
 		internal Texture2D mTexture;
 		internal Rect mRect;
-
-		public Texture2D texture { get { return mTexture; } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
@@ -141,7 +134,6 @@ namespace UnityEngine
 
 		public void SetTextureOffset(string propertyName, Vector2 offset) { mOffsets[propertyName] = offset; }
 		public Vector2 GetTextureOffset(string propertyName) { return mOffsets.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.zero; }
-		public void SetTexture(string propertyName, Texture t) { if (propertyName == "_MainTex") mainTexture = t; }
 	}
 
 	public class Mesh : Object

@@ -53,7 +53,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject { return Activator.CreateInstance<T>(); }
 	}
 
 	/// <summary>
@@ -138,12 +137,10 @@ namespace UnityEngine
 	{
 		internal Material mMaterial;
 		internal Material mSharedMaterial;
-		public bool enabled = true;
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
 		public Material material { get { if (mMaterial == null) mMaterial = mSharedMaterial != null ? new Material(mSharedMaterial) : new Material(); return mMaterial; } set { mMaterial = value; } }
 		public Material sharedMaterial { get { return mMaterial ?? mSharedMaterial; } set { mSharedMaterial = value; mMaterial = null; } }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -151,7 +148,6 @@ namespace UnityEngine
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	public class LineRenderer : Renderer
@@ -162,7 +158,6 @@ namespace UnityEngine
 
 	public class TrailRenderer : Renderer
 	{
-		public float time = 1f;
 		public void Clear() { }
 	}
 
@@ -174,7 +169,6 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text = "";
-		public Color color = Color.white;
 	}
 
 	/// <summary>Keeps its play state and settings; emits nothing.</summary>
@@ -184,12 +178,8 @@ namespace UnityEngine
 		public MainModule main { get { return new MainModule(this); } }
 		public ShapeModule shape { get { return new ShapeModule(this); } }
 		internal float mStartSize = 1f, mStartLifetime = 1f, mShapeRadius = 1f;
-		public bool isPlaying { get { return mPlaying; } }
-		public void Play() { mPlaying = true; }
 		public void Play(bool withChildren) { SetPlaying(true, withChildren); }
-		public void Stop() { mPlaying = false; }
 		public void Stop(bool withChildren) { SetPlaying(false, withChildren); }
-		public void Clear() { }
 
 		void SetPlaying(bool on, bool withChildren)
 		{
@@ -243,7 +233,6 @@ namespace UnityEngine
 		}
 
 		public void Play() { mPlaying = true; mStartedAt = Time.realtimeSinceStartup; }
-		public void Play(ulong delay) { Play(); }
 		public void Stop() { mPlaying = false; }
 		public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
 		public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) mOneShots.Add((c, Time.realtimeSinceStartup + c.length)); }

@@ -174,9 +174,7 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Write(message, LogType.Log); }
-		public static void Log(object message, Object context) { Write(message, LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
-		public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
 		public static void LogError(object message, Object context) { Write(message, LogType.Error); }
 		public static void LogException(Exception exception) { Write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace); }
@@ -239,6 +237,5 @@ namespace UnityEngine
 	{
 		public Type m_Type0, m_Type1;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
 	}
 }

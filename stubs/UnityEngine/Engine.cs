@@ -165,8 +165,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void ParentChanged(GameObject go) { }
-
 		internal static void QueueDestroy(Object obj)
 		{
 			if (obj.mDestroyQueued) return;

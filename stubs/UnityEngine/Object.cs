@@ -163,8 +163,6 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>() { return mComponents.Where(c => c is T && Alive(c)).Cast<T>().ToArray(); }
 
-		public Component[] GetComponents(Type type) { return mComponents.Where(c => type.IsInstanceOfType(c) && Alive(c)).ToArray(); }
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
@@ -247,11 +245,7 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
 
-		public T GetComponentInChildren<T>(bool includeInactive) { return mGameObject.GetComponentInChildren<T>(includeInactive); }
-
 		public T[] GetComponentsInChildren<T>() { return mGameObject.GetComponentsInChildren<T>(); }
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
 
 		public T GetComponentInParent<T>() { return mGameObject.GetComponentInParent<T>(); }
 	}

@@ -34,7 +34,6 @@ namespace UnityEngine
 			if (mParent != null) mParent.mChildren.Remove(this);
 			mParent = newParent;
 			if (newParent != null) newParent.mChildren.Add(this);
-			Engine.ParentChanged(gameObject);
 			if (worldPositionStays)
 			{
 				position = pos; rotation = rot;

@@ -9,7 +9,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	/// <summary>Listeners added on a prefab stand for its persistent ones: Instantiate copies them onto the copy's objects.</summary>
 	public abstract class UnityEventBase : ICloneableState
@@ -45,7 +44,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { Call(); }
 	}
 
@@ -82,8 +80,6 @@ namespace UnityEngine.UI
 		public bool raycastTarget = true;
 
 		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); } }
-
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
 	}
@@ -222,7 +218,6 @@ namespace UnityEngine.UI
 
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		protected RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
 	public class VerticalLayoutGroup : LayoutGroup { }
